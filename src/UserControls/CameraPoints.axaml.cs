@@ -1,0 +1,43 @@
+using Avalonia.Collections.Pooled;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Avalonia.Markup.Xaml;
+using CommunityToolkit.Mvvm.Input;
+using AldeZa.Definitions;
+using AldeZa.Factories;
+using AldeZa.GameConstructs;
+using AldeZa.Helpers;
+using AldeZa.Logging;
+using AldeZa.Services;
+using AldeZa.Services.Integrations.Woo;
+using AldeZa.ViewModels;
+using AldeZa.Win;
+using System.Buffers;
+
+namespace AldeZa.UserControls;
+
+public partial class CameraPoints : UserControl
+{
+    public CameraPoints()
+    {
+
+        InitializeComponent();
+        // Patched after InitializeComponent, so the NumericUpDown controls it acts on are already
+        // loaded.
+        AldeZa.Helpers.NumericUpDownPatcher.PatchNumericUpDownWheel(this);
+    }
+
+    /// <summary>
+    /// Cancelling here suppresses the tooltip before it appears, so tooltips declared on this panel
+    /// stay hidden while the user setting is off; the setting is read on each opening.
+    /// </summary>
+    private void OnToolTipOpening(object sender, CancelRoutedEventArgs e)
+    {
+        if (!SettingsManager.Instance.Current.UserSettings.AreTooltipsEnabled)
+        {
+            e.Cancel = true;
+            return;
+        }
+    }
+}

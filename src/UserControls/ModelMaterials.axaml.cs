@@ -1,0 +1,34 @@
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using AldeZa.Helpers;
+using System.Text.Json;
+//CommunityToolkit
+using CommunityToolkit.Mvvm;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using AldeZa.ViewModels;
+using AldeZa.Models;
+
+namespace AldeZa.UserControls;
+
+public partial class ModelMaterials : UserControl
+{
+    public ModelMaterials()
+    {
+        InitializeComponent();
+        // Applies a mouse-wheel patch to the NumericUpDown controls found under this panel, so it
+        // must run after InitializeComponent has created them.
+        NumericUpDownPatcher.PatchNumericUpDownWheel(this);
+    }
+
+    private void OnToolTipOpening(object? sender, CancelRoutedEventArgs e)
+    {
+        if (!SettingsManager.Instance.Current.UserSettings.AreTooltipsEnabled)
+        {
+            // Cancelling here keeps the tooltip from opening while tooltips are disabled in user
+            // settings.
+            e.Cancel = true;
+            return;
+        }
+    }
+}
