@@ -772,7 +772,7 @@ public partial class LScreenViewModel : ViewModelBase
         return false;
     }
 
-    private void ESCCloseKeyDown(object? sender, KeyEventArgs e)
+    public void ESCCloseKeyDown(object? sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape)
         {

@@ -1,0 +1,84 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using Avalonia.Styling;
+using AldeZa.Helpers;
+using AldeZa.Services;
+using AldeZa.ViewModels;
+using AldeZa.Views;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace AldeZa;
+
+public partial class App : Application
+{
+    public static IServiceProvider Services { get; private set; } = null!;
+
+    /// <summary>The main window once the licence check has passed.</summary>
+    public static Window? MainWindow { get; set; }
+
+    /// <summary>The window dialogs belong to: the active one, else the main window, else the last opened.</summary>
+    public static Window? TopLevelWindow =>
+        (Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.Windows is { Count: > 0 } windows
+            ? windows.FirstOrDefault(w => w.IsActive) ?? MainWindow ?? windows[^1]
+            : MainWindow;
+
+    /// <summary>The top level pickers, clipboard and launcher work through.</summary>
+    public static TopLevel? TopLevel => TopLevelWindow;
+
+    public override void Initialize()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    public static void ConfigureServices()
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton<AppState>();
+        Services = services.BuildServiceProvider();
+    }
+
+    public static void ApplyTheme(string theme)
+    {
+        if (Current == null) return;
+        Current.RequestedThemeVariant = theme switch
+        {
+            "Light" => ThemeVariant.Light,
+            "Dark" => ThemeVariant.Dark,
+            _ => ThemeVariant.Default
+        };
+    }
+
+    public override async void OnFrameworkInitializationCompleted()
+    {
+        ConfigureServices();
+        ApplyTheme(SettingsManager.CurrentSettings.UserSettings.Theme);
+
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            var vm = new LScreenViewModel();
+            var licence = new LScreen { DataContext = vm };
+            licence.Show();
+
+            await vm.InitChecks();
+            if (!await NetworkCheck.IsOnlineAsync())
+                await vm.CheckOffline();
+            else if (!string.IsNullOrEmpty(Rwr.RrV("lx")))
+                await vm.CheckLic();
+
+            if (vm.Checks)
+            {
+                licence.Close();
+                OpenMainWindow(desktop);
+            }
+        }
+
+        base.OnFrameworkInitializationCompleted();
+    }
+
+    private static void OpenMainWindow(IClassicDesktopStyleApplicationLifetime desktop)
+    {
+        desktop.ShutdownMode = ShutdownMode.OnMainWindowClose;
+    }
+}

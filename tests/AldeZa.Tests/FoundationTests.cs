@@ -1,0 +1,95 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using AldeZa.Helpers;
+using AldeZa.ViewModels;
+using AldeZa.Views;
+
+namespace AldeZa.Tests;
+
+public class FoundationTests
+{
+    [AvaloniaFact]
+    public async Task LicenceWindow_Offline_RefusesAndKeepsWindowOpen()
+    {
+        var vm = new LScreenViewModel();
+        var window = new LScreen { DataContext = vm };
+        window.Show();
+
+        await vm.InitChecks();
+        Assert.False(await vm.CheckOffline());
+
+        Assert.False(vm.ImportEnabled);
+        Assert.False(vm.BuyNowEnabled);
+        Assert.True(vm.MessageVisible);
+        Assert.Contains("not connected to internet", window.FindControl<TextBlock>("MessageBlock")!.Text);
+
+        window.Close();
+        Assert.True(window.IsVisible);
+        vm.StopTimer();
+    }
+
+    [AvaloniaFact]
+    public async Task CheckOffline_StoredLicence_RefusedAndAttemptLimitHolds()
+    {
+        SgrStrict.SgwStrict(Guid.NewGuid().ToString());
+        var licence = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(
+            "<License><Expiration>2099-01-01T00:00:00Z</Expiration></License>")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        Rwr.WrV(new Dictionary<string, string> { ["lx"] = licence, ["pkx"] = "key", ["cx"] = "0", ["dx"] = DateTime.UtcNow.ToString("o") });
+
+        var vm = new LScreenViewModel();
+        Assert.False(await vm.CheckOffline());
+        Assert.Contains("Your license is invalid", vm.MessageText);
+
+        Rwr.WrV(new Dictionary<string, string> { ["cx"] = SettingsManager.CurrentSettings.Cx.ToString() });
+        Assert.False(await vm.CheckOffline());
+        Assert.Contains("Offline usage limit reached", vm.MessageText);
+
+        Rwr.WrV(new Dictionary<string, string> { ["lx"] = "" });
+    }
+
+    [AvaloniaFact]
+    public void RecentFiles_NewestFirstCappedAndSettingsRoundTrip()
+    {
+        var manager = SettingsManager.Instance;
+        manager.Current.RecentFiles.Clear();
+        var dir = Directory.CreateTempSubdirectory("recent-").FullName;
+        var files = Enumerable.Range(0, 17).Select(i => Path.Combine(dir, $"p{i}.3proj")).ToList();
+        for (int i = 0; i < files.Count; i++)
+        {
+            File.WriteAllText(files[i], "x");
+            File.SetLastWriteTime(files[i], DateTime.Now.AddMinutes(i));
+            manager.AddRecentFile(files[i]);
+        }
+
+        Assert.Equal(15, manager.Current.RecentFiles.Count);
+        Assert.DoesNotContain(files[0], manager.Current.RecentFiles);
+        Assert.Equal(files[16], manager.GetSortedRecentFiles()[0]);
+
+        manager.Current.UserSettings.Theme = "Dark";
+        manager.Save();
+        manager.Current.UserSettings.Theme = "Light";
+        manager.Load();
+        Assert.Equal("Dark", manager.Current.UserSettings.Theme);
+        Assert.Equal(15, manager.Current.RecentFiles.Count);
+    }
+
+    [Fact]
+    public void UndoRedo_HandlersMoveItemsBetweenStacks()
+    {
+        var history = new UndoRedoClass<PropertyChange>();
+        var value = 0;
+        history.UndoHappened += (_, e) => { var c = (PropertyChange)e.CurrentItem; value = (int)c.OldValue!; history.AddRedoItem(c); };
+        history.RedoHappened += (_, e) => { var c = (PropertyChange)e.CurrentItem; value = (int)c.NewValue!; history.AddUndoItem(c); };
+
+        history.AddItem(new PropertyChange("Orbit.MinDistance", 0, 1));
+        history.AddItem(new PropertyChange("Orbit.MinDistance", 1, 2));
+        history.Undo();
+        Assert.Equal(1, value);
+        Assert.True(history.CanRedo());
+        history.Redo();
+        Assert.Equal(2, value);
+        history.Undo();
+        history.AddItem(new PropertyChange("Orbit.MinDistance", 1, 5));
+        Assert.False(history.CanRedo());
+    }
+}
