@@ -6,14 +6,12 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using Avalonia.Media; // Gradient Types
 using Avalonia.Controls;
-using Material.Icons.Avalonia;
 using Material.Icons;
 using Avalonia.Collections;
 using AldeZa.ViewModels;
 using AldeZa;
 using AldeZa.Models;
 using Microsoft.VisualBasic;
-using static AldeZa.MyFunc;
 using System.Text.Json;
 using Avalonia.Media.Imaging;
 using SkiaSharp;

@@ -211,7 +211,7 @@ namespace AldeZa.Services
             // Collect material names (so we can translate Material indices → names)
             if (deserialized.Materials is not null)
             {
-                foreach (Material? mat in deserialized.Materials)
+                foreach (var mat in deserialized.Materials)
                 {
                     // A null material still takes up a slot, so _meshMaterialNames stays aligned
                     // with glTF material indices.
