@@ -36,6 +36,16 @@ public partial class App : Application
     {
         var services = new ServiceCollection();
         services.AddSingleton<AppState>();
+        services.AddSingleton<IProjectCreator, ProjectCreator>();
+        services.AddSingleton<IHtmlCreator, HtmlCreator>();
+        services.AddSingleton<ISceneCreator, SceneCreator>();
+        services.AddSingleton<ILightsCreator, LightsCreator>();
+        services.AddSingleton<ICameraCreator, CameraCreator>();
+        services.AddSingleton<ICamPoiCreator, CamPoiCreator>();
+        services.AddSingleton<INavigationCreator, NavigationCreator>();
+        services.AddSingleton<IPostProcessingCreator, PostProcessingCreator>();
+        services.AddSingleton<NodeJsChecker>();
+        services.AddSingleton<ObjectLoader>();
         Services = services.BuildServiceProvider();
     }
 

@@ -34,6 +34,9 @@ public partial class HtmlConfig : ObservableObject
     
     [ObservableProperty]
     private FlyoutSizes flyoutSizes = new();
+
+    [ObservableProperty]
+    private WebpOptions webpOptions = new();
     
     [ObservableProperty]
     private string selectedColorTheme = "Select Color Sheme";
@@ -106,4 +109,12 @@ public partial class HtmlConfig : ObservableObject
             OnPropertyChanged(new global::System.ComponentModel.PropertyChangedEventArgs(propertyPath));
         }
     }
+}
+
+/// <summary>Whether the WebP conversion runs and from which folder.</summary>
+public class WebpOptions
+{
+    public bool CreateWebP { get; set; }
+    public string SourcePath { get; set; } = string.Empty;
+    public bool HasSourcePath => !string.IsNullOrEmpty(SourcePath);
 }

@@ -60,6 +60,7 @@ namespace AldeZa.Services
 
       if (!_listener.IsListening)
         _listener.Start();
+      _isRunning = true;
 
       while (_listener.IsListening)
       {

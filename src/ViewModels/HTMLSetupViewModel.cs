@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Layout;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Platform.Storage;
@@ -654,6 +655,83 @@ namespace AldeZa.ViewModels
 				CurrentHtml.Forms.FormBorderRadius = CurrentHtml.Buttons.BtnBorderRadius;
 			}
 			_appState.CurrentHtml = CurrentHtml;
+		}
+
+		[RelayCommand]
+		private async void ConvertToWebp()
+		{
+		    try
+		    {
+		        // WebpOptions is read off HtmlConfig, so the null check guards against a config without
+		        // WebP options.
+		        if (CurrentHtml?.WebpOptions == null)
+		            return;
+
+		        // The checks run in order: WebP enabled first, then a source path; each failure shows its
+		        // own message and stops.
+		        if (!CurrentHtml.WebpOptions.CreateWebP)
+		        {
+		            await ShowMessageBox("WebP Creation Disabled", 
+		                               "Enable Create WebP Images in the options first.");
+		            return;
+		        }
+
+		        if (!CurrentHtml.WebpOptions.HasSourcePath)
+		        {
+		            await ShowMessageBox("No Source Path", 
+		                               "Configure the source path first.");
+		            return;
+		        }
+
+		        // Dans MVP, juste montrer le message - pas de conversion
+		        await ShowMessageBox("Conversion not available",
+		                           "WebP conversion is disabled in MVP version.\nUse the batch file manually.");
+		    }
+		    catch (Exception ex)
+		    {
+		        // Async void cannot report errors to its caller, so any exception is turned into a message
+		        // box here.
+		        await ShowMessageBox("Error", $"Unexpected error: {ex.Message}");
+		    }
+		}
+
+		private async Task ShowMessageBox(string title, string message)
+		{
+		    try
+		    {
+		        var dialog = new Window
+		        {
+		            Title = title,
+		            Content = new StackPanel
+		            {
+		                Margin = new Thickness(20),
+		                Children =
+		                {
+		                    new TextBlock { Text = message, Margin = new Thickness(0,0,0,15) },
+		                    new Button 
+		                    { 
+		                        Content = "OK", 
+		                        HorizontalAlignment = HorizontalAlignment.Center,
+		                        Width = 100
+		                    }
+		                }
+		            },
+		            SizeToContent = SizeToContent.WidthAndHeight,
+		            CanResize = false,
+		            WindowStartupLocation = WindowStartupLocation.CenterScreen
+		        };
+
+		        // The OK button is found by position, so it must stay the second child of the StackPanel.
+		        if (dialog.Content is StackPanel sp && sp.Children[1] is Button btn)
+		            btn.Click += (s, e) => dialog.Close();
+
+		        // With no main window the dialog opens modeless and is not awaited.
+		        if (App.MainWindow != null)
+		            await dialog.ShowDialog(App.MainWindow);
+		        else
+		            dialog.Show();
+		    }
+		    catch { }
 		}
 	}
 }

@@ -12,9 +12,7 @@ using AldeZa.Models;
 using AldeZa.Services;
 using AldeZa.Views;
 using MsBox.Avalonia;
-using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
-using MsBox.Avalonia.Models;
 
 namespace AldeZa.ViewModels;
 
