@@ -44,6 +44,11 @@ public partial class App : Application
         services.AddSingleton<ICamPoiCreator, CamPoiCreator>();
         services.AddSingleton<INavigationCreator, NavigationCreator>();
         services.AddSingleton<IPostProcessingCreator, PostProcessingCreator>();
+        services.AddSingleton<IObjectCreator, ObjectCreator>();
+        services.AddSingleton<IProjectUpdate, ProjectUpdate>();
+        services.AddSingleton<IProgressService, ProgressService>();
+        services.AddSingleton<IProductExportService, ProductExportService>();
+        services.AddSingleton<IBulkExportService, BulkExportService>();
         services.AddSingleton<NodeJsChecker>();
         services.AddSingleton<ObjectLoader>();
         Services = services.BuildServiceProvider();
@@ -71,12 +76,7 @@ public partial class App : Application
             var licence = new LScreen { DataContext = vm };
             licence.Show();
 
-            await vm.InitChecks();
-            if (!await NetworkCheck.IsOnlineAsync())
-                await vm.CheckOffline();
-            else if (!string.IsNullOrEmpty(Rwr.RrV("lx")))
-                await vm.CheckLic();
-
+            await RunLicenceChecks(vm);
             if (vm.Checks)
             {
                 licence.Close();
@@ -85,6 +85,16 @@ public partial class App : Application
         }
 
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>The licence window's checks: offline the stored licence is checked offline.</summary>
+    public static async Task RunLicenceChecks(LScreenViewModel vm)
+    {
+        await vm.InitChecks();
+        if (!await NetworkCheck.IsOnlineAsync())
+            await vm.CheckOffline();
+        else if (!string.IsNullOrEmpty(Rwr.RrV("lx")))
+            await vm.CheckLic();
     }
 
     private static void OpenMainWindow(IClassicDesktopStyleApplicationLifetime desktop)

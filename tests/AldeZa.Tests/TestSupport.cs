@@ -1,0 +1,116 @@
+using Avalonia.Controls;
+using Avalonia.Threading;
+using AldeZa.Models;
+using AldeZa.Services;
+using Microsoft.Extensions.DependencyInjection;
+using MsBox.Avalonia;
+
+namespace AldeZa.Tests;
+
+/// <summary>Shared steps of the UI tests: a main window to own dialogs, dialog answers, new projects.</summary>
+public static class TestSupport
+{
+    public static T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
+
+    /// <summary>A shown window that dialogs belong to (App.MainWindow), as the program has.</summary>
+    public static Window Host()
+    {
+        if (App.MainWindow is { IsVisible: true } shown) return shown;
+        var host = new Window { Width = 800, Height = 600 };
+        host.Show();
+        App.MainWindow = host;
+        return host;
+    }
+
+    /// <summary>
+    /// Runs the task, pressing the given buttons in the message boxes it opens, in order; returns
+    /// the texts of the boxes. A box past the given answers fails the test.
+    /// </summary>
+    public static async Task<List<string>> Answering(Func<Task> action, params string[] buttons)
+    {
+        var host = Host();
+        var texts = new List<string>();
+        var task = action();
+        var deadline = DateTime.UtcNow.AddSeconds(90);
+        while (!task.IsCompleted && DateTime.UtcNow < deadline)
+        {
+            if (host.OwnedWindows.OfType<MessageBoxWindow>().FirstOrDefault() is { } box)
+            {
+                var panel = (StackPanel)box.Content!;
+                texts.Add(((TextBlock)panel.Children[0]).Text!);
+                Assert.True(texts.Count <= buttons.Length, "Unexpected message: " + texts[^1]);
+                var button = ((StackPanel)panel.Children[1]).Children.OfType<Button>().Single(b => b.Name == buttons[texts.Count - 1]);
+                button.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+            }
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        Assert.True(task.IsCompleted, "Timed out");
+        await task;
+        return texts;
+    }
+
+    /// <summary>Fills AppState's configurations as the view models' constructors do.</summary>
+    public static AppState FreshState()
+    {
+        var state = Get<AppState>();
+        state.CurrentProjectConfig ??= new ProjectConfig();
+        state.CurrentSceneConfig ??= new SceneConfig();
+        state.CurrentCameraConfig ??= new CameraConfig();
+        state.CurrentLightsConfig ??= new LightConfig();
+        state.CurrentCamPoiConfig ??= new CamPointConfig();
+        state.CurrentNav ??= new Navigation();
+        state.CurrentHtml ??= new HtmlConfig();
+        state.CurrentPPConfig ??= new Composer();
+        state.CurrentModelState ??= new ModelConfig();
+        state.CurrentLoadedModel ??= new SceneRoot();
+        state.CurrentFtpConfig ??= new MyFtpConfig();
+        state.CurrentWooConfig ??= new MyWooConfig();
+        state.CurrentBulkExportConfig ??= new BulkExportConfig();
+        return state;
+    }
+
+    /// <summary>A new project from the web template in a temporary root.</summary>
+    public static Project NewProject(string name = "Demo")
+    {
+        FreshState();
+        var creator = Get<IProjectCreator>();
+        creator.CheckAndCreateProject(name, Directory.CreateTempSubdirectory("aldeza-proj-").FullName);
+        return creator.CurrentProject;
+    }
+
+    public static string Read(Project project, string relative) => File.ReadAllText(Path.Combine(project.FullPath, relative));
+
+    /// <summary>A small glTF (one triangle, one material) with its buffer inline.</summary>
+    public static string WriteGltf(string folder, string name = "tri.gltf")
+    {
+        var bytes = new byte[36];
+        float[] v = [0, 0, 0, 1, 0, 0, 0, 1, 0];
+        Buffer.BlockCopy(v, 0, bytes, 0, 36);
+        var json = $$$"""
+        {"asset":{"version":"2.0"},"scene":0,"scenes":[{"nodes":[0]}],
+         "nodes":[{"name":"Tri","mesh":0}],
+         "meshes":[{"name":"TriMesh","primitives":[{"attributes":{"POSITION":0},"material":0}]}],
+         "materials":[{"name":"Red","pbrMetallicRoughness":{"baseColorFactor":[1,0,0,1]}}],
+         "accessors":[{"bufferView":0,"componentType":5126,"count":3,"type":"VEC3","min":[0,0,0],"max":[1,1,0]}],
+         "bufferViews":[{"buffer":0,"byteLength":36}],
+         "buffers":[{"byteLength":36,"uri":"data:application/octet-stream;base64,{{{Convert.ToBase64String(bytes)}}}"}]}
+        """;
+        var path = Path.Combine(folder, name);
+        File.WriteAllText(path, json);
+        return path;
+    }
+
+    /// <summary>A small OBJ (a quad in two groups) with its MTL and one texture.</summary>
+    public static string WriteObj(string folder, string name = "box.obj")
+    {
+        var baseName = Path.GetFileNameWithoutExtension(name);
+        File.WriteAllBytes(Path.Combine(folder, "wood.png"), Convert.FromBase64String(
+            "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+        File.WriteAllText(Path.Combine(folder, baseName + ".mtl"), "newmtl Wood\nKd 1 1 1\nmap_Kd wood.png\nnewmtl Steel\nKd 0.5 0.5 0.5\n");
+        File.WriteAllText(Path.Combine(folder, name),
+            $"mtllib {baseName}.mtl\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 1 1\n" +
+            "o Seat\nusemtl Wood\nf 1/1 2/2 3/3\no Leg\nusemtl Steel\nf 1 3 4\n");
+        return Path.Combine(folder, name);
+    }
+}
