@@ -51,6 +51,23 @@ public partial class App : Application
         services.AddSingleton<IBulkExportService, BulkExportService>();
         services.AddSingleton<NodeJsChecker>();
         services.AddSingleton<ObjectLoader>();
+        // View models are singletons: each publishes its configuration into AppState, and the
+        // main window wires events on the instance it resolves.
+        services.AddSingleton<ProjectSetupViewModel>();
+        services.AddSingleton<ModelMaterialsViewModel>();
+        services.AddSingleton<CameraPointsViewModel>();
+        services.AddSingleton<CameraViewModel>();
+        services.AddSingleton<LightsControlViewModel>();
+        services.AddSingleton<LightsViewModel>();
+        services.AddSingleton<PostProcessingViewModel>();
+        services.AddSingleton<SceneSetupViewModel>();
+        services.AddSingleton<OrbitControlsViewModel>();
+        services.AddSingleton<HTMLSetupViewModel>();
+        services.AddSingleton<FTPSetupViewModel>();
+        services.AddSingleton<ProductExportViewModel>();
+        services.AddSingleton<BulkExportViewModel>();
+        services.AddSingleton<WooExportTabViewModel>();
+        services.AddSingleton<MainWindowViewModel>();
         Services = services.BuildServiceProvider();
     }
 
@@ -99,6 +116,9 @@ public partial class App : Application
 
     private static void OpenMainWindow(IClassicDesktopStyleApplicationLifetime desktop)
     {
+        MainWindow = new MainWindow();
+        desktop.MainWindow = MainWindow;
         desktop.ShutdownMode = ShutdownMode.OnMainWindowClose;
+        MainWindow.Show();
     }
 }

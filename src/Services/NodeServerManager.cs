@@ -13,6 +13,8 @@ public static class NodeServerManager
 {
     private static readonly List<Process> Started = [];
 
+    static NodeServerManager() => AppDomain.CurrentDomain.ProcessExit += (_, _) => KillAllNodeJs().Wait();
+
     public static Task StartNodeServerAsync(string projectFolder)
     {
         var script = Path.Combine(AppContext.BaseDirectory, "Assets", "Server", "server.js");

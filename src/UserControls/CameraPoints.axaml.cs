@@ -4,15 +4,9 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Markup.Xaml;
 using CommunityToolkit.Mvvm.Input;
-using AldeZa.Definitions;
-using AldeZa.Factories;
-using AldeZa.GameConstructs;
 using AldeZa.Helpers;
-using AldeZa.Logging;
 using AldeZa.Services;
-using AldeZa.Services.Integrations.Woo;
 using AldeZa.ViewModels;
-using AldeZa.Win;
 using System.Buffers;
 
 namespace AldeZa.UserControls;

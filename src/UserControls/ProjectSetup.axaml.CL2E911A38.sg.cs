@@ -68,7 +68,7 @@ namespace AldeZa.UserControls
             folderGrid.Children.Add(projectRootFolder);
             Grid.SetColumn(projectRootFolder, 0);
             projectRootFolder.Margin = new Thickness(0, 0, 0, 8);
-            projectRootFolder.PlaceholderText = "C:\\AldeZa or /User/AldeZa";
+            projectRootFolder.Watermark = "C:\\AldeZa or /User/AldeZa";
             projectRootFolder.Bind(TextBox.TextProperty, SettingsBinding("ProjectRootFolder"));
             projectRootFolder.IsReadOnly = true;
             projectRootFolder.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -92,7 +92,7 @@ namespace AldeZa.UserControls
 
             var serverAddress = Named(names, "serverAddress", new TextBox());
             serverGrid.Children.Add(serverAddress);
-            serverAddress.PlaceholderText = "http://localhost:3000 or http://127.0.0.1:3000";
+            serverAddress.Watermark = "http://localhost:3000 or http://127.0.0.1:3000";
             serverAddress.Margin = new Thickness(0, 0, 0, 8);
             Grid.SetColumn(serverAddress, 0);
             serverAddress.Bind(TextBox.TextProperty, SettingsBinding("ServerAddress", BindingMode.TwoWay));

@@ -1,4 +1,5 @@
 using Avalonia.Media.Imaging;
+using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using AldeZa.Helpers;
@@ -61,6 +62,7 @@ namespace AldeZa.ViewModels
 
             // Writes back so that AppState and this view model share the same config instance.
             _appState.CurrentWooConfig = CurrentWooConfig;
+            _progress.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IProgressService.ProgressValue)) OnPropertyChanged(nameof(ProgressValue)); };
         }
 
         public double ProgressValue => _progress.ProgressValue;

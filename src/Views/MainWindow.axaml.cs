@@ -325,7 +325,7 @@ namespace AldeZa.Views
 
             var vm = App.Services.GetRequiredService<MainWindowViewModel>();
 
-            if (OperatingSystem.IsWindows())
+            if (!OperatingSystem.IsMacOS())
             {
                 // Cleared first so that repeat calls do not duplicate entries. On Windows the full
                 // path is the header, while on macOS the header is only the file name and the full

@@ -1,31 +1,30 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
-
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using Avalonia.VisualTree;
+using Avalonia.Xaml.Interactions.DragAndDrop;
 
 using AldeZa.Helpers;
+using AldeZa.ViewModels;
 
 namespace AldeZa.Views;
 
 public partial class PostProcessing : Window
 {
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.0.0")]
-    internal CheckBox enablePostProcessing;
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.0.0")]
-    internal ListBox MyListBox;
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.0.0")]
-    internal Button btnCancel;
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.0.0")]
-    internal Button btnPostPApply;
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.0.0")]
-    internal Button btnPostPApplyClose;
     public PostProcessing()
     {
         InitializeComponent();
-        NumericUpDownPatcher.PatchNumericUpDownWheel(this);
+        // Mica everywhere but Linux; there the theme's own window background stays.
+        if (!OperatingSystem.IsLinux())
+        {
+            TransparencyLevelHint = [WindowTransparencyLevel.Mica];
+            Background = Brushes.Transparent;
+        }
+        // The group rows are built from their templates only once the window shows.
+        Opened += (_, _) => NumericUpDownPatcher.PatchNumericUpDownWheel(this);
+        MyListBox.AddHandler(DragDrop.DropEvent, OnGroupDrop);
     }
 
     private void OnToolTipOpening(object? sender, CancelRoutedEventArgs e)
@@ -36,17 +35,20 @@ public partial class PostProcessing : Window
             return;
         }
     }
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.0.0"),ExcludeFromCodeCoverage]public void InitializeComponent(bool loadXaml = true)
+
+    /// <summary>
+    /// ContextDragBehavior on each group's title starts the drag with the group as context; dropped
+    /// on another row, the group takes that row's place.
+    /// </summary>
+    private void OnGroupDrop(object? sender, DragEventArgs e)
     {
-        if (loadXaml) 
+#pragma warning disable CS0618 // ContextDragBehavior 11.3 still hands its context over as a DataObject.
+        if (e.Data.Get(ContextDropBehaviorBase.DataFormat) is PostProcessingGroupItem dragged
+            && (e.Source as Visual)?.FindAncestorOfType<ListBoxItem>(includeSelf: true)?.DataContext is PostProcessingGroupItem target
+            && DataContext is PostProcessingViewModel vm)
+#pragma warning restore CS0618
         {
-            AvaloniaXamlLoader.Load(this);
+            vm.MoveGroup(dragged, target);
         }
-        var scope = this.FindNameScope();
-        enablePostProcessing = scope?.Find<global::Avalonia.Controls.CheckBox>("enablePostProcessing");
-        MyListBox = scope?.Find<global::Avalonia.Controls.ListBox>("MyListBox");
-        btnCancel = scope?.Find<global::Avalonia.Controls.Button>("btnCancel");
-        btnPostPApply = scope?.Find<global::Avalonia.Controls.Button>("btnPostPApply");
-        btnPostPApplyClose = scope?.Find<global::Avalonia.Controls.Button>("btnPostPApplyClose");
     }
 }

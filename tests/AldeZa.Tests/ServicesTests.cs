@@ -142,13 +142,12 @@ public class ServicesTests
         _ = server.StartAsync();
         _ = server.StartAsync();
 
-        using var http = new HttpClient();
+        using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         var request = new HttpRequestMessage(HttpMethod.Post, $"http://localhost:{UsdExportServer.Port}/upload/") { Content = new ByteArrayContent([1, 2, 3]) };
         request.Headers.Add("X-Model-Name", "My_Chair");
         var response = await http.SendAsync(request);
 
         Assert.True(response.IsSuccessStatusCode);
         Assert.Equal([1, 2, 3], await File.ReadAllBytesAsync(Path.Combine(project.FullPath, "assets", "model", "My_Chair.usdz")));
-        server.Stop();
     }
 }

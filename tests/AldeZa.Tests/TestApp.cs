@@ -1,8 +1,11 @@
 using Avalonia;
 using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
 
 [assembly: AvaloniaTestApplication(typeof(AldeZa.Tests.TestApp))]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+// One App, DI container and dispatcher for the whole run, as in the program (its servers are process-wide).
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace AldeZa.Tests;
 
