@@ -1,4 +1,8 @@
+using System.Reflection;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Platform;
+using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using AldeZa.Models;
 using AldeZa.Services;
@@ -15,6 +19,7 @@ public static class TestSupport
     /// <summary>A shown window that dialogs belong to (App.MainWindow), as the program has.</summary>
     public static Window Host()
     {
+        Picker.Register();
         if (App.MainWindow is { IsVisible: true } shown) return shown;
         var host = new Window { Width = 800, Height = 600 };
         host.Show();
@@ -112,5 +117,63 @@ public static class TestSupport
             $"mtllib {baseName}.mtl\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nvt 0 0\nvt 1 0\nvt 1 1\n" +
             "o Seat\nusemtl Wood\nf 1/1 2/2 3/3\no Leg\nusemtl Steel\nf 1 3 4\n");
         return Path.Combine(folder, name);
+    }
+}
+
+/// <summary>
+/// The file and folder pickers of the test run: each pick takes the next queued answer (paths;
+/// none = cancelled). The storage interfaces are not implementable by user code, so a
+/// DispatchProxy stands in for them.
+/// </summary>
+public class Picker : IStorageProviderFactory
+{
+    public static readonly Picker Instance = new();
+    public static Queue<string[]> Next { get; } = new();
+    private static bool _registered;
+
+    public static void Register()
+    {
+        if (_registered) return;
+        _registered = true;
+        var locator = typeof(AvaloniaLocator).GetProperty("CurrentMutable", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!.GetValue(null)!;
+        var helper = locator.GetType().GetMethod("Bind", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!
+            .MakeGenericMethod(typeof(IStorageProviderFactory)).Invoke(locator, null)!;
+        helper.GetType().GetMethod("ToConstant")!.MakeGenericMethod(typeof(Picker)).Invoke(helper, [Instance]);
+    }
+
+    public IStorageProvider CreateProvider(TopLevel topLevel) => Proxy.Of<IStorageProvider>((m, _) => m.Name switch
+    {
+        "get_CanOpen" or "get_CanSave" or "get_CanPickFolder" => true,
+        "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>(Take().Select(Item<IStorageFile>).ToList()),
+        "OpenFolderPickerAsync" => Task.FromResult<IReadOnlyList<IStorageFolder>>(Take().Select(Item<IStorageFolder>).ToList()),
+        "SaveFilePickerAsync" => Task.FromResult(Take().Select(Item<IStorageFile>).FirstOrDefault()),
+        _ => m.ReturnType == typeof(Task<IStorageFolder?>) ? Task.FromResult<IStorageFolder?>(null)
+            : m.ReturnType == typeof(Task<IStorageFile?>) ? Task.FromResult<IStorageFile?>(null)
+            : m.ReturnType == typeof(Task<IStorageBookmarkFile?>) ? Task.FromResult<IStorageBookmarkFile?>(null)
+            : m.ReturnType == typeof(Task<IStorageBookmarkFolder?>) ? Task.FromResult<IStorageBookmarkFolder?>(null) : null,
+    });
+
+    private static string[] Take() => Next.Count > 0 ? Next.Dequeue() : [];
+
+    private static T Item<T>(string path) where T : class => Proxy.Of<T>((m, _) => m.Name switch
+    {
+        "get_Path" => new Uri(path),
+        "get_Name" => System.IO.Path.GetFileName(path),
+        "get_CanBookmark" => false,
+        "OpenReadAsync" => Task.FromResult<Stream>(File.OpenRead(path)),
+        "OpenWriteAsync" => Task.FromResult<Stream>(File.Create(path)),
+        _ => null,
+    });
+
+    public class Proxy : DispatchProxy
+    {
+        private Func<MethodInfo, object?[], object?> _handler = (_, _) => null;
+        public static T Of<T>(Func<MethodInfo, object?[], object?> handler) where T : class
+        {
+            var proxy = DispatchProxy.Create<T, Proxy>();
+            ((Proxy)(object)proxy)._handler = handler;
+            return proxy;
+        }
+        protected override object? Invoke(MethodInfo? m, object?[]? a) => _handler(m!, a ?? []);
     }
 }
