@@ -154,7 +154,7 @@ namespace AldeZa.Services
                     sceneFunction.AppendLine($"scene.background = backgroundColor;");
                     break;
                 case 3:
-                    if (SceneConfig.EnvMap.SceneImgBckgPath == null)
+                    if (string.IsNullOrEmpty(SceneConfig.EnvMap.SceneImgBckgPath))
                     {
                         DialogHelper.ShowMessage($"Please load image for your background. Background setup will be ignored.", "Image path is empty");
                     }
@@ -190,7 +190,7 @@ namespace AldeZa.Services
 
                     break;
                 case 4:
-                    if (SceneConfig.EnvMap.SceneImgBckgPath == null)
+                    if (string.IsNullOrEmpty(SceneConfig.EnvMap.SceneImgBckgPath))
                     {
                         DialogHelper.ShowMessage($"Please load image for your background. Background setup will be ignored.", "Image path is empty");
                     }
@@ -352,7 +352,7 @@ namespace AldeZa.Services
                         mainScene.Add("MeshDepthMaterial");
                         break;
                     case 0:
-                        break;
+                        return tempString;
                     default:
                         tempString = $"let mtlOverride = new MeshStandardMaterial({{ color: '{ToHex(createOverrideMat.SceneOverrideMtlColor)}', metalness: {createOverrideMat.SceneOverrideMtlMetalness.DtoJs()}, roughness: {createOverrideMat.SceneOverrideMtlRoughness.DtoJs()} }});{Environment.NewLine}";
                         mainScene.Add("MeshStandardMaterial");

@@ -24,12 +24,13 @@ public partial class MainWindowViewModel : ViewModelBase
 
     public ProjectSetupViewModel ProjectSetup { get; }
     public ModelMaterialsViewModel ModelMaterials { get; }
+    public SceneSetupViewModel SceneSetup { get; }
     public CameraPointsViewModel CameraPoints { get; }
     public FTPSetupViewModel FtpSetup { get; }
     public WooExportTabViewModel WooExport { get; }
 
     /// <summary>The tabs' view models in the order of the window's tabs.</summary>
-    private object[] TabOrder => [ProjectSetup, CameraPoints, WooExport];
+    private object[] TabOrder => [ProjectSetup, SceneSetup, CameraPoints, WooExport];
 
     [ObservableProperty] private int selectedTabIndex;
 
@@ -39,11 +40,12 @@ public partial class MainWindowViewModel : ViewModelBase
     // FTPSetupViewModel is built before WooExportTabViewModel opens ProductExportViewModel,
     // whose constructor reads the FTP config.
     public MainWindowViewModel(AppState appState, ProjectSetupViewModel projectSetup, ModelMaterialsViewModel modelMaterials,
-        CameraPointsViewModel cameraPoints, FTPSetupViewModel ftpSetup, WooExportTabViewModel wooExport)
+        SceneSetupViewModel sceneSetup, CameraPointsViewModel cameraPoints, FTPSetupViewModel ftpSetup, WooExportTabViewModel wooExport)
     {
         _appState = appState;
         ProjectSetup = projectSetup;
         ModelMaterials = modelMaterials;
+        SceneSetup = sceneSetup;
         CameraPoints = cameraPoints;
         FtpSetup = ftpSetup;
         WooExport = wooExport;

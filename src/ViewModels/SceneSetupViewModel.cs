@@ -162,9 +162,9 @@ namespace AldeZa.ViewModels
             IsPhisical = (materialType == (int)OverrideMtlType.Physical
                           || materialType == (int)OverrideMtlType.PhysicalLiquid);
             IsPong = (materialType == (int)OverrideMtlType.Pong);
-            // Every material type except Lambert and Shapefile turns on the depth/normal options.
-            IsDepthOrNormal = (materialType != (int)OverrideMtlType.Lambert
-                               && materialType != (int)OverrideMtlType.Shapefile);
+            // Normal and Depth materials take no colour.
+            IsDepthOrNormal = (materialType == (int)OverrideMtlType.Normal
+                               || materialType == (int)OverrideMtlType.Depth);
         }
 
         // ── Resolve a dotted property path down to its parent object + PropertyInfo ─
@@ -334,7 +334,7 @@ namespace AldeZa.ViewModels
                 int materialType = CurrentSceneConfig.OverrideMaterial.SceneUseOverrideMtlType;
                 IsPhisical = (materialType == (int)OverrideMtlType.Physical || materialType == (int)OverrideMtlType.PhysicalLiquid);
                 IsPong = (materialType == (int)OverrideMtlType.Pong);
-                IsDepthOrNormal = (materialType != (int)OverrideMtlType.Lambert && materialType != (int)OverrideMtlType.Shapefile);
+                IsDepthOrNormal = (materialType == (int)OverrideMtlType.Normal || materialType == (int)OverrideMtlType.Depth);
             }
             _appState.CurrentSceneConfig = CurrentSceneConfig;
         }

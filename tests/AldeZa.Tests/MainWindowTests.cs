@@ -98,7 +98,7 @@ public class MainWindowTests
         var project = NewProject("Closing");
         Assert.True(window.IsVisible);
 
-        var texts = await Answering(async () => { window.Close(); await Task.Delay(300); }, "Cancel");
+        var texts = await Answering(async () => { window.Close(); await Until(() => window.OwnedWindows.Count > 0); await Until(() => window.OwnedWindows.Count == 0); }, "Cancel");
         Assert.Equal("Do you want to save current project?", texts.Single());
         Assert.True(window.IsVisible);
 
@@ -126,7 +126,7 @@ public class MainWindowTests
         Assert.False(log.IsVisible);
 
         NodeService.Status.Log = "server started";
-        await Answering(async () => { window.MouseDown(at, MouseButton.Right); window.MouseUp(at, MouseButton.Right); await Task.Delay(200); }, "Yes");
+        await Answering(async () => { window.MouseDown(at, MouseButton.Right); window.MouseUp(at, MouseButton.Right); await Until(() => NodeService.Status.Log == ""); }, "Yes");
         Assert.Equal("", NodeService.Status.Log);
         await CloseMain(window);
     }

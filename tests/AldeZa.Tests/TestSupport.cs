@@ -55,6 +55,14 @@ public static class TestSupport
         return texts;
     }
 
+    /// <summary>Waits (pumping the UI) until the condition holds, at most the given seconds.</summary>
+    public static async Task Until(Func<bool> condition, int seconds = 30)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition() && DateTime.UtcNow < deadline)
+            await Task.Delay(20);
+    }
+
     /// <summary>Fills AppState's configurations as the view models' constructors do.</summary>
     public static AppState FreshState()
     {
