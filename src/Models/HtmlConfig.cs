@@ -54,8 +54,8 @@ public partial class HtmlConfig : ObservableObject
     private string selectedFlyOutFrom = "Select Flyout Start Position";
 
     /// <summary>
-    /// Handlers attach only to the section instances created here; assigning a new instance to a
-    /// section property leaves it unsubscribed.
+    /// Handlers attach to the section instances created here; a section assigned later (a preset,
+    /// a loaded project) is attached by OnPropertyChanged below.
     /// </summary>
     public HtmlConfig()
     {
@@ -80,6 +80,26 @@ public partial class HtmlConfig : ObservableObject
         UserHtml.PropertyChanged += ChildChanged;
         Presets.PropertyChanged += ChildChanged;
         FlyoutSizes.PropertyChanged += ChildChanged;
+    }
+
+    protected override void OnPropertyChanging(global::System.ComponentModel.PropertyChangingEventArgs e)
+    {
+        // The section about to be replaced stops forwarding.
+        if (GetType().GetProperty(e.PropertyName ?? "")?.GetValue(this) is ObservableObject old)
+        {
+            old.PropertyChanging -= ChildChanging;
+            old.PropertyChanged -= ChildChanged;
+        }
+        base.OnPropertyChanging(e);
+    }
+    protected override void OnPropertyChanged(global::System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (GetType().GetProperty(e.PropertyName ?? "")?.GetValue(this) is ObservableObject section)
+        {
+            section.PropertyChanging += ChildChanging;
+            section.PropertyChanged += ChildChanged;
+        }
+        base.OnPropertyChanged(e);
     }
 
     /// <summary>

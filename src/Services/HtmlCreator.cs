@@ -1271,9 +1271,8 @@ setAnimation = (animName, delay = 0, duration = {crossFadeDur}) => {{
             ("<!--START_PANEL_CONTENT-->", "<!--MID_PANEL_CONTENT-->", parts["Content"]),
         };
 
-        // Optionally add tabs/accordion holder if present
-        if (parts.TryGetValue("TabsMenu", out var tabsHtml))
-            replacements.Add(("<!--START_TABS_MENU-->", "<!--END_TABS_MENU-->", tabsHtml));
+        // The accordion has no tabs bar: an empty holder replaces one a top or bottom menu wrote
+        replacements.Add(("<!--START_TABS_MENU-->", "<!--END_TABS_MENU-->", parts.GetValueOrDefault("TabsMenu", "<!--START_TABS_MENU--><!--END_TABS_MENU-->")));
 
         await EditHTMLBatch(replacements, "index.html");
 

@@ -1,8 +1,9 @@
 using System.CodeDom.Compiler;
 using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using AldeZa.Helpers;
 using AldeZa.Models;
-using AldeZa.Pages;
 using FluentFTP;
 
 
@@ -17,6 +18,9 @@ public partial class HTMLSetup : UserControl
         InitializeComponent();
         // Patch all NumericUpDown controls in this control to support mouse-wheel.
         NumericUpDownPatcher.PatchNumericUpDownWheel(this);
+        // Every element with a help tooltip asks the user setting before the tooltip opens.
+        foreach (var control in this.GetLogicalDescendants().OfType<Control>().Where(c => ToolTip.GetTip(c) != null))
+            control.AddHandler(ToolTip.ToolTipOpeningEvent, OnToolTipOpening);
     }
 
     /// <summary>
@@ -26,5 +30,52 @@ public partial class HTMLSetup : UserControl
     {
         // Respect the user setting for help tooltips.
         if (!SettingsManager.Instance.Current.UserSettings.AreTooltipsEnabled) { e.Cancel = true; return; }
+    }
+
+    // Toggle visibility of the Tabs dimension controls based on the menu position: Top and
+    // Bottom lay the menu out as tabs
+    private void MenuPosComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // Safety checks
+        if (sender is not ComboBox comboBox)
+            return;
+
+        // The lookup is by x:Name, so renaming the "FlyoutTabSizes" panel in the XAML makes
+        // this handler silently do nothing.
+        var flyoutTabPanel = this.FindControl<DockPanel>("FlyoutTabSizes");
+        if (flyoutTabPanel is null)
+            return;
+
+        // Get selected item text
+        string? selected = comboBox.SelectedItem?.ToString();
+
+        // Check if a tabs position is selected
+        bool isTabSelected = selected is "Top" or "Bottom";
+
+        // Show or hide the control
+        flyoutTabPanel.IsVisible = isTabSelected;
+    }
+
+    public async void OnConvertToWebpClick(object? sender, RoutedEventArgs e)
+    {
+        // 1. Show the message
+        var dialog = new Window
+        {
+            Title = "Conversion Not Available",
+            Content = new TextBlock { 
+                Text = "WebP conversion is currently disabled in the simplified MVP version.",
+                Margin = new Avalonia.Thickness(20)
+            },
+            SizeToContent = SizeToContent.WidthAndHeight,
+            CanResize = false,
+            WindowStartupLocation = WindowStartupLocation.CenterOwner
+        };
+
+        // The dialog is only shown when the view is hosted in a Window; otherwise the click
+        // does nothing.
+        if (this.VisualRoot as Window is { } parentWindow)
+        {
+            await dialog.ShowDialog(parentWindow);
+        }
     }
 }

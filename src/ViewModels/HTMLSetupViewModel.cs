@@ -388,7 +388,7 @@ namespace AldeZa.ViewModels
 				{
 					_projectCreator.FileDelete(
 						originalLogoPath,
-						ProjectCreator.FoldersToCopy[4]);
+						ProjectCreator.FoldersToCopy[5]);
 				}
 
 				if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
@@ -418,8 +418,9 @@ namespace AldeZa.ViewModels
 		{
 			if (CurrentHtml.HtmlSetup.ProjLogo.Path != null)
 			{
-				_projectCreator.FileDelete(CurrentHtml.HtmlSetup.ProjLogo.Path, ProjectCreator.FoldersToCopy[4]);
+				_projectCreator.FileDelete(CurrentHtml.HtmlSetup.ProjLogo.Path, ProjectCreator.FoldersToCopy[5]);
 				CurrentHtml.HtmlSetup.ProjLogo = new ImageModel();
+				CurrentHtml.HtmlSetup.ProjLogo.PropertyChanged += ProjLogo_PropertyChanged;
 				_appState.CurrentHtml = CurrentHtml;
 				ProjLogoImage = null;
 			}
@@ -459,7 +460,7 @@ namespace AldeZa.ViewModels
 			{
 				if (!string.IsNullOrEmpty(original) && File.Exists(original))
 				{
-					_projectCreator.FileDelete(original, ProjectCreator.FoldersToCopy[4]);
+					_projectCreator.FileDelete(original, string.Empty);
 				}
 				if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
 				{
@@ -499,7 +500,7 @@ namespace AldeZa.ViewModels
 		{
 			if (CurrentHtml.HtmlSetup.ProjFavicon.Path != null)
 			{
-				_projectCreator.FileDelete(CurrentHtml.HtmlSetup.ProjFavicon.Path, ProjectCreator.FoldersToCopy[4]);
+				_projectCreator.FileDelete(CurrentHtml.HtmlSetup.ProjFavicon.Path, string.Empty);
 				CurrentHtml.HtmlSetup.ProjFavicon = new ImageModel();
 				_appState.CurrentHtml = CurrentHtml;
 				ProjFaviconImage = null;
@@ -634,7 +635,8 @@ namespace AldeZa.ViewModels
 			var fav = CurrentHtml.HtmlSetup.ProjFavicon;
 			if (!string.IsNullOrEmpty(fav.Path) && File.Exists(fav.Path))
 			{
-				ProjFaviconImage = new Bitmap(fav.Path);
+				// An SVG cannot be decoded into a bitmap: it gets the preview FavIconLoad shows.
+				ProjFaviconImage = Path.GetExtension(fav.Path).Equals(".svg", StringComparison.OrdinalIgnoreCase) ? PreviewImageHelper.CreatePrevImgHdrExr("svg", 200, 150) : new Bitmap(fav.Path);
 			}
 			else
 			{

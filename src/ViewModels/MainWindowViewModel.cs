@@ -26,11 +26,12 @@ public partial class MainWindowViewModel : ViewModelBase
     public ModelMaterialsViewModel ModelMaterials { get; }
     public SceneSetupViewModel SceneSetup { get; }
     public CameraPointsViewModel CameraPoints { get; }
+    public HTMLSetupViewModel HtmlSetup { get; }
     public FTPSetupViewModel FtpSetup { get; }
     public WooExportTabViewModel WooExport { get; }
 
     /// <summary>The tabs' view models in the order of the window's tabs.</summary>
-    private object[] TabOrder => [ProjectSetup, SceneSetup, CameraPoints, WooExport];
+    private object[] TabOrder => [ProjectSetup, SceneSetup, CameraPoints, HtmlSetup, WooExport];
 
     [ObservableProperty] private int selectedTabIndex;
 
@@ -40,7 +41,7 @@ public partial class MainWindowViewModel : ViewModelBase
     // FTPSetupViewModel is built before WooExportTabViewModel opens ProductExportViewModel,
     // whose constructor reads the FTP config.
     public MainWindowViewModel(AppState appState, ProjectSetupViewModel projectSetup, ModelMaterialsViewModel modelMaterials,
-        SceneSetupViewModel sceneSetup, CameraPointsViewModel cameraPoints, FTPSetupViewModel ftpSetup, WooExportTabViewModel wooExport)
+        SceneSetupViewModel sceneSetup, CameraPointsViewModel cameraPoints, FTPSetupViewModel ftpSetup, WooExportTabViewModel wooExport, HTMLSetupViewModel htmlSetup)
     {
         _appState = appState;
         ProjectSetup = projectSetup;
@@ -49,6 +50,7 @@ public partial class MainWindowViewModel : ViewModelBase
         CameraPoints = cameraPoints;
         FtpSetup = ftpSetup;
         WooExport = wooExport;
+        HtmlSetup = htmlSetup;
     }
 
     [RelayCommand]

@@ -1,0 +1,267 @@
+using System.Diagnostics;
+using System.Windows.Input;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Media;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using CommunityToolkit.Mvvm.Input;
+using AldeZa.Helpers;
+using AldeZa.Models;
+using AldeZa.Services;
+using AldeZa.UserControls;
+using AldeZa.ViewModels;
+using AldeZa.Views;
+using static AldeZa.Tests.TestSupport;
+
+namespace AldeZa.Tests;
+
+public class HtmlTests
+{
+    /// <summary>The main window with its HTML tab selected.</summary>
+    private static (MainWindow Window, HTMLSetup View) OpenTab()
+    {
+        var window = new MainWindow();
+        App.MainWindow = window;
+        window.Show();
+        Host();
+        var tabs = window.GetVisualDescendants().OfType<TabControl>().Single().Items.Cast<TabItem>().ToList();
+        Get<MainWindowViewModel>().SelectedTabIndex = tabs.FindIndex(t => (string)t.Header! == "HTML");
+        Dispatcher.UIThread.RunJobs();
+        var view = window.GetVisualDescendants().OfType<HTMLSetup>().Single();
+        Assert.IsType<HTMLSetupViewModel>(view.DataContext);
+        return (window, view);
+    }
+
+    private static async Task Close(Window window)
+    {
+        Get<AppState>().ProjectInfo = null!;
+        window.Close();
+        await NodeServerManager.KillAllNodeJs();
+    }
+
+    /// <summary>Runs the command of the tab's button bound to it.</summary>
+    private static async Task Press(HTMLSetup view, ICommand command)
+    {
+        var button = view.GetVisualDescendants().OfType<Button>().First(b => b.Command == command);
+        if (command is IAsyncRelayCommand run) await run.ExecuteAsync(button.CommandParameter);
+        else command.Execute(button.CommandParameter);
+    }
+
+    private static ComboBox Combo(HTMLSetup view, object items) =>
+        view.GetVisualDescendants().OfType<ComboBox>().Single(c => c.ItemsSource == items);
+
+    /// <summary>Lets the view model's 400 ms history debounce run out.</summary>
+    private static async Task Settle()
+    {
+        for (int i = 0; i < 12; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(50); }
+    }
+
+    [AvaloniaFact]
+    public async Task Generate_WritesLookMenuAndUserCode_ReloadsPreview_JsParses_AndPageLoadsWithoutErrors()
+    {
+        var project = NewProject("Look");
+        var (window, view) = OpenTab();
+        var vm = Get<HTMLSetupViewModel>();
+        var html = vm.CurrentHtml;
+        Get<AppState>().CurrentProjectConfig.MenuItems.AddOrUpdate("Info", true, "", "", "<p>About us</p>");
+        await Answering(() => Get<IHtmlCreator>().BuildNodePackages(project.FullPath), "Ok");
+        await NodeServerManager.StartNodeServerAsync(project.FullPath);
+        var web = window.FindControl<NativeWebView>("WebViewControl")!;
+        var errors = new List<string>();
+        web.ConsoleMessage += (_, e) => { if (e.Level == "error") errors.Add(e.Message); };
+        int reloads = 0;
+        Action counted = () => reloads++;
+        vm.RequestReload += counted;
+        try
+        {
+            Assert.True(await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 20, 250));
+            Get<ProjectSetupViewModel>().NavigatePreviewCommand.Execute(null);
+            async Task<string?> Page(string script, string want)
+            {
+                string? got = null;
+                for (int i = 0; i < 100 && got != want; i++) { await Task.Delay(200); got = await web.InvokeScript(script); }
+                return got;
+            }
+            Assert.Equal("true", await Page("String(!!(window.app && app.renderer))", "true"));
+            await web.InvokeScript("window.beforeReload = 1");
+
+            html.MainColors.PrimaryColor = Color.Parse("#102030");
+            html.Buttons.BtnNormalBckgColor = Color.Parse("#A1B2C3");
+            html.Buttons.BtnBorderRadius = 7;
+            html.Forms.FormBorderSize = 3;
+            html.Loader.LoaderFontSize = 2.5;
+            html.FlyoutMenu.FlyoutImgAnimDelay = 321;
+            html.FlyoutMenu.FlyoutCloseBtnEnabled = true;
+            html.MyTooltips.TooltipShowtimer = 555;
+            html.FlyoutSizes.TabsWidthSmall = 77;
+            html.UserHtml.UserHeaderCode = "<p id=\"userHeader\">Hello</p>";
+            html.UserHtml.UserCssCode = "#userHeader { color: rgb(1, 2, 3); }";
+            html.UserHtml.UserJsCode = "window.userCode = 42;";
+            Combo(view, vm.AnimEasing).SelectedItem = "easeOutBack";
+            Combo(view, vm.HtmlFlyOutFrom).SelectedItem = "Top-Right";
+
+            // Every entry of the list, then back from tabs to an accordion.
+            foreach (var pos in vm.HtmlMenuPos.Append("Left"))
+            {
+                Combo(view, vm.HtmlMenuPos).SelectedItem = pos;
+                await Press(view, vm.UploadHtmlSetupCommand);
+                var index = Read(project, "index.html");
+                bool tabs = pos is "Top" or "Bottom";
+                Assert.Contains($"<div id=\"{(pos == vm.HtmlMenuPos[0] ? "right" : pos.ToLowerInvariant())}\">", index);
+                Assert.True(tabs == index.Contains("openTab('info'"), pos);
+                Assert.Contains(tabs ? "<div id=\"info\" class=\"tabContent\"" : "<h3 class=\"accordion\"  >Info</h3>", index);
+                Assert.Equal(tabs, view.FindControl<DockPanel>("FlyoutTabSizes")!.IsVisible);
+            }
+            Assert.Equal(6, reloads);
+
+            var css = Read(project, "css/style.css");
+            foreach (var v in new[] { "--primaryColor: #102030FF;", "--btnNormalBckgColor: #A1B2C3FF;", "--btnBorderRadius: 7px;",
+                         "--formBorderSize: 3px;", "--loaderFontSize: 2.5em;", "--tabsWidthSmall: 77%;", "--animEasing: cubic-bezier(0.34, 1.56, 0.64, 1);" })
+                Assert.Contains(v, css);
+            Assert.Contains("#userHeader { color: rgb(1, 2, 3); }", css);
+            Assert.Contains("const flyMotion = 'from-top-right'; const animDelay = '321'; const showCloseBtn = true;", Read(project, "js/App/Raycaster.js"));
+            Assert.Contains("const tooltipShowTimer = 555;", Read(project, "js/App/Raycaster.js"));
+            foreach (var js in new[] { "js/main.js", "js/App/Raycaster.js" })
+            {
+                var check = Process.Start(new ProcessStartInfo("node", "--input-type=module --check") { RedirectStandardInput = true, RedirectStandardError = true })!;
+                await check.StandardInput.WriteAsync(Read(project, js));
+                check.StandardInput.Close();
+                var error = await check.StandardError.ReadToEndAsync();
+                await check.WaitForExitAsync();
+                Assert.True(check.ExitCode == 0, js + ": " + error);
+            }
+
+            // The preview reloaded the generated page: the user's code runs, the look is applied.
+            Assert.Equal("42", await Page("String(window.beforeReload === undefined && window.app && app.renderer && window.userCode)", "42"));
+            Assert.Equal("rgb(1, 2, 3)", await web.InvokeScript("getComputedStyle(document.getElementById('userHeader')).color"));
+            Assert.Equal("7px", await web.InvokeScript("getComputedStyle(document.querySelector('.tablink, .button')).borderRadius"));
+            Assert.Equal("true", await web.InvokeScript("String(!!document.querySelector('#left h3.accordion') && !document.querySelector('#tabs'))"));
+        }
+        finally
+        {
+            vm.RequestReload -= counted;
+            Get<AppState>().CurrentProjectConfig.MenuItems.Remove("Info");
+            await Close(window);
+        }
+        Assert.Empty(errors);
+    }
+
+    [AvaloniaFact]
+    public async Task ThemePresets_ApplyBuiltIn_SaveListed_ReservedAndExistingNames_Delete()
+    {
+        var (window, view) = OpenTab();
+        var vm = Get<HTMLSetupViewModel>();
+        var file = Path.Combine(TestApp.Home, ".config", "AldeZa", "ThemePresets", "presets.json");
+
+        Combo(view, vm.ThemePicker).SelectedItem = "Orange/Black";
+        Assert.Equal(ThemePreset.OrangeBlack.Buttons.BtnNormalBckgColor, vm.CurrentHtml.Buttons.BtnNormalBckgColor);
+        Assert.Equal(ThemePreset.OrangeBlack.MainColors.PrimaryColor, vm.CurrentHtml.MainColors.PrimaryColor);
+
+        vm.CurrentHtml.Buttons.BtnBorderRadius = 13;
+        vm.CurrentHtml.Presets.PresetNameTBox = "Mine";
+        await Press(view, vm.SavePresetCommand);
+        Assert.Contains("Mine", Combo(view, vm.SavedPresets).Items.Cast<string>());
+        Assert.Contains("\"Mine\"", File.ReadAllText(file));
+
+        // Another theme, then the saved preset back.
+        Combo(view, vm.ThemePicker).SelectedItem = "Cyan";
+        Assert.NotEqual(13, vm.CurrentHtml.Buttons.BtnBorderRadius);
+        Combo(view, vm.SavedPresets).SelectedItem = "Mine";
+        Assert.Equal(13, vm.CurrentHtml.Buttons.BtnBorderRadius);
+        Assert.Equal("Select Color Sheme", vm.CurrentHtml.SelectedColorTheme);
+
+        vm.CurrentHtml.Presets.PresetNameTBox = "Cyan";
+        Assert.Contains("reserved", (await Answering(() => Press(view, vm.SavePresetCommand), "Ok")).Single());
+        vm.CurrentHtml.Presets.PresetNameTBox = "Mine";
+        vm.CurrentHtml.Buttons.BtnBorderRadius = 2;
+        Assert.Contains("already exists", (await Answering(() => Press(view, vm.SavePresetCommand), "No")).Single());
+        Assert.Equal(13, PresetStorageService.Load()["Mine"].Buttons.BtnBorderRadius);
+
+        Combo(view, vm.SavedPresets).SelectedItem = "Mine";
+        await Answering(() => Press(view, vm.DeletePresetCommand), "Yes");
+        Assert.DoesNotContain("Mine", vm.SavedPresets);
+        Assert.DoesNotContain("\"Mine\"", File.ReadAllText(file));
+        await Close(window);
+    }
+
+    [AvaloniaFact]
+    public async Task LogoAndFavicon_CopiedAndTagged_ReplacedAndRemovedFromTheirFolders()
+    {
+        var project = NewProject("Brand");
+        var (window, view) = OpenTab();
+        var vm = Get<HTMLSetupViewModel>();
+        var dir = Directory.CreateTempSubdirectory("brand-").FullName;
+        var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+        File.WriteAllBytes(Path.Combine(dir, "my logo.png"), png);
+        File.WriteAllBytes(Path.Combine(dir, "logo2.png"), png);
+        File.WriteAllText(Path.Combine(dir, "fav.svg"), "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 8 8\"><rect width=\"8\" height=\"8\"/></svg>");
+        string At(string relative) => Path.Combine(project.FullPath, relative);
+
+        Picker.Next.Enqueue([Path.Combine(dir, "my logo.png")]);
+        await Press(view, vm.LogoImageLoadCommand);
+        Picker.Next.Enqueue([Path.Combine(dir, "fav.svg")]);
+        await Press(view, vm.FavIconLoadCommand);
+        Assert.NotNull(vm.ProjLogoImage);
+        Assert.NotNull(vm.ProjFaviconImage);
+        await Press(view, vm.UploadHtmlSetupCommand);
+        Assert.True(File.Exists(At("images/my_logo.png")));
+        Assert.True(File.Exists(At("fav.svg")));
+        var index = Read(project, "index.html");
+        Assert.Contains("<img id=\"logo\" class=\"imageLogo\" src=\"images/my_logo.png\" alt=\"my_logo.png\" width=\"1\" height=\"1\"/>", index);
+        Assert.Contains("<link rel=\"shortcut icon\" type=\"image/x-icon\" href=\"fav.svg\" />", index);
+
+        // Another logo takes the first one's place in images/.
+        Picker.Next.Enqueue([Path.Combine(dir, "logo2.png")]);
+        await Press(view, vm.LogoImageLoadCommand);
+        Assert.False(File.Exists(At("images/my_logo.png")));
+
+        await Press(view, vm.LogoImageRemoveCommand);
+        await Press(view, vm.FavIconRemoveCommand);
+        Assert.False(File.Exists(At("fav.svg")));
+        Assert.Null(vm.ProjLogoImage);
+        await Press(view, vm.UploadHtmlSetupCommand);
+        index = Read(project, "index.html");
+        Assert.DoesNotContain("imageLogo", index);
+        Assert.DoesNotContain("shortcut icon", index);
+
+        // A logo loaded after a removal still keeps its aspect (1:1 here) when the width changes.
+        Picker.Next.Enqueue([Path.Combine(dir, "my logo.png")]);
+        await Press(view, vm.LogoImageLoadCommand);
+        vm.CurrentHtml.HtmlSetup.ProjLogo.Width = 100;
+        Assert.Equal(100, vm.CurrentHtml.HtmlSetup.ProjLogo.Height);
+        await Press(view, vm.LogoImageRemoveCommand);
+        await Close(window);
+    }
+
+    [AvaloniaFact]
+    public async Task ColourChange_UndoAndRedo_AlsoAfterAThemeAndAProjectLoad()
+    {
+        var project = NewProject("Undo");
+        var (window, view) = OpenTab();
+        var main = Get<MainWindowViewModel>();
+        var vm = Get<HTMLSetupViewModel>();
+
+        async Task UndoRedo(string colour)
+        {
+            var before = vm.CurrentHtml.Buttons.BtnNormalBckgColor;
+            vm.CurrentHtml.Buttons.BtnNormalBckgColor = Color.Parse(colour);
+            await Settle();
+            main.UndoCommand.Execute(null);
+            Assert.Equal(before, vm.CurrentHtml.Buttons.BtnNormalBckgColor);
+            main.RedoCommand.Execute(null);
+            Assert.Equal(Color.Parse(colour), vm.CurrentHtml.Buttons.BtnNormalBckgColor);
+        }
+
+        Combo(view, vm.ThemePicker).SelectedItem = "Blue";
+        await Settle();
+        await UndoRedo("#123456");
+
+        var file = Path.Combine(project.FullPath, "Undo.3proj");
+        ProjectPersistence.SaveProject(Get<AppState>(), file);
+        Get<AppState>().CopyFrom(ProjectPersistence.LoadProject(file));
+        await Settle();
+        await UndoRedo("#654321");
+        await Close(window);
+    }
+}
