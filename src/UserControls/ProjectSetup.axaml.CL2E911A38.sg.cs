@@ -14,9 +14,9 @@ namespace AldeZa.UserControls
     {
         /// <summary>
         /// Every settings binding path is built from this prefix, so "ProjectName" becomes
-        /// "ProjectSettings.ProjectName", resolved against the DataContext.
+        /// "CurrentProjConfig.ProjectName", resolved against the DataContext.
         /// </summary>
-        private const string SettingsPath = "ProjectSettings.";
+        private const string SettingsPath = "CurrentProjConfig.";
 
         private void InitializeComponent()
         {
@@ -52,7 +52,7 @@ namespace AldeZa.UserControls
             WithToolTip(projectName, "Type your project name.");
             projectName.HorizontalAlignment = HorizontalAlignment.Stretch;
             var createOnEnter = new KeyBinding { Gesture = KeyGesture.Parse("Enter") };
-            createOnEnter.Bind(KeyBinding.CommandProperty, new Binding("DataContext.RunNewProject") { Source = projectName });
+            createOnEnter.Bind(KeyBinding.CommandProperty, new Binding("DataContext.ProjectCreateCommand") { Source = projectName });
             projectName.KeyBindings.Add(createOnEnter);
 
             setupPanel.Children.Add(CreateText("Server Root Folder( e.g C:\\my_server ) Click to change."));
@@ -76,9 +76,9 @@ namespace AldeZa.UserControls
 
             var folderButtons = CreateButtonRow();
             folderGrid.Children.Add(folderButtons);
-            folderButtons.Children.Add(CreateButton(names, "pickProjFolder", "Pick Folder", "PickProjectFolderCommand",
+            folderButtons.Children.Add(CreateButton(names, "pickProjFolder", "Pick Folder", "PickRootCommand",
                 "Select main projects folder where you want to store your projects. Inside this folder all projects will be saved."));
-            folderButtons.Children.Add(CreateButton(names, "openProjFolderbtn", "View Files", "OpenProjectFolderCommand",
+            folderButtons.Children.Add(CreateButton(names, "openProjFolderbtn", "View Files", "ViewFilesCommand",
                 "Open project folder to review your files."));
 
             setupPanel.Children.Add(CreateText("Enter the Server Root URL"));
@@ -106,15 +106,15 @@ namespace AldeZa.UserControls
 
             var previewButtons = CreateButtonRow();
             serverGrid.Children.Add(previewButtons);
-            previewButtons.Children.Add(CreateButton(names, "navigatePreview", "Navigate", "NavigateToServerCommand",
+            previewButtons.Children.Add(CreateButton(names, "navigatePreview", "Navigate", "NavigatePreviewCommand",
                 "Navigate to the server address url to preview in the web browser"));
-            previewButtons.Children.Add(CreateButton(names, "refreshPreview", "Reload Preview", "LoadPreviewFromServerCommand",
+            previewButtons.Children.Add(CreateButton(names, "refreshPreview", "Reload Preview", "RefreshPreviewCommand",
                 "Reload preview in the web browser"));
 
             var projectButtons = new UniformGrid { Columns = 3 };
             setupPanel.Children.Add(projectButtons);
 
-            var projectLoad = CreateButton(names, "projectLoad", "Open Project", "OpenProjectCommand", "Open saved project.");
+            var projectLoad = CreateButton(names, "projectLoad", "Open Project", "LoadProjectCommand", "Open saved project.");
             projectLoad.Classes.Add("outlineBtn");
             projectLoad.HorizontalAlignment = HorizontalAlignment.Stretch;
             projectButtons.Children.Add(projectLoad);
@@ -124,7 +124,7 @@ namespace AldeZa.UserControls
             projectSave.HorizontalAlignment = HorizontalAlignment.Stretch;
             projectButtons.Children.Add(projectSave);
 
-            var projectCreate = CreateButton(names, "projectCreate", "Create Project", "RunNewProject",
+            var projectCreate = CreateButton(names, "projectCreate", "Create Project", "ProjectCreateCommand",
                 "Enter a unique project name to get started—this field is required. This is the starting point for using the application.");
             projectCreate.Classes.Add("primaryBtn");
             projectCreate.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -153,15 +153,15 @@ namespace AldeZa.UserControls
             var equalityConverter = FindConverter("EqualityConverter");
 
             var rbFromCdn = WithToolTip(Named(names, "rbFromCdn", new RadioButton { Content = "CDN" }), "Use JavaScripts from CDN.");
-            var cdnBinding = SettingsBinding("JsSourceCdn");
+            var cdnBinding = SettingsBinding("UseCdnOrNpm");
             cdnBinding.Converter = equalityConverter;
             cdnBinding.ConverterParameter = "rbFromCdn";
             rbFromCdn.Bind(ToggleButton.IsCheckedProperty, cdnBinding);
             sourceButtons.Children.Add(rbFromCdn);
 
             var rbFromNpm = WithToolTip(Named(names, "rbFromNpm", new RadioButton { Content = "NPM" }), "Use JavaScripts from NPM.");
-            rbFromNpm.Bind(InputElement.IsEnabledProperty, new Binding("ProjectCreated"));
-            var npmBinding = SettingsBinding("JsSourceCdn");
+            rbFromNpm.Bind(InputElement.IsEnabledProperty, new Binding("UseCdnEnabled"));
+            var npmBinding = SettingsBinding("UseCdnOrNpm");
             npmBinding.Converter = equalityConverter;
             npmBinding.ConverterParameter = "rbFromNpm";
             rbFromNpm.Bind(ToggleButton.IsCheckedProperty, npmBinding);
@@ -178,8 +178,8 @@ namespace AldeZa.UserControls
 
             var useNodeServer = Named(names, "UseNodeServer", new ToggleSwitch { HorizontalAlignment = HorizontalAlignment.Center });
             nodePanel.Children.Add(useNodeServer);
-            useNodeServer.Bind(ToggleButton.IsCheckedProperty, SettingsBinding("AutoRunNodeServer"));
-            useNodeServer.Bind(InputElement.IsEnabledProperty, new Binding("NodeJsInstalled"));
+            useNodeServer.Bind(ToggleButton.IsCheckedProperty, SettingsBinding("UseNodeServer"));
+            useNodeServer.Bind(InputElement.IsEnabledProperty, new Binding("IsNodeToggleEnabled"));
             WithToolTip(useNodeServer, CreateTipText(
                 "This checkbox will be automatically checked if you have Node.js installed on your system.",
                 "If you want to use other web server you can uncheck this setting and add your own path to server root in the field above."));
@@ -187,7 +187,7 @@ namespace AldeZa.UserControls
             var settingsExpander = new Expander { Header = "Include/Exclude Settings" };
             root.Children.Add(settingsExpander);
             Grid.SetRow(settingsExpander, 1);
-            settingsExpander.Bind(Expander.IsExpandedProperty, new Binding("IsExpIncSetupPanel") { Mode = BindingMode.TwoWay });
+            settingsExpander.Bind(Expander.IsExpandedProperty, new Binding("IsIncExcExpanded") { Mode = BindingMode.TwoWay });
             settingsExpander.Classes.Add("ggExpander");
 
             var incExcSetup = Named(names, "incExcSetup", new Border());
@@ -202,38 +202,38 @@ namespace AldeZa.UserControls
 
             var menuOptions = new UniformGrid { Columns = 2 };
             settingsPanel.Children.Add(menuOptions);
-            menuOptions.Children.Add(CreateCheckBox(names, "incLightSliders", "Include Light Sliders", "IncludeLightSliders", BindingMode.TwoWay,
+            menuOptions.Children.Add(CreateCheckBox(names, "incLightSliders", "Include Light Sliders", "IncLightSliders", BindingMode.TwoWay,
                 "Check this checkbox if you want to add controls for added scene lights. Intensity slider will be added to the frontend."));
-            menuOptions.Children.Add(CreateCheckBox(names, "incExposureSlider", "Include Exposure Slider", "IncludeExposureSlider", BindingMode.TwoWay,
+            menuOptions.Children.Add(CreateCheckBox(names, "incExposureSlider", "Include Exposure Slider", "IncExposureSlider", BindingMode.TwoWay,
                 "Check this checkbox if you want to add exposure slider to the frontend."));
-            menuOptions.Children.Add(CreateCheckBox(names, "incMappingSetup", "Include Texture Setup", "IncludeHtmlSetupPoints", BindingMode.Default,
+            menuOptions.Children.Add(CreateCheckBox(names, "incMappingSetup", "Include Texture Setup", "IncMappingSetup", BindingMode.Default,
                 "Check this checkbox if you want to add texture UV setup for your images."));
-            menuOptions.Children.Add(CreateCheckBox(names, "incMatSetup", "Include Material Setup", "IncludeMaterialSetup", BindingMode.TwoWay,
+            menuOptions.Children.Add(CreateCheckBox(names, "incMatSetup", "Include Material Setup", "IncMatSetup", BindingMode.TwoWay,
                 "Check this checkbox if you want to add material settings for 3d object when loading your textures."));
-            menuOptions.Children.Add(CreateCheckBox(names, "addAnimations", "Include Animations", "IncludeAnimationsSetup", BindingMode.TwoWay,
+            menuOptions.Children.Add(CreateCheckBox(names, "addAnimations", "Include Animations", "AddAnimations", BindingMode.TwoWay,
                 "Check this checkbox if you want to add animation controls for loaded 3d object."));
-            menuOptions.Children.Add(CreateCheckBox(names, "incCameraPoints", "Include Camera Views", "IncludeAddCameras", BindingMode.TwoWay,
+            menuOptions.Children.Add(CreateCheckBox(names, "incCameraPoints", "Include Camera Views", "IncCameraPoints", BindingMode.TwoWay,
                 "Check this checkbox if you want to add camera view buttons to the frontend."));
-            menuOptions.Children.Add(CreateCheckBox(names, "incSceneCameras", "Include Cameras", "IncludeSceneCameras", BindingMode.Default,
+            menuOptions.Children.Add(CreateCheckBox(names, "incSceneCameras", "Include Cameras", "IncSceneCameras", BindingMode.Default,
                 "Check this checkbox if you want to add camera controls for loaded 3d object."));
 
             settingsPanel.Children.Add(CreateText("Include Helpers and Statistics", "accent"));
 
             var helperOptions = new UniformGrid { Columns = 3 };
             settingsPanel.Children.Add(helperOptions);
-            helperOptions.Children.Add(CreateCheckBox(names, "addLightHelper", "Light Helpers", "AddLightHelperChecked", BindingMode.Default,
+            helperOptions.Children.Add(CreateCheckBox(names, "addLightHelper", "Light Helpers", "AddLightHelper", BindingMode.Default,
                 "Add light helper to visualize light position in 3d scene."));
-            helperOptions.Children.Add(CreateCheckBox(names, "addObjectHelper", "Object Helper", "AddObjectHelperChecked", BindingMode.Default,
+            helperOptions.Children.Add(CreateCheckBox(names, "addObjectHelper", "Object Helper", "AddObjectHelper", BindingMode.Default,
                 "Add object helper (Bounding Box) to 3d scene."));
-            helperOptions.Children.Add(CreateCheckBox(names, "addAxisHelper", "Axis Helper", "AddAxisHelperChecked", BindingMode.Default,
+            helperOptions.Children.Add(CreateCheckBox(names, "addAxisHelper", "Axis Helper", "AddAxisHelper", BindingMode.Default,
                 "Add axis helper to visualize axis of the 3d scene. X axis - Red Y axis - Green Z axis - Blue"));
-            helperOptions.Children.Add(CreateCheckBox(names, "addCameraHelper", "Camera Helper", "AddCameraHelperChecked", BindingMode.Default,
+            helperOptions.Children.Add(CreateCheckBox(names, "addCameraHelper", "Camera Helper", "AddCameraHelper", BindingMode.Default,
                 "Add Camera helper to 3d scene."));
-            helperOptions.Children.Add(CreateCheckBox(names, "addGrid", "Add Grid", "AddGridChecked", BindingMode.Default,
+            helperOptions.Children.Add(CreateCheckBox(names, "addGrid", "Add Grid", "AddGrid", BindingMode.Default,
                 "Add grid to your 3d scene at zero x, y and z position."));
-            helperOptions.Children.Add(CreateCheckBox(names, "arrowHelperRayCast", "Arrow Helper", "AddArrowHelperChecked", BindingMode.Default,
+            helperOptions.Children.Add(CreateCheckBox(names, "arrowHelperRayCast", "Arrow Helper", "ArrowHelperRayCast", BindingMode.Default,
                 "Add arrow helper to visualize raycaster. You will see arrow helper when moving mouse over imported 3d model. Raycasting feature is used, among other things, for mouse picking objects in the 3d scene."));
-            helperOptions.Children.Add(CreateCheckBox(names, "addStats", "Add Statistics", "AddStatsChecked", BindingMode.Default,
+            helperOptions.Children.Add(CreateCheckBox(names, "addStats", "Add Statistics", "AddStats", BindingMode.Default,
                 "Add FPS statistics to upper left corner in the HTML Frontend."));
 
             settingsPanel.Children.Add(CreateText("Helpers Setup", "accent"));
@@ -272,7 +272,7 @@ namespace AldeZa.UserControls
 
             var setHelpersColor = Named(names, "setHelpersColor", new ColorPicker { HorizontalAlignment = HorizontalAlignment.Center });
             colorPanel.Children.Add(setHelpersColor);
-            setHelpersColor.Bind(ColorView.ColorProperty, SettingsBinding("HelpersColor"));
+            setHelpersColor.Bind(ColorView.ColorProperty, SettingsBinding("SetHelpersColor"));
             WithToolTip(setHelpersColor,
                 "Set color of object, grid and arrow helpers. Light helpers get color from light. Axis and camera helpers have predefined colors.");
 
@@ -280,24 +280,24 @@ namespace AldeZa.UserControls
 
             var htmlOptions = new UniformGrid { Columns = 2 };
             settingsPanel.Children.Add(htmlOptions);
-            htmlOptions.Children.Add(CreateCheckBox(names, "addRemoveAllHtml", "Include Main Menu", "IncludeMainMenuElements", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "addRemoveAllHtml", "Include Main Menu", "AddRemoveAllHtml", BindingMode.Default,
                 "This checkbox will show or hide main menu element on the frontend."));
-            htmlOptions.Children.Add(CreateCheckBox(names, "incLogo", "Add Logo", "IncludeLogoPage", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "incLogo", "Add Logo", "IncLogo", BindingMode.Default,
                 "Add your logo to the frontend. You can choose your image on HTML setup page."));
-            htmlOptions.Children.Add(CreateCheckBox(names, "incFullScreenButton", "Add Full Screen Button", "MainMenuIncFullScreenButton", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "incFullScreenButton", "Add Full Screen Button", "IncFullScreenButton", BindingMode.Default,
                 "Add full screen button to the frontend."));
-            htmlOptions.Children.Add(CreateCheckBox(names, "incFavicon", "Add Favicon", "MainMenuIncFavicon", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "incFavicon", "Add Favicon", "IncFavicon", BindingMode.Default,
                 "Add your favorite icon to the frontend. You can choose your image on HTML setup page."));
-            htmlOptions.Children.Add(CreateCheckBox(names, "incCopyright", "Add Copyright Info", "MainMenuIncCopyright", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "incCopyright", "Add Copyright Info", "IncCopyright", BindingMode.Default,
                 "Add copyright text to the frontend of your document."));
-            htmlOptions.Children.Add(CreateCheckBox(names, "incSceneExort", "Add Export Scene Button", "MainMenuIncSceneExport", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "incSceneExort", "Add Export Scene Button", "IncSceneExport", BindingMode.Default,
                 "Add export scene button to your HTML page. Export your current scene as GLTF or GLB file. Exporter export ALL visible elements from scene, including grid, arrows and all helpers ..."));
-            htmlOptions.Children.Add(CreateCheckBox(names, "incLoader", "Add Loader", "MainMenuIncLoader", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "incLoader", "Add Loader", "IncLoader", BindingMode.Default,
                 "Add loading progress bar on the frontend. You can set your custom loader on HTML setup page."));
-            htmlOptions.Children.Add(CreateCheckBox(names, "incHelp", "Add Help For Controls", "MainMenuIncHelp", BindingMode.Default,
+            htmlOptions.Children.Add(CreateCheckBox(names, "incHelp", "Add Help For Controls", "IncHelp", BindingMode.Default,
                 "Add short help for navigation and movement through your scene."));
 
-            var updateProjSettings = CreateButton(names, "updateProjSettings", "Update Settings", "UpdateProjSettingsCommand", null);
+            var updateProjSettings = CreateButton(names, "updateProjSettings", "Update Settings", "UpdateProjectSettingsCommand", null);
             root.Children.Add(updateProjSettings);
             Grid.SetRow(updateProjSettings, 3);
             updateProjSettings.Classes.Add("mainButton");

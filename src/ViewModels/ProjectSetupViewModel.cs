@@ -37,6 +37,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
     private DispatcherTimer _debounceTimer;
     private bool _isDragging;
     private object _pendingOldValue;
+    private string _pendingProperty;
     private bool _suppressHistory;
     [ObservableProperty]
     private bool useCdnEnabled = false;
@@ -198,11 +199,12 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
     /// Collapses a burst of changes into one history entry. PropertyChanging captures the old value
     /// only on the first change of a burst. Each later change restarts a 400 ms timer, and the tick
     /// records the first old value and the newest value. Example: a slider moving 1→2→3→4 within
-    /// 400 ms gives a single entry, 1→4.
+    /// 400 ms gives a single entry, 1→4. Only the property whose old value was captured is
+    /// recorded, so an entry never pairs one property's name with another's value.
     /// </summary>
     private async void AddToHistoryWhenChanged(object sender, PropertyChangedEventArgs e)
     {
-        if (_suppressHistory) return;
+        if (_suppressHistory || e.PropertyName != _pendingProperty) return;
 
         var proj = sender as ProjectConfig;
         if (proj == null || string.IsNullOrEmpty(e.PropertyName))
@@ -234,8 +236,8 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
     }
 
     /// <summary>
-    /// Records the value before a change. While a burst is open (_isDragging), later values are
-    /// ignored so the earliest one is kept.
+    /// Records the value before a change. While a burst is open (_isDragging), later values of the
+    /// same property are ignored so the earliest one is kept; another property starts a new burst.
     /// </summary>
     private void CurrentProjConfig_PropertyChanging(object sender, PropertyChangingEventArgs e)
     {
@@ -244,7 +246,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
             return;
 
         // Ignorujemy kolejne sub‐changings, dopóki jeszcze nie nastąpi AddToHistoryWhenChanged
-        if (_isDragging)
+        if (_isDragging && e.PropertyName == _pendingProperty)
             return;
 
         if (sender is not ProjectConfig proj)
@@ -256,6 +258,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
 
         var currentValue = prop.GetValue(proj);
         _pendingOldValue = currentValue;
+        _pendingProperty = e.PropertyName;
         _isDragging = true;
     }
 
@@ -756,6 +759,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
                     //start node server and wait until is finished before preview.
                     if (CurrentProjConfig.UseNodeServer)
                     {
+                        await NodeServerManager.KillAllNodeJs();
                         await NodeServerManager.StartNodeServerAsync(projectFullPath);
                         //nie tracimy czasu wyświetlając ekran 3000 nim nie wystartuje
                         bool isServerReady =
