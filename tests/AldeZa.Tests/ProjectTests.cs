@@ -26,6 +26,7 @@ public class ProjectTests
     private static async Task<(MainWindow, ProjectSetup)> OpenTab()
     {
         Picker.Register();
+        Get<MainWindowViewModel>().SelectedTabIndex = 0;
         var window = new MainWindow();
         App.MainWindow = window;
         window.Show();
