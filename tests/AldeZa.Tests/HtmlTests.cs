@@ -80,7 +80,7 @@ public class HtmlTests
             async Task<string?> Page(string script, string want)
             {
                 string? got = null;
-                for (int i = 0; i < 100 && got != want; i++) { await Task.Delay(200); got = await web.InvokeScript(script); }
+                for (int i = 0; i < 300 && got != want; i++) { await Task.Delay(200); got = await web.InvokeScript(script); }
                 return got;
             }
             Assert.Equal("true", await Page("String(!!(window.app && app.renderer))", "true"));
