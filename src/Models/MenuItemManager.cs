@@ -102,8 +102,8 @@ public class MenuItemManager
                 "textures" => config.IncMappingSetup,
                 "materials" => config.IncMatSetup,
                 "animations" => config.AddAnimations,
-                "camerapoints" => config.IncCameraPoints,
-                "scenecameras" => config.IncSceneCameras,
+                "cameraviews" => config.IncCameraPoints,
+                "cameras" => config.IncSceneCameras,
                 "extras" => config.IncHelp || config.IncSceneExport,
                 _ => item.Visible
             };

@@ -36,9 +36,9 @@ namespace AldeZa.Services {
             }
 
             int cam3dEffectType = _appState.CurrentCameraConfig.Cam3dEffType;
-            // Camera type 3 with effect type 2 is the stereo effect. Markers are refused in that
-            // mode and nothing is written.
-            if (_appState.CurrentCameraConfig.CamType == 3 && cam3dEffectType == 2)
+            // Camera type 4 with effect type 3 is the stereo effect (CameraCreator's numbering).
+            // Markers are refused in that mode and nothing is written.
+            if (_appState.CurrentCameraConfig.CamType == 4 && cam3dEffectType == 3)
             {
                 await Helpers.DialogHelper.ShowMessage("Please change 3d effect type of your camera.", "Camera points do not work with Stereo Effect.");
                 return;

@@ -10,7 +10,7 @@ public partial class ModelMaterials : UserControl
 {
     private static class MaterialTemplates
     {
-        public static Control BuildMaterialItem()
+        public static Control BuildMaterialItem(string namePath, string editCommand, string removeCommand)
         {
             var root = new StackPanel();
 
@@ -23,18 +23,18 @@ public partial class ModelMaterials : UserControl
             root.Children.Add(row);
 
             var nameBox = new TextBox { Width = 260 };
-            // TwoWay binding writes each edit straight back to Material.Name.
-            nameBox.Bind(TextBox.TextProperty, new Binding("Material.Name") { Mode = BindingMode.TwoWay });
+            // TwoWay binding writes each edit straight back to the entry's label (namePath).
+            nameBox.Bind(TextBox.TextProperty, new Binding(namePath) { Mode = BindingMode.TwoWay });
             row.Children.Add(nameBox);
 
             var editButton = new Button { Content = "Edit" };
-            editButton.Bind(Button.CommandProperty, ListBoxCommand("EditMaterialCommand"));
+            editButton.Bind(Button.CommandProperty, ListBoxCommand(editCommand));
             // An empty binding passes the entry itself as the command parameter.
             editButton.Bind(Button.CommandParameterProperty, new Binding());
             row.Children.Add(editButton);
 
             var removeButton = new Button { Content = "Remove" };
-            removeButton.Bind(Button.CommandProperty, ListBoxCommand("RemoveMaterialCommand"));
+            removeButton.Bind(Button.CommandProperty, ListBoxCommand(removeCommand));
             removeButton.Bind(Button.CommandParameterProperty, new Binding());
             row.Children.Add(removeButton);
 

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using AldeZa.Helpers;
@@ -16,6 +17,9 @@ public partial class ModelMaterials : UserControl
     public ModelMaterials()
     {
         InitializeComponent();
+        TexturesList.ItemTemplate = new FuncDataTemplate<AssignedTexture>((_, _) => MaterialTemplates.BuildMaterialItem("Features.NiceName", "EditTextureCommand", "RemoveTextureCommand"));
+        SwapsList.ItemTemplate = new FuncDataTemplate<SwapObject>((_, _) => MaterialTemplates.BuildMaterialItem("Options.NiceName", "EditObjectSwapCommand", "RemoveObjectSwapCommand"));
+        MaterialsItem.ItemTemplate = new FuncDataTemplate<string>((_, _) => MaterialTemplates.BuildMaterialLabel());
         // Applies a mouse-wheel patch to the NumericUpDown controls found under this panel, so it
         // must run after InitializeComponent has created them.
         NumericUpDownPatcher.PatchNumericUpDownWheel(this);

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using AldeZa.ServicesApi;
 using AldeZa.Helpers;
 
 namespace AldeZa.UserControls;

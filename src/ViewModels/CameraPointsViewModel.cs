@@ -112,6 +112,8 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         // After a project load, the view model adopts AppState's config instead of keeping its
         // own.
         _appState.ProjectLoaded += SyncFromAppState;
+        // The lists of textures and animations follow the model and project that replace them.
+        _appState.PropertyChanged += (_, e) => { if (e.PropertyName is nameof(AppState.CurrentLoadedModel) or nameof(AppState.CurrentModelState)) OnPropertyChanged(e.PropertyName); };
 
         // Saved user settings are applied to the initial config before the handlers are attached,
         // so these values do not create undo entries.
@@ -364,15 +366,13 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
     }
 
     [RelayCommand]
-    private Task UpdateCameraPoints()
+    private async Task UpdateCameraPoints()
     {
         _appState.IsBusy = true;
-        // The returned task is not awaited, so IsBusy is cleared and the reload is requested
-        // without waiting for the update to finish.
-        _camPoiCreator.UpdateCameraPointsAsync();
+        // The reload is requested only once the update has written the files.
+        await _camPoiCreator.UpdateCameraPointsAsync();
         RequestReload?.Invoke();
         _appState.IsBusy = false;
-        return Task.CompletedTask;
     }
 
     [RelayCommand]
@@ -490,7 +490,7 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         {
             // Delete the previous file if one was set
             if (!string.IsNullOrEmpty(sourcePath) && File.Exists(sourcePath))
-                _projectCreator.FileDelete(sourcePath, ProjectCreator.FoldersToCopy[4]);
+                _projectCreator.FileDelete(sourcePath, ProjectCreator.FoldersToCopy[5]);
 
             // Load the new image and update path
             if (!string.IsNullOrEmpty(selectedPath) && File.Exists(selectedPath))
@@ -519,7 +519,7 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         // An empty path still passes this check, so FileDelete can be called with an empty string.
         if (CurrentCamPoiConfig.TweenImage.TweenBckgPath != null)
         {
-            _projectCreator.FileDelete(CurrentCamPoiConfig.TweenImage.TweenBckgPath, ProjectCreator.FoldersToCopy[4]);
+            _projectCreator.FileDelete(CurrentCamPoiConfig.TweenImage.TweenBckgPath, ProjectCreator.FoldersToCopy[5]);
             CurrentCamPoiConfig.TweenImage.TweenBckgPath    = string.Empty;
             _appState.CurrentCamPoiConfig = CurrentCamPoiConfig;
             TweenBackgroundImage           = null;

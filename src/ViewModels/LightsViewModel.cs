@@ -182,6 +182,8 @@ namespace AldeZa.ViewModels
             vm.SelectedLight = SelectedLightType;
             vm.Title = $"Create New {SelectedLightType}";
             vm.SpotMapImg = null;
+            // A new light is not in lights.js yet, whatever the last edited light showed.
+            vm.ShowLightManipulateButtons = false;
             vm.IsNew = true;
 
             var lightControle = new LightsControl

@@ -25,13 +25,16 @@ public partial class MainWindowViewModel : ViewModelBase
     public ProjectSetupViewModel ProjectSetup { get; }
     public ModelMaterialsViewModel ModelMaterials { get; }
     public SceneSetupViewModel SceneSetup { get; }
+    public LightsViewModel Lights { get; }
+    public CameraViewModel Camera { get; }
     public CameraPointsViewModel CameraPoints { get; }
+    public OrbitControlsViewModel Navigation { get; }
     public HTMLSetupViewModel HtmlSetup { get; }
     public FTPSetupViewModel FtpSetup { get; }
     public WooExportTabViewModel WooExport { get; }
 
     /// <summary>The tabs' view models in the order of the window's tabs.</summary>
-    private object[] TabOrder => [ProjectSetup, SceneSetup, CameraPoints, HtmlSetup, WooExport];
+    private object[] TabOrder => [ProjectSetup, ModelMaterials, SceneSetup, Lights, Camera, CameraPoints, Navigation, HtmlSetup, WooExport];
 
     [ObservableProperty] private int selectedTabIndex;
 
@@ -41,13 +44,17 @@ public partial class MainWindowViewModel : ViewModelBase
     // FTPSetupViewModel is built before WooExportTabViewModel opens ProductExportViewModel,
     // whose constructor reads the FTP config.
     public MainWindowViewModel(AppState appState, ProjectSetupViewModel projectSetup, ModelMaterialsViewModel modelMaterials,
-        SceneSetupViewModel sceneSetup, CameraPointsViewModel cameraPoints, FTPSetupViewModel ftpSetup, WooExportTabViewModel wooExport, HTMLSetupViewModel htmlSetup)
+        SceneSetupViewModel sceneSetup, CameraPointsViewModel cameraPoints, FTPSetupViewModel ftpSetup, WooExportTabViewModel wooExport, HTMLSetupViewModel htmlSetup,
+        LightsViewModel lights, CameraViewModel camera, OrbitControlsViewModel navigation)
     {
         _appState = appState;
         ProjectSetup = projectSetup;
         ModelMaterials = modelMaterials;
         SceneSetup = sceneSetup;
         CameraPoints = cameraPoints;
+        Lights = lights;
+        Camera = camera;
+        Navigation = navigation;
         FtpSetup = ftpSetup;
         WooExport = wooExport;
         HtmlSetup = htmlSetup;

@@ -145,7 +145,7 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
             RequestReload();
         }
 
-        if (e.PropertyName == "EnvMap")
+        if (e.PropertyName == "EnvMap.Path")
         {
             var filePath = CurrentModel.EnvMap?.Path;
             if (filePath != null && File.Exists(filePath))
@@ -255,6 +255,7 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
 
         var change = new PropertyChange(propertyName, oldValue, newValue);
         _history.AddItem(change);
+        UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
     }
 
     private void OnUndo(object? sender, UndoRedoEventArgs e)
@@ -292,6 +293,7 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
         finally
         {
             _suppressHistory = false;
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
     }
 
@@ -336,10 +338,8 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
 
         var storageFile = result[0];
         var localPath = storageFile.TryGetLocalPath();
-        var ext = Path.GetExtension(localPath)?.TrimStart('.').ToLowerInvariant() ?? "";
         // Some storage providers give no local path, for example sandboxed or remote files. The
-        // file is then copied to a unique temp name so the loader can open it from disk. The
-        // extension was read from the null path, so in that case ext is empty.
+        // file is then copied to a unique temp name so the loader can open it from disk.
         if (string.IsNullOrEmpty(localPath))
         {
             localPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"{Guid.NewGuid()}_{storageFile.Name}");
@@ -347,6 +347,7 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
             await using var outFs = System.IO.File.Create(localPath);
             await s.CopyToAsync(outFs);
         }
+        var ext = Path.GetExtension(localPath)?.TrimStart('.').ToLowerInvariant() ?? "";
 
         try
         {
@@ -419,10 +420,9 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
         if (oldModel.Path.EndsWith(".gltf", StringComparison.InvariantCultureIgnoreCase))
             AssetTracker.RemoveByPath(Path.ChangeExtension(oldModel.Path, "bin"));
 
-        // The suffix check has no dot, so any path ending in "obj" counts here, and the path
-        // removed has the .obj extension.
-        if (oldModel.Path.EndsWith("obj", StringComparison.OrdinalIgnoreCase))
-            AssetTracker.RemoveByPath(Path.ChangeExtension(oldModel.Path, "obj"));
+        // An .obj model also releases its .mtl sidecar.
+        if (oldModel.Path.EndsWith(".obj", StringComparison.OrdinalIgnoreCase))
+            AssetTracker.RemoveByPath(Path.ChangeExtension(oldModel.Path, "mtl"));
 
         // Ako gltf ima podnesli teksturi izchisti i nih
         if (oldRoot == null) return;

@@ -53,6 +53,8 @@ namespace AldeZa.ViewModels
             _appState = appState;
             _appState.CurrentNav = CurrentNav;
             _appState.ProjectLoaded += SyncFromAppState;
+            // A new project enables the drag option too, not only a loaded one.
+            _appState.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(AppState.ProjectInfo)) OnPropertyChanged(nameof(IsDragEnabled)); };
             _navCreator = navCreator;
             UndoCommand = new RelayCommand(() => _history.Undo(), () => _history.CanUndo());
             RedoCommand = new RelayCommand(() => _history.Redo(), () => _history.CanRedo());
@@ -74,7 +76,14 @@ namespace AldeZa.ViewModels
                 _appState.CurrentNav = CurrentNav;
             }
             AttachNavHandlers(CurrentNav);
+            // The loaded choice and drag flag reach the view; the drag files are not rewritten here,
+            // as the loaded project already holds them.
+            _syncing = true;
+            SelectedControlType = CurrentNav.SelectedControlType;
+            AddDragControls = CurrentNav.UseDragControls;
+            _syncing = false;
         }
+        private bool _syncing;
         private void AttachNavHandlers(Navigation nav)
         {
             if (nav == null) return;
@@ -267,10 +276,11 @@ namespace AldeZa.ViewModels
             RequestReload?.Invoke();
             _appState.IsBusy = false;
         }
-        partial void OnAddDragControlsChanged(bool value)
+        async partial void OnAddDragControlsChanged(bool value)
         {
             CurrentNav.UseDragControls = value;
-            _navCreator.UseDragControls();
+            if (_syncing) return;
+            await _navCreator.UseDragControls();
             RequestReload?.Invoke();
             _appState.CurrentNav = CurrentNav;
         }

@@ -79,18 +79,18 @@ public partial class LightsControl : Window
         this.Bind(TitleProperty, new Binding("Title"));
 
         // Spot light
-        spotColor = WithTip(Register(nameScope, "spotColor", CreateColorPicker("Color")), "Light color. Click to edit.");
-        spotIntensity = WithTip(Register(nameScope, "spotIntensity", CreateNumber("Intensity", nullProtector, 0.1m, 0m, 100000m)),
+        spotColor = WithTip(Register(nameScope, "spotColor", CreateColorPicker("SpotColor")), "Light color. Click to edit.");
+        spotIntensity = WithTip(Register(nameScope, "spotIntensity", CreateNumber("SpotIntensity", nullProtector, 0.1m, 0m, 100000m)),
             "Light strength/intensity. Measured in candela (cd).");
-        spotCastShadow = WithTip(Register(nameScope, "spotCastShadow", CreateCheckBox("CastShadow", "Cast Shadows")),
+        spotCastShadow = WithTip(Register(nameScope, "spotCastShadow", CreateCheckBox("SpotCastShadow", "Cast Shadows")),
             "If this box is checked, light will cast shadows. Render Shadows in Scene Setup also must to be checked.");
-        spotDistance = WithTip(Register(nameScope, "spotDistance", CreateNumber("Distance", nullProtector, 0.1m, 0m, 10000m)),
+        spotDistance = WithTip(Register(nameScope, "spotDistance", CreateNumber("SpotDistance", nullProtector, 0.1m, 0m, 10000m)),
             "Distance from the light source where the intensity is 0. When this is set to 0, then the light never stops. Light will attenuate linearly from maximum intensity at the light's position down to zero at this distance from the light.");
-        spotAngle = WithTip(Register(nameScope, "spotAngle", CreateNumber("Angle", nullProtector, 0.01m, 0m, 1.57m)),
+        spotAngle = WithTip(Register(nameScope, "spotAngle", CreateNumber("SpotAngle", nullProtector, 0.01m, 0m, 1.57m)),
             "Maximum cone of the spotlight beam, from its direction. Limit for this value is Math.Pi/2.");
-        spotPenumbra = WithTip(Register(nameScope, "spotPenumbra", CreateNumber("Penumbra", nullProtector, 0.01m, 0m, 1m)),
+        spotPenumbra = WithTip(Register(nameScope, "spotPenumbra", CreateNumber("SpotPenumbra", nullProtector, 0.01m, 0m, 1m)),
             "Percent of the spotlight cone that is attenuated due to penumbra. Takes values between 0 and 1. The default is 0.");
-        spotDecay = WithTip(Register(nameScope, "spotDecay", CreateNumber("Decay", nullProtector, 0.1m, 0m, 100m)),
+        spotDecay = WithTip(Register(nameScope, "spotDecay", CreateNumber("SpotDecay", nullProtector, 0.1m, 0m, 100m)),
             "Reduce intensity of light over the distance. If Render Physically Correct Lights (Scene Setup/WebGL) is checked, Light Decay value set to 2 leads to physically realistic light falloff. The default is 2.");
 
         var spotSettings = new WrapPanel { ItemSpacing = 10 };
@@ -113,25 +113,25 @@ public partial class LightsControl : Window
         spotGroup = Register(nameScope, "spotGroup", CreateGroup(0, LightTypeIs("Spot Light", equalityConverter), spotPanel));
 
         // Hemisphere light
-        hemiSkyColor = WithTip(Register(nameScope, "hemiSkyColor", CreateColorPicker("SkyColor")), "Light sky color. Click to edit.");
-        hemiGroundColor = WithTip(Register(nameScope, "hemiGroundColor", CreateColorPicker("GroundColor")), "Light ground color. Click to edit.");
-        hemiIntensity = WithTip(Register(nameScope, "hemiIntensity", CreateNumber("Intensity", nullProtector, 0.1m, 0m, 100000m)),
+        hemiSkyColor = WithTip(Register(nameScope, "hemiSkyColor", CreateColorPicker("HemiSkyColor")), "Light sky color. Click to edit.");
+        hemiGroundColor = WithTip(Register(nameScope, "hemiGroundColor", CreateColorPicker("HemiGroundColor")), "Light ground color. Click to edit.");
+        hemiIntensity = WithTip(Register(nameScope, "hemiIntensity", CreateNumber("HemiIntensity", nullProtector, 0.1m, 0m, 100000m)),
             "Light strength/intensity.");
 
         var hemiColors = new WrapPanel { ItemSpacing = 10 };
         hemiColors.Children.AddRange(new Control[] { Label("Sky Color"), hemiSkyColor, Label("Ground Color"), hemiGroundColor });
 
         var hemiPanel = new StackPanel { Spacing = 8 };
-        hemiPanel.Bind(DataContextProperty, new Binding("HemiLight"));
+        hemiPanel.Bind(DataContextProperty, new Binding("HemisphereLight"));
         hemiPanel.Children.AddRange(new Control[] { Heading("Hemisphere Light"), hemiColors, Label("Light Intensity"), hemiIntensity });
 
         hemiGroup = Register(nameScope, "hemiGroup", CreateGroup(1, LightTypeIs("Hemisphere Light", equalityConverter), hemiPanel));
 
         // Directional light
-        directColor = WithTip(Register(nameScope, "directColor", CreateColorPicker("Color")), "Light color. Click to edit.");
-        directIntensity = WithTip(Register(nameScope, "directIntensity", CreateNumber("Intensity", nullProtector, 0.1m, 0m, 100000m)),
+        directColor = WithTip(Register(nameScope, "directColor", CreateColorPicker("DirectColor")), "Light color. Click to edit.");
+        directIntensity = WithTip(Register(nameScope, "directIntensity", CreateNumber("DirectIntensity", nullProtector, 0.1m, 0m, 100000m)),
             "Light strength/intensity.");
-        directCastShadow = WithTip(Register(nameScope, "directCastShadow", CreateCheckBox("CastShadow", "Cast Shadows")),
+        directCastShadow = WithTip(Register(nameScope, "directCastShadow", CreateCheckBox("DirectCastShadow", "Cast Shadows")),
             "If this box is checked, light will cast shadows.");
 
         var directSettings = new WrapPanel { ItemSpacing = 10 };
@@ -144,14 +144,14 @@ public partial class LightsControl : Window
         directionalGroup = Register(nameScope, "directionalGroup", CreateGroup(2, LightTypeIs("Directional Light", equalityConverter), directPanel));
 
         // Point light
-        pointColor = WithTip(Register(nameScope, "pointColor", CreateColorPicker("Color")), "Light color. Click to edit.");
-        pointIntensity = WithTip(Register(nameScope, "pointIntensity", CreateNumber("Intensity", nullProtector, 0.1m, 0m, 100000m)),
+        pointColor = WithTip(Register(nameScope, "pointColor", CreateColorPicker("PointColor")), "Light color. Click to edit.");
+        pointIntensity = WithTip(Register(nameScope, "pointIntensity", CreateNumber("PointIntensity", nullProtector, 0.1m, 0m, 100000m)),
             "Light strength/intensity. Measured in candela (cd).");
-        pointCastShadow = WithTip(Register(nameScope, "pointCastShadow", CreateCheckBox("CastShadow", "Cast Shadows")),
+        pointCastShadow = WithTip(Register(nameScope, "pointCastShadow", CreateCheckBox("PointCastShadow", "Cast Shadows")),
             "If this box is checked, light will cast shadows.");
-        pointDistance = WithTip(Register(nameScope, "pointDistance", CreateNumber("Distance", nullProtector, 0.1m, 0m, 100m)),
+        pointDistance = WithTip(Register(nameScope, "pointDistance", CreateNumber("PointDistance", nullProtector, 0.1m, 0m, 100m)),
             "Distance from the light source where the intensity is 0. When this is set to 0, then the light never stops.");
-        pointDecay = WithTip(Register(nameScope, "pointDecay", CreateNumber("Decay", nullProtector, 0.1m, 0m, 100m)),
+        pointDecay = WithTip(Register(nameScope, "pointDecay", CreateNumber("PointDecay", nullProtector, 0.1m, 0m, 100m)),
             "Reduce intensity of light over the distance. Default is 1. For physically correct lighting, set this to 2.");
 
         var pointSettings = new WrapPanel { ItemSpacing = 10 };
@@ -167,8 +167,8 @@ public partial class LightsControl : Window
         pointGroup = Register(nameScope, "pointGroup", CreateGroup(3, LightTypeIs("Point Light", equalityConverter), pointPanel));
 
         // Ambient light
-        ambientColor = WithTip(Register(nameScope, "ambientColor", CreateColorPicker("Color")), "Light color. Click to edit.");
-        ambientIntensity = WithTip(Register(nameScope, "ambientIntensity", CreateNumber("Intensity", nullProtector, 0.1m, 0m, 100m)),
+        ambientColor = WithTip(Register(nameScope, "ambientColor", CreateColorPicker("AmbientColor")), "Light color. Click to edit.");
+        ambientIntensity = WithTip(Register(nameScope, "ambientIntensity", CreateNumber("AmbientIntensity", nullProtector, 0.1m, 0m, 100m)),
             "Light strength/intensity.");
 
         var ambientSettings = new WrapPanel { ItemSpacing = 10 };
@@ -181,12 +181,12 @@ public partial class LightsControl : Window
         ambGroup = Register(nameScope, "ambGroup", CreateGroup(4, LightTypeIs("Ambient Light", equalityConverter), ambientPanel));
 
         // Rectangular area light
-        rectColor = WithTip(Register(nameScope, "rectColor", CreateColorPicker("Color")), "Light color. Click to edit.");
-        rectIntensity = WithTip(Register(nameScope, "rectIntensity", CreateNumber("Intensity", nullProtector, 0.1m, 0m, 100000m)),
+        rectColor = WithTip(Register(nameScope, "rectColor", CreateColorPicker("RectColor")), "Light color. Click to edit.");
+        rectIntensity = WithTip(Register(nameScope, "rectIntensity", CreateNumber("RectIntensity", nullProtector, 0.1m, 0m, 100000m)),
             "Light strength/intensity. Measured in nits (cd/m^2)");
-        rectWidth = WithTip(Register(nameScope, "rectWidth", CreateNumber("Width", nullProtector, 0.1m, 0m, 100000m)),
+        rectWidth = WithTip(Register(nameScope, "rectWidth", CreateNumber("RectWidth", nullProtector, 0.1m, 0m, 100000m)),
             "Width of light plane.");
-        rectHeight = WithTip(Register(nameScope, "rectHeight", CreateNumber("Height", nullProtector, 0.1m, 0m, 100000m)),
+        rectHeight = WithTip(Register(nameScope, "rectHeight", CreateNumber("RectHeight", nullProtector, 0.1m, 0m, 100000m)),
             "Height of light plane.");
 
         var rectSettings = new WrapPanel { ItemSpacing = 10 };
@@ -196,7 +196,7 @@ public partial class LightsControl : Window
         rectSize.Children.AddRange(new Control[] { Label("Light Width"), Label("Light Height"), rectWidth, rectHeight });
 
         var rectPanel = new StackPanel();
-        rectPanel.Bind(DataContextProperty, new Binding("RectAreaLight"));
+        rectPanel.Bind(DataContextProperty, new Binding("RectangularLight"));
         rectPanel.Children.AddRange(new Control[] { Heading("Rectangular Area Light"), rectSettings, rectSize });
 
         rectGroup = Register(nameScope, "rectGroup", CreateGroup(5, LightTypeIs("Rectangular Light", equalityConverter), rectPanel));
@@ -216,10 +216,10 @@ public partial class LightsControl : Window
         targetPanel.Children.AddRange(new Control[]
         {
             Heading("Light Target Position"),
-            Label("Target X"), CreateNumber("CurrentTarget.Target.X", nullProtector, 0.1m),
-            Label("Target Y"), CreateNumber("CurrentTarget.Target.Y", nullProtector, 0.1m),
-            Label("Target Z"), CreateNumber("CurrentTarget.Target.Z", nullProtector, 0.1m),
-            CreateCheckBox("CurrentTarget.Target.IsEnabled", "Add Light Target")
+            Label("Target X"), CreateNumber("CurrentLightTarget.Target.X", nullProtector, 0.1m),
+            Label("Target Y"), CreateNumber("CurrentLightTarget.Target.Y", nullProtector, 0.1m),
+            Label("Target Z"), CreateNumber("CurrentLightTarget.Target.Z", nullProtector, 0.1m),
+            CreateCheckBox("CurrentLightTarget.Target.LookAt", "Add Light Target")
         });
         var targetBorder = CreateGroup(null, new Binding("ShowTarget"), targetPanel);
 
@@ -233,14 +233,14 @@ public partial class LightsControl : Window
 
         // Spot light map
         var loadButton = new Button { Content = "Load Light Image" };
-        loadButton.Bind(Button.CommandProperty, new Binding("LoadLightImageCommand"));
+        loadButton.Bind(Button.CommandProperty, new Binding("LoadSpotMapImgCommand"));
 
         removeSpotMapImg = Register(nameScope, "removeSpotMapImg", new Button { Content = "Remove" });
-        removeSpotMapImg.Bind(Button.CommandProperty, new Binding("RemoveLightImageCommand"));
+        removeSpotMapImg.Bind(Button.CommandProperty, new Binding("RemoveSpotMapImgCommand"));
 
         var mapFileName = new TextBlock { TextWrapping = TextWrapping.Wrap };
         mapFileName.Bind(DataContextProperty, new Binding("SpotLight"));
-        mapFileName.Bind(TextBlock.TextProperty, new Binding("Map.FileName") { Mode = BindingMode.TwoWay });
+        mapFileName.Bind(TextBlock.TextProperty, new Binding("SpotImgPath.Path") { Mode = BindingMode.TwoWay });
 
         var mapButtons = new WrapPanel { ItemSpacing = 5 };
         mapButtons.Children.AddRange(new Control[] { loadButton, removeSpotMapImg, mapFileName });
@@ -252,7 +252,7 @@ public partial class LightsControl : Window
             Width = 200,
             Height = 150
         });
-        spotImgPath.Bind(Image.SourceProperty, new Binding("SpotLightImageSource") { Mode = BindingMode.TwoWay });
+        spotImgPath.Bind(Image.SourceProperty, new Binding("SpotMapImg") { Mode = BindingMode.TwoWay });
 
         var imageBackground = new Grid { Height = 150, Margin = new Thickness(0), HorizontalAlignment = HorizontalAlignment.Stretch };
         imageBackground.Classes.Add("imgBckg");
@@ -295,16 +295,16 @@ public partial class LightsControl : Window
         Grid.SetRow(scroll, 0);
 
         // Action buttons
-        writeLightPosition = WithTip(Register(nameScope, "writeLightPosition", CreateButton("Write Data", "WriteLightPositionCommand", "outlineBtn")),
+        writeLightPosition = WithTip(Register(nameScope, "writeLightPosition", CreateButton("Write Data", "LightDataFromBrowserCommand", "outlineBtn")),
             "Once you've finished fine-tuning the light, click 'Write Data' to add the positions to the Light Control Form. To make your changes visible in the preview browser, you also need to click the 'Add/Update Lights' button. ");
-        writeLightPosition.Bind(IsVisibleProperty, new Binding("CanManipulate"));
+        writeLightPosition.Bind(IsVisibleProperty, new Binding("ShowLightManipulateButtons"));
 
-        addGizmoControl = WithTip(Register(nameScope, "addGizmoControl", CreateButton("Manipulate in browser", "ManipulateInBrowserCommand", "outlineBtn")),
+        addGizmoControl = WithTip(Register(nameScope, "addGizmoControl", CreateButton("Manipulate in browser", "AddGizmoControlCommand", "outlineBtn")),
             "Manipulate this light in the browser. If the light has a target, you can manipulate the target as well. Once you've finished fine-tuning the light, click 'Write Data' to add the positions to the Light Control Form.");
-        addGizmoControl.Bind(IsVisibleProperty, new Binding("CanManipulate"));
+        addGizmoControl.Bind(IsVisibleProperty, new Binding("ShowLightManipulateButtons"));
 
-        var cancelButton = WithTip(CreateButton("Cancel", "CancelOperationCommand", "outlineBtn"), "Cancel operation.");
-        var storeButton = WithTip(CreateButton("Store Light", "StoreLightCommand", "primaryBtn"), "Store light values.");
+        var cancelButton = WithTip(CreateButton("Cancel", "CancelCommand", "outlineBtn"), "Cancel operation.");
+        var storeButton = WithTip(CreateButton("Store Light", "SaveLightCommand", "primaryBtn"), "Store light values.");
 
         var actions = new StackPanel
         {
@@ -356,7 +356,7 @@ public partial class LightsControl : Window
     /// text must match the light type string exactly.
     /// </summary>
     private static Binding LightTypeIs(string lightType, IValueConverter? converter) =>
-        new Binding("LightType") { Converter = converter, ConverterParameter = lightType };
+        new Binding("SelectedLight") { Converter = converter, ConverterParameter = lightType };
 
     /// <summary>
     /// A null row leaves the grid row at its default of 0. The target group relies on this because

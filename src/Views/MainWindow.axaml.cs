@@ -100,10 +100,12 @@ namespace AldeZa.Views
             modelMatVm.RequestUsdzModel = async (string modelName) =>
             {
                 // The IIFE turns undefined or null into '' so that the host always receives a
-                // string.
+                // string. It waits for the page's app (the preview may still be reloading) and for
+                // the export's upload.
                 string script = $@"
-                (function() {{
-                    var res = app.exportObjAsUSD('{modelName}', {UsdExportServer.Port});
+                (async function() {{
+                    while (!window.app) await new Promise(r => setTimeout(r, 200));
+                    var res = await app.exportObjAsUSD('{modelName}', {UsdExportServer.Port});
                     return res !== undefined && res !== null ? String(res) : '';
                 }})()";
     

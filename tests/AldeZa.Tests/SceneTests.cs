@@ -284,7 +284,7 @@ public class SceneTests
 
         await scene.UpdateSceneCommand.ExecuteAsync(null);
         await pp.ApplyCommand.ExecuteAsync(null);
-        await Answering(() => Get<IHtmlCreator>().FromCdnOrNPM(), "Ok");
+        await Answering(() => Get<IHtmlCreator>().FromCdnOrNPM(), "Ok", "Ok"); // offline: the unpack notice first
 
         var errors = new List<string>();
         await NodeServerManager.StartNodeServerAsync(project.FullPath);
