@@ -84,7 +84,6 @@ public class HtmlTests
                 return got;
             }
             Assert.Equal("true", await Page("String(!!(window.app && app.renderer))", "true"));
-            await web.InvokeScript("window.beforeReload = 1");
 
             html.MainColors.PrimaryColor = Color.Parse("#102030");
             html.Buttons.BtnNormalBckgColor = Color.Parse("#A1B2C3");
@@ -105,7 +104,9 @@ public class HtmlTests
             foreach (var pos in vm.HtmlMenuPos.Append("Left"))
             {
                 Combo(view, vm.HtmlMenuPos).SelectedItem = pos;
+                await web.InvokeScript("window.beforeReload = 1");
                 await Press(view, vm.UploadHtmlSetupCommand);
+                Assert.Equal("true", await Page("String(window.beforeReload === undefined && !!window.app)", "true"));
                 var index = Read(project, "index.html");
                 bool tabs = pos is "Top" or "Bottom";
                 Assert.Contains($"<div id=\"{(pos == vm.HtmlMenuPos[0] ? "right" : pos.ToLowerInvariant())}\">", index);
@@ -132,7 +133,7 @@ public class HtmlTests
                 Assert.True(check.ExitCode == 0, js + ": " + error);
             }
 
-            // The preview reloaded the generated page: the user's code runs, the look is applied.
+            // The preview shows the last generated page: the user's code runs, the look is applied.
             Assert.Equal("42", await Page("String(window.beforeReload === undefined && window.app && app.renderer && window.userCode)", "42"));
             Assert.Equal("rgb(1, 2, 3)", await web.InvokeScript("getComputedStyle(document.getElementById('userHeader')).color"));
             Assert.Equal("7px", await web.InvokeScript("getComputedStyle(document.querySelector('.tablink, .button')).borderRadius"));

@@ -266,7 +266,10 @@ public class SceneTests
     public async Task GeneratedPage_WithSceneSettingsAndEveryEffect_LoadsWithoutConsoleErrors()
     {
         var project = NewProject("Page");
+        // Unpacked first (offline: node_modules.zip), so the NPM switches below only rewrite the page.
+        await Answering(() => Get<IHtmlCreator>().BuildNodePackages(project.FullPath), "Ok");
         var state = Get<AppState>();
+        state.CurrentProjectConfig.UseNodeServer = true; // NPM packages are for projects on the Node server
         state.CurrentProjectConfig.UseCdnOrNpm = "rbFromNpm";
         state.CurrentCameraConfig.CamType = 0;
         var scene = Get<SceneSetupViewModel>();
@@ -284,7 +287,7 @@ public class SceneTests
 
         await scene.UpdateSceneCommand.ExecuteAsync(null);
         await pp.ApplyCommand.ExecuteAsync(null);
-        await Answering(() => Get<IHtmlCreator>().FromCdnOrNPM(), "Ok", "Ok"); // offline: the unpack notice first
+        await Answering(() => Get<IHtmlCreator>().FromCdnOrNPM());
 
         var errors = new List<string>();
         await NodeServerManager.StartNodeServerAsync(project.FullPath);
@@ -308,6 +311,7 @@ public class SceneTests
         }
         finally
         {
+            state.CurrentProjectConfig.UseNodeServer = false;
             await NodeServerManager.KillAllNodeJs();
         }
         Assert.True(errors.Count == 0, string.Join("\n", errors));

@@ -86,7 +86,9 @@ public static class TestSupport
     /// <summary>A new project from the web template in a temporary root.</summary>
     public static Project NewProject(string name = "Demo")
     {
-        FreshState();
+        // The template's MainApp.js imports what a fresh state lists; an earlier test may have dropped some.
+        // The template's MainApp.js imports what a fresh state lists; an earlier test may have dropped some.
+        FreshState().AllMainAppImports = new AppState().AllMainAppImports;
         var creator = Get<IProjectCreator>();
         creator.CheckAndCreateProject(name, Directory.CreateTempSubdirectory("aldeza-proj-").FullName);
         return creator.CurrentProject;
