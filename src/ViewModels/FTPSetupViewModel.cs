@@ -320,7 +320,7 @@ namespace AldeZa.ViewModels
                     var progress = new Progress<FtpProgress>(p =>
                     {
                         _appState.IsBusy = false;
-                        if (p.Progress == 1)
+                        if (p.Progress >= 100)
                         {
                             StatusService.Status.Message = " | All Done ... Ready ";
                             return;

@@ -32,9 +32,10 @@ public partial class MainWindowViewModel : ViewModelBase
     public HTMLSetupViewModel HtmlSetup { get; }
     public FTPSetupViewModel FtpSetup { get; }
     public WooExportTabViewModel WooExport { get; }
+    public BulkExportViewModel BulkExport { get; }
 
     /// <summary>The tabs' view models in the order of the window's tabs.</summary>
-    private object[] TabOrder => [ProjectSetup, ModelMaterials, SceneSetup, Lights, Camera, CameraPoints, Navigation, HtmlSetup, WooExport];
+    private object[] TabOrder => [ProjectSetup, ModelMaterials, SceneSetup, Lights, Camera, CameraPoints, Navigation, HtmlSetup, FtpSetup, WooExport, BulkExport];
 
     [ObservableProperty] private int selectedTabIndex;
 
@@ -45,7 +46,7 @@ public partial class MainWindowViewModel : ViewModelBase
     // whose constructor reads the FTP config.
     public MainWindowViewModel(AppState appState, ProjectSetupViewModel projectSetup, ModelMaterialsViewModel modelMaterials,
         SceneSetupViewModel sceneSetup, CameraPointsViewModel cameraPoints, FTPSetupViewModel ftpSetup, WooExportTabViewModel wooExport, HTMLSetupViewModel htmlSetup,
-        LightsViewModel lights, CameraViewModel camera, OrbitControlsViewModel navigation)
+        LightsViewModel lights, CameraViewModel camera, OrbitControlsViewModel navigation, BulkExportViewModel bulkExport)
     {
         _appState = appState;
         ProjectSetup = projectSetup;
@@ -58,6 +59,7 @@ public partial class MainWindowViewModel : ViewModelBase
         FtpSetup = ftpSetup;
         WooExport = wooExport;
         HtmlSetup = htmlSetup;
+        BulkExport = bulkExport;
     }
 
     [RelayCommand]

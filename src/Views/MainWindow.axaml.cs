@@ -113,6 +113,16 @@ namespace AldeZa.Views
                 return usdzResult ?? string.Empty; 
             };
 
+            // The bulk export's USDZ step shows each project's page and runs its export there, once
+            // the page (its own address, so never the one before) has loaded.
+            ((BulkExportService)exportSrv).RequestPageScript = async (Uri page, string script) =>
+            {
+                WebViewControl.Navigate(page);
+                for (int i = 0; i < 150 && await WebViewControl.InvokeScript("document.readyState === 'complete' && location.href") != page.AbsoluteUri; i++)
+                    await Task.Delay(100);
+                return await WebViewControl.InvokeScript(script) ?? string.Empty;
+            };
+
             // The camera and light data are read from hidden page elements; '?.' makes a missing
             // element yield undefined rather than a script error, and that case maps to an empty
             // string here.

@@ -31,15 +31,16 @@ export function download(data, fileName) {
 }
 
 // Called by the desktop app: exports the loaded model as USDZ and posts it to its upload server,
-// which saves it as assets/model/<name>.usdz.
-export async function exportObjAsUSD(name, port) {
+// which saves it as assets/model/<name>.usdz (a bulk export adds the X-Model-Path and X-Model-Ext
+// headers: it is saved beside that model in the bulk folder).
+export async function exportObjAsUSD(name, port, headers = {}) {
     const app = window.app;
     await app.ready;
     const url = `http://localhost:${port}/upload/`;
     try {
         if (!app.object) throw new Error('no model loaded');
         const data = await toUsdz(app.object);
-        const res = await fetch(url, { method: 'POST', headers: { 'X-Model-Name': name }, body: data });
+        const res = await fetch(url, { method: 'POST', headers: { 'X-Model-Name': name, ...headers }, body: data });
         return res.ok ? 'saved' : 'failed';
     } catch (err) {
         console.error('USDZ export failed:', err);

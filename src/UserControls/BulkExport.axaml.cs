@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace AldeZa.UserControls;
+
+public partial class BulkExport : UserControl
+{
+    public BulkExport()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace AldeZa.UserControls;
+
+public partial class FtpSetup : UserControl
+{
+    public FtpSetup()
+    {
+        InitializeComponent();
+    }
+}
