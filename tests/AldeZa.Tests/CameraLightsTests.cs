@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -98,19 +97,6 @@ public class CameraLightsTests
         else button.Command.Execute(button.CommandParameter);
     }, answers);
 
-    private static async Task AssertParses(Project project, params string[] files)
-    {
-        foreach (var js in files)
-        {
-            var check = Process.Start(new ProcessStartInfo("node", "--input-type=module --check") { RedirectStandardInput = true, RedirectStandardError = true })!;
-            await check.StandardInput.WriteAsync(Read(project, js));
-            check.StandardInput.Close();
-            var error = await check.StandardError.ReadToEndAsync();
-            await check.WaitForExitAsync();
-            Assert.True(check.ExitCode == 0, js + ": " + error);
-        }
-    }
-
     [AvaloniaFact]
     public async Task Camera_FourTypesWritten_AndPositionAndTargetFromThePreview()
     {
@@ -138,7 +124,7 @@ public class CameraLightsTests
                 Assert.Contains("camera.position.set( 2, 3, 4 );", Read(project, "js/App/camera.js").Replace("cameraPerspective", "camera"));
                 Assert.Contains(main, Read(project, "js/MainApp.js"));
                 Assert.Contains("new Vector3( 0.5, 0, -1 )", Read(project, "js/MainApp.js"));
-                await AssertParses(project, "js/App/camera.js", "js/MainApp.js");
+                await AssertModulesParse(project, "js/App/camera.js", "js/MainApp.js");
             }
             Assert.DoesNotContain("this.effect.", Read(project, "js/MainApp.js"));
         }
@@ -223,7 +209,7 @@ public class CameraLightsTests
             var html = Read(project, "index.html");
             Assert.Contains("value=\"Top\" onClick=\"app.moveCamera([0,2,5],[0,1,0]);\"", html);
             Assert.Contains("data-moveCamera=\"true\" onClick=\"app.moveCamera([3,2,1],[0,0,0]);\"", html);
-            await AssertParses(project, "js/App/sprites.js", "js/App/TweenClass.js", "js/App/Raycaster.js", "js/MainApp.js");
+            await AssertModulesParse(project, "js/App/sprites.js", "js/App/TweenClass.js", "js/App/Raycaster.js", "js/MainApp.js");
 
             // One loaded image for all sprites: copied into images/, a replaced or removed one deleted.
             view.FindControl<CheckBox>("spriteAutoGenImages")!.IsChecked = false;
@@ -301,13 +287,13 @@ public class CameraLightsTests
             Assert.Contains("loadAsync( 'assets/other/mask.png' )", js);
             Assert.True(File.Exists(Path.Combine(project.FullPath, "assets", "other", "mask.png")));
             Assert.Contains("import { createLights } from './App/lights.js';", Read(project, "js/MainApp.js"));
-            await AssertParses(project, "js/App/lights.js", "js/MainApp.js");
+            await AssertModulesParse(project, "js/App/lights.js", "js/MainApp.js");
 
             // Edit the spot: move it with the gizmo in the preview, then "Write Data".
             await Press(Named(list.ContainerFromItem(spot)!, "Edit"));
             editor = (LightsControl)editorVm.HostWindow!;
             await Press(Named(editor, "addGizmoControl"));
-            await AssertParses(project, "js/MainApp.js");
+            await AssertModulesParse(project, "js/MainApp.js");
             var xy = await Page(window, $$"""
                 (() => { const o = app.scene.getObjectByName('{{spot.CleanLightName}}');
                   if (!o || !app.scene.children.some(c => c.isTransformControlsRoot)) return '';
@@ -377,7 +363,7 @@ public class CameraLightsTests
                 Assert.Contains($"const controls = new {cls}(", js);
                 Assert.Contains($"import {{ {cls} }} from 'three/addons/controls/{cls}.js';", js);
                 Assert.Contains(expect, js);
-                await AssertParses(project, "js/App/controls.js", "js/MainApp.js");
+                await AssertModulesParse(project, "js/App/controls.js", "js/MainApp.js");
             }
 
             var drag = view.FindControl<CheckBox>("addDragControls")!;
@@ -388,7 +374,7 @@ public class CameraLightsTests
                     await Task.Delay(50);
                 Assert.Equal(on, Read(project, "js/App/controls.js").Contains("new DragControls( objects, camera, renderer.domElement )"));
                 Assert.Equal(on, Read(project, "js/MainApp.js").Contains("this.dragControls = createDragControls"));
-                await AssertParses(project, "js/App/controls.js", "js/MainApp.js");
+                await AssertModulesParse(project, "js/App/controls.js", "js/MainApp.js");
             }
         }
         finally

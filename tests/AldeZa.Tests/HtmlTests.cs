@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Windows.Input;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -123,15 +122,7 @@ public class HtmlTests
             Assert.Contains("#userHeader { color: rgb(1, 2, 3); }", css);
             Assert.Contains("const flyMotion = 'from-top-right'; const animDelay = '321'; const showCloseBtn = true;", Read(project, "js/App/Raycaster.js"));
             Assert.Contains("const tooltipShowTimer = 555;", Read(project, "js/App/Raycaster.js"));
-            foreach (var js in new[] { "js/main.js", "js/App/Raycaster.js" })
-            {
-                var check = Process.Start(new ProcessStartInfo("node", "--input-type=module --check") { RedirectStandardInput = true, RedirectStandardError = true })!;
-                await check.StandardInput.WriteAsync(Read(project, js));
-                check.StandardInput.Close();
-                var error = await check.StandardError.ReadToEndAsync();
-                await check.WaitForExitAsync();
-                Assert.True(check.ExitCode == 0, js + ": " + error);
-            }
+            await AssertModulesParse(project, "js/main.js", "js/App/Raycaster.js");
 
             // The preview shows the last generated page: the user's code runs, the look is applied.
             Assert.Equal("42", await Page("String(window.beforeReload === undefined && window.app && app.renderer && window.userCode)", "42"));

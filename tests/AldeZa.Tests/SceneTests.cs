@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -46,19 +45,6 @@ public class SceneTests
     }
 
     private static string Text(Project project, string file) => Read(project, file).ReplaceLineEndings("\n");
-
-    private static async Task AssertModulesParse(Project project, params string[] files)
-    {
-        foreach (var file in files)
-        {
-            var check = Process.Start(new ProcessStartInfo("node", "--input-type=module --check") { RedirectStandardInput = true, RedirectStandardError = true })!;
-            await check.StandardInput.WriteAsync(Read(project, file));
-            check.StandardInput.Close();
-            var error = await check.StandardError.ReadToEndAsync();
-            await check.WaitForExitAsync();
-            Assert.True(check.ExitCode == 0, file + ": " + error);
-        }
-    }
 
     [AvaloniaFact]
     public async Task UpdateScene_FromTheTab_WritesEachBackgroundFogToneMappingOverrideAndAr_AndReloads()

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Net.Http;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
@@ -61,15 +60,7 @@ public class ServicesTests
         Assert.Contains("/node_modules/three", Read(project, "index.html"));
         Assert.True(Directory.Exists(Path.Combine(project.FullPath, "node_modules", "three")));
 
-        foreach (var js in Directory.GetFiles(Path.Combine(project.FullPath, "js"), "*.js", SearchOption.AllDirectories))
-        {
-            var check = Process.Start(new ProcessStartInfo("node", "--input-type=module --check") { RedirectStandardInput = true, RedirectStandardError = true })!;
-            await check.StandardInput.WriteAsync(await File.ReadAllTextAsync(js));
-            check.StandardInput.Close();
-            var error = await check.StandardError.ReadToEndAsync();
-            await check.WaitForExitAsync();
-            Assert.True(check.ExitCode == 0, js + ": " + error);
-        }
+        await AssertModulesParse(project, Directory.GetFiles(Path.Combine(project.FullPath, "js"), "*.js", SearchOption.AllDirectories));
 
         var errors = new List<string>();
         await NodeServerManager.StartNodeServerAsync(project.FullPath);

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
@@ -95,6 +96,20 @@ public static class TestSupport
     }
 
     public static string Read(Project project, string relative) => File.ReadAllText(Path.Combine(project.FullPath, relative));
+
+    /// <summary>Each file parses as an ES module (node --check).</summary>
+    public static async Task AssertModulesParse(Project project, params string[] files)
+    {
+        foreach (var file in files)
+        {
+            var check = Process.Start(new ProcessStartInfo("node", "--input-type=module --check") { RedirectStandardInput = true, RedirectStandardError = true })!;
+            await check.StandardInput.WriteAsync(Read(project, file));
+            check.StandardInput.Close();
+            var error = await check.StandardError.ReadToEndAsync();
+            await check.WaitForExitAsync();
+            Assert.True(check.ExitCode == 0, file + ": " + error);
+        }
+    }
 
     /// <summary>A small glTF (one triangle, one material) with its buffer inline.</summary>
     public static string WriteGltf(string folder, string name = "tri.gltf")
