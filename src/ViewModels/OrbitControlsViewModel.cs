@@ -97,7 +97,7 @@ namespace AldeZa.ViewModels
             OnPropertyChanged(nameof(IsDragEnabled));
         }
         //UndoFunctionality
-        private static (object Parent, PropertyInfo Property) ResolvePropertyPath(object root, string path)
+        internal static (object Parent, PropertyInfo Property) ResolvePropertyPath(object root, string path)
         {
             var parts = path.Split('.');
             object current = root;

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Reflection;
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -202,34 +201,10 @@ public partial class PostProcessingViewModel : ViewModelBase, IUndoable
         }
     }
 
-    private static (object Parent, PropertyInfo Property) ResolvePropertyPath(object root, string path)
-    {
-        var parts = path.Split('.');
-        object current = root;
-        PropertyInfo currentProp = null;
-
-        foreach (var part in parts)
-        {
-            if (current == null)
-                return (null, null);
-
-            currentProp = current.GetType().GetProperty(part);
-            if (currentProp == null)
-                return (null, null);
-
-            // Only intermediate segments are dereferenced, so the returned parent is the
-            // object the final property is read from or written to.
-            if (part != parts.Last())
-                current = currentProp.GetValue(current);
-        }
-
-        return (current, currentProp);
-    }
-
     private void OnChanging(string path)
     {
         if (_suppressHistory) return;
-        var (parent, prop) = ResolvePropertyPath(CurrentPP, path);
+        var (parent, prop) = OrbitControlsViewModel.ResolvePropertyPath(CurrentPP, path);
         if (prop == null || !prop.CanWrite) return;
         _pendingPath = path;
         _pendingOldValue = prop.GetValue(parent);
@@ -241,7 +216,7 @@ public partial class PostProcessingViewModel : ViewModelBase, IUndoable
     private void OnChanged(string path)
     {
         if (_suppressHistory || path != _pendingPath) return;
-        var (parent, prop) = ResolvePropertyPath(CurrentPP, path);
+        var (parent, prop) = OrbitControlsViewModel.ResolvePropertyPath(CurrentPP, path);
         var newValue = prop.GetValue(parent);
         if (_pendingOldValue != null && newValue != null && !Equals(_pendingOldValue, newValue))
             _history.AddItem(new PropertyChange(path, _pendingOldValue, newValue));
@@ -254,7 +229,7 @@ public partial class PostProcessingViewModel : ViewModelBase, IUndoable
         try
         {
             _suppressHistory = true;
-            var (parent, prop) = ResolvePropertyPath(CurrentPP, change.PropertyName);
+            var (parent, prop) = OrbitControlsViewModel.ResolvePropertyPath(CurrentPP, change.PropertyName);
             if (prop == null) return;
             prop.SetValue(parent, isUndo ? change.OldValue : change.NewValue);
             // Undo moves the item to the redo side and redo moves it back.

@@ -275,31 +275,13 @@ public class SceneTests
         await pp.ApplyCommand.ExecuteAsync(null);
         await Answering(() => Get<IHtmlCreator>().FromCdnOrNPM());
 
-        var errors = new List<string>();
-        await NodeServerManager.StartNodeServerAsync(project.FullPath);
         try
         {
-            Assert.True(await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 20, 250));
-            var view = new NativeWebView();
-            view.ConsoleMessage += (_, e) => { if (e.Level == "error") errors.Add(e.Message); };
-            var window = new Window { Content = view, Width = 800, Height = 600 };
-            window.Show();
-            view.Navigate(new Uri("http://localhost:3000/"));
-            string? ready = null;
-            for (int i = 0; i < 100 && ready != "true"; i++)
-            {
-                await Task.Delay(200);
-                ready = await view.InvokeScript("String(!!(window.app && app.composer && app.scene.background && app.cubeCamera))");
-            }
-            await Task.Delay(1000);
-            window.Close();
-            Assert.Equal("true", ready);
+            await AssertPageLoads(project, "String(!!(window.app && app.composer && app.scene.background && app.cubeCamera))");
         }
         finally
         {
             state.CurrentProjectConfig.UseNodeServer = false;
-            await NodeServerManager.KillAllNodeJs();
         }
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
     }
 }

@@ -62,30 +62,7 @@ public class ServicesTests
 
         await AssertModulesParse(project, Directory.GetFiles(Path.Combine(project.FullPath, "js"), "*.js", SearchOption.AllDirectories));
 
-        var errors = new List<string>();
-        await NodeServerManager.StartNodeServerAsync(project.FullPath);
-        try
-        {
-            Assert.True(await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 20, 250));
-            var view = new NativeWebView();
-            view.ConsoleMessage += (_, e) => { if (e.Level == "error") errors.Add(e.Message); };
-            var window = new Window { Content = view, Width = 800, Height = 600 };
-            window.Show();
-            view.Navigate(new Uri("http://localhost:3000/"));
-            string? ready = null;
-            for (int i = 0; i < 100 && ready != "true"; i++)
-            {
-                await Task.Delay(200);
-                ready = await view.InvokeScript("String(!!(window.app && app.scene && app.renderer))");
-            }
-            window.Close();
-            Assert.Equal("true", ready);
-        }
-        finally
-        {
-            await NodeServerManager.KillAllNodeJs();
-        }
-        Assert.Empty(errors);
+        await AssertPageLoads(project, "String(!!(window.app && app.scene && app.renderer))");
     }
 
     [AvaloniaFact]

@@ -97,6 +97,39 @@ public static class TestSupport
 
     public static string Read(Project project, string relative) => File.ReadAllText(Path.Combine(project.FullPath, relative));
 
+    /// <summary>
+    /// Serves the project with the Node server, shows its page in a web view until the script
+    /// answers "true", and asserts that the page logged no console error.
+    /// </summary>
+    public static async Task AssertPageLoads(Project project, string readyScript)
+    {
+        var errors = new List<string>();
+        await NodeServerManager.StartNodeServerAsync(project.FullPath);
+        try
+        {
+            Assert.True(await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 20, 250));
+            var view = new NativeWebView();
+            view.ConsoleMessage += (_, e) => { if (e.Level == "error") errors.Add(e.Message); };
+            var window = new Window { Content = view, Width = 800, Height = 600 };
+            window.Show();
+            view.Navigate(new Uri("http://localhost:3000/"));
+            string? ready = null;
+            for (int i = 0; i < 100 && ready != "true"; i++)
+            {
+                await Task.Delay(200);
+                ready = await view.InvokeScript(readyScript);
+            }
+            await Task.Delay(1000);
+            window.Close();
+            Assert.Equal("true", ready);
+        }
+        finally
+        {
+            await NodeServerManager.KillAllNodeJs();
+        }
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+    }
+
     /// <summary>Each file parses as an ES module (node --check).</summary>
     public static async Task AssertModulesParse(Project project, params string[] files)
     {
