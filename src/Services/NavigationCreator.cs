@@ -261,7 +261,6 @@ controls.enableFocus = {Nav.Arcball.EnableFocus.ToString().ToLowerInvariant()};
 controls.cursorZoom = {Nav.Arcball.CursorZoom.ToString().ToLowerInvariant()};
 controls.focusAnimationTime = {Nav.Arcball.FocusAnimationTime.ToString(cii)};
 controls.enableGrid = {Nav.Arcball.EnableGrid.ToString().ToLowerInvariant()};
-controls.setGizmosVisible = {Nav.Arcball.SetGizmosVisible.ToString().ToLowerInvariant()};
 controls.radiusFactor = {Nav.Arcball.RadiusFactor.DtoJs()};
 controls.minZoom = {Nav.Arcball.MinDistance.DtoJs()};
 controls.maxZoom = {Nav.Arcball.MaxDistance.DtoJs()};");
@@ -269,6 +268,7 @@ controls.maxZoom = {Nav.Arcball.MaxDistance.DtoJs()};");
             jsm.Add("ArcballControls");
 
             sb.AppendLine("controls.activateGizmos( true );");
+            sb.AppendLine($"controls.setGizmosVisible( {Nav.Arcball.SetGizmosVisible.ToString().ToLowerInvariant()} );");
 
             sb.AppendLine("/*! END_CONTROLS */");
 

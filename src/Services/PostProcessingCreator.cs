@@ -21,8 +21,8 @@ public class PostProcessingCreator : IPostProcessingCreator
     {
         // Only the interactive path checks the camera type and shows the dialog. With isFromBulk
         // set, the check is skipped and effects are written for any CamType. CamType values above
-        // 1 are the Combined and Stereo types named in the message.
-        if (!isFromBulk && CurrentPP.EnablePostProcessing && _appState.CurrentCameraConfig.CamType > 1)
+        // 2 are the Combined and Stereo types named in the message.
+        if (!isFromBulk && CurrentPP.EnablePostProcessing && _appState.CurrentCameraConfig.CamType > 2)
         {
             await DialogHelper.ShowMessage(
                 "Post processing isn't supported with Combined or Stereo camera types.\nTry switching to a different camera type to enable it or disable post processing.",
@@ -191,12 +191,14 @@ public class PostProcessingCreator : IPostProcessingCreator
             case 3:
                 effImports.Add("GTAOPass");
                 ambSb.AppendLine("    const gtaoPass = new GTAOPass( scene, camera, window.innerWidth, window.innerHeight );");
-                ambSb.AppendLine($"    gtaoPass.radius = {CurrentPP.AO.GTAO.GtaoRadius.DtoJs()};");
-                ambSb.AppendLine($"    gtaoPass.distanceExponent = {CurrentPP.AO.GTAO.GtaoExponent.DtoJs()};");
-                ambSb.AppendLine($"    gtaoPass.thickness = {CurrentPP.AO.GTAO.GtaoTickeness.DtoJs()};");
-                ambSb.AppendLine($"    gtaoPass.maxDistance = {CurrentPP.AO.GTAO.GtaoFallOff.DtoJs()};");
-                ambSb.AppendLine($"    gtaoPass.scale = {CurrentPP.AO.GTAO.GtaoScale.DtoJs()};");
-                ambSb.AppendLine($"    gtaoPass.samples = {CurrentPP.AO.GTAO.GtaoSamples};");
+                ambSb.AppendLine("    gtaoPass.updateGtaoMaterial( {");
+                ambSb.AppendLine($"        radius: {CurrentPP.AO.GTAO.GtaoRadius.DtoJs()},");
+                ambSb.AppendLine($"        distanceExponent: {CurrentPP.AO.GTAO.GtaoExponent.DtoJs()},");
+                ambSb.AppendLine($"        thickness: {CurrentPP.AO.GTAO.GtaoTickeness.DtoJs()},");
+                ambSb.AppendLine($"        distanceFallOff: {CurrentPP.AO.GTAO.GtaoFallOff.DtoJs()},");
+                ambSb.AppendLine($"        scale: {CurrentPP.AO.GTAO.GtaoScale.DtoJs()},");
+                ambSb.AppendLine($"        samples: {CurrentPP.AO.GTAO.GtaoSamples}");
+                ambSb.AppendLine("    } );");
                 ambSb.AppendLine("    composer.addPass( gtaoPass );");
                 ambSb.AppendLine("    effComposer.gtaoPass = gtaoPass;");
                 break;

@@ -389,13 +389,13 @@ namespace AldeZa.Services
             {
                 tempString = "{ alpha: true, premultipliedAlpha: false }";
             }
-            else if (webGl.WebglAA && SceneConfig.EnvMap.SceneUseBckg > 1)
+            else if (webGl.WebglAA)
             {
                 tempString = "{ antialias: true }";
             }
             else
             {
-                tempString = "{ antialias: true }";
+                tempString = "{ antialias: false }";
             }
 
             sceneBuilderFunction.AppendLine($"const renderer = new WebGLRenderer({tempString});");
@@ -435,7 +435,7 @@ namespace AldeZa.Services
         private string SetRendererEncodingType(int RendererEncoding)
         {
             string[] rendererEncondingTypes = { "NoColorSpace", "NoColorSpace", "SRGBColorSpace", "LinearSRGBColorSpace" };
-            if (RendererEncoding < 2)
+            if (RendererEncoding < 1)
             {
                 RendererEncoding = 2;
                 SceneConfig.WebGl.RendererEncoding = 2;

@@ -350,9 +350,10 @@ public class CameraLightsTests
             {
                 ("Orbit Controls", "orbitAutoRotateSpeed", 3.5m, "controls.autoRotateSpeed = 3.5;"),
                 ("TrackBall Controls", "trackballPanSpeed", 0.7m, "controls.panSpeed = 0.7;"),
-                ("Arcball Controls", "arcballFocusAnimationTime", 900m, "controls.focusAnimationTime = 900;"),
+                ("Arcball Controls", "arcballFocusAnimationTime", 900m, "controls.activateGizmos( true );\ncontrols.setGizmosVisible( false );"),
             })
             {
+                view.FindControl<CheckBox>("arcballSetGizmosVisible")!.IsChecked = false;
                 type.SelectedItem = name;
                 Dispatcher.UIThread.RunJobs();
                 Assert.True(view.FindControl<NumericUpDown>(setting)!.IsEffectivelyVisible);

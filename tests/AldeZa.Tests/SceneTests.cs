@@ -94,6 +94,13 @@ public class SceneTests
         }
         Assert.True(File.Exists(Path.Combine(project.FullPath, "assets/other/studio_sky.png")));
         Assert.Equal(cases.Length, reloads);
+        // Antialias off on an opaque background; No Color Space is kept.
+        tab.FindControl<CheckBox>("webglAA")!.IsChecked = false;
+        tab.FindControl<ComboBox>("rendererEncoding")!.SelectedIndex = 1;
+        await Click(tab.FindControl<Button>("updateScene")!);
+        Assert.Contains("new WebGLRenderer({ antialias: false });", Read(project, "js/App/renderer.js"));
+        Assert.Contains("renderer.outputColorSpace = NoColorSpace;", Read(project, "js/App/renderer.js"));
+        Assert.Equal(1, tab.FindControl<ComboBox>("rendererEncoding")!.SelectedIndex);
         vm.RequestReload -= reload;
         ((Window)tab.Parent!).Close();
     }
@@ -208,7 +215,7 @@ public class SceneTests
     public async Task PostProcessing_WithACombinedOrStereoCamera_IsRefusedInTheWindow_AndNothingIsWritten()
     {
         var project = NewProject("Stereo");
-        Get<AppState>().CurrentCameraConfig.CamType = 2;
+        Get<AppState>().CurrentCameraConfig.CamType = 4;
         var window = await OpenPostProcessing();
         window.FindControl<CheckBox>("enablePostProcessing")!.IsChecked = true;
 
@@ -257,7 +264,7 @@ public class SceneTests
         var state = Get<AppState>();
         state.CurrentProjectConfig.UseNodeServer = true; // NPM packages are for projects on the Node server
         state.CurrentProjectConfig.UseCdnOrNpm = "rbFromNpm";
-        state.CurrentCameraConfig.CamType = 0;
+        state.CurrentCameraConfig.CamType = 2; // orthographic
         var scene = Get<SceneSetupViewModel>();
         Host();
         Picker.Next.Enqueue([Png(Directory.CreateTempSubdirectory("env-").FullName, "sphere.png")]);
@@ -270,17 +277,22 @@ public class SceneTests
         (pp.CurrentPP.EnablePostProcessing, pp.CurrentPP.Outline.UseOutlineEffect, pp.CurrentPP.Bloom.UseBloomEffect) = (true, true, true);
         (pp.CurrentPP.AO.UseAO, pp.CurrentPP.AO.AoCombo, pp.CurrentPP.AA.UseAA, pp.CurrentPP.AA.AaCombo) = (true, 3, true, 2);
         pp.MoveGroup(pp.Groups[3], pp.Groups[0]);
+        (pp.CurrentPP.AO.GTAO.GtaoRadius, pp.CurrentPP.AO.GTAO.GtaoSamples) = (0.6, 8);
 
         await scene.UpdateSceneCommand.ExecuteAsync(null);
+        await Get<ICameraCreator>().UpdateSceneCameraAsync();
         await pp.ApplyCommand.ExecuteAsync(null);
         await Answering(() => Get<IHtmlCreator>().FromCdnOrNPM());
 
         try
         {
-            await AssertPageLoads(project, "String(!!(window.app && app.composer && app.scene.background && app.cubeCamera))");
+            await AssertPageLoads(project, "String(!!(window.app && app.composer && app.scene.background && app.cubeCamera)" +
+                " && app.camera.isOrthographicCamera && app.composer.passes.some(p => p.gtaoMaterial?.uniforms.radius.value === 0.6" +
+                " && p.gtaoMaterial.defines.SAMPLES === 8))");
         }
         finally
         {
+            state.CurrentCameraConfig.CamType = 0;
             state.CurrentProjectConfig.UseNodeServer = false;
         }
     }
