@@ -90,15 +90,11 @@ public partial class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             var vm = new LScreenViewModel();
-            var licence = new LScreen { DataContext = vm };
-            licence.Show();
+            var licence = ShowLicenceWindow(desktop, vm);
 
             await RunLicenceChecks(vm);
             if (vm.Checks)
-            {
                 licence.Close();
-                OpenMainWindow(desktop);
-            }
         }
 
         base.OnFrameworkInitializationCompleted();
@@ -112,6 +108,22 @@ public partial class App : Application
             await vm.CheckOffline();
         else if (!string.IsNullOrEmpty(Rwr.RrV("lx")))
             await vm.CheckLic();
+    }
+
+    /// <summary>
+    /// The licence window; when it closes with the checks passed, at start or inside the window
+    /// (trial started, licence imported), the main window opens.
+    /// </summary>
+    public static LScreen ShowLicenceWindow(IClassicDesktopStyleApplicationLifetime desktop, LScreenViewModel vm)
+    {
+        var licence = new LScreen { DataContext = vm };
+        licence.Closed += (_, _) =>
+        {
+            if (vm.Checks)
+                OpenMainWindow(desktop);
+        };
+        licence.Show();
+        return licence;
     }
 
     private static void OpenMainWindow(IClassicDesktopStyleApplicationLifetime desktop)

@@ -743,6 +743,12 @@ gltfButton.addEventListener('click', async () => {
                 sb.AppendLine($@"    display: none !important;");
                 sb.AppendLine($@"}}");
             }
+            if (!CurrentProjectConfig.IncLoader)
+            {
+                sb.AppendLine($@"#loaderText, #customLoader {{");
+                sb.AppendLine($@"    display: none !important;");
+                sb.AppendLine($@"}}");
+            }
             if (CurrentHtml.UserHtml.LoaderDisableCb)
             {
                 sb.AppendLine($@"#loaderText {{");

@@ -7,6 +7,7 @@ public interface IHtmlCreator
 {
     Task<bool> UpdateMainHtmlSetup();
     Task<bool> EditHTML(string startString, string endString, string textReplace, params string[] relativeSegments);
+    string SetImportMap();
     Task<bool> EditHTMLBatch(List<(string StartMarker, string EndMarker, string Replacement)> replacements, params string[] relativeSegments);
     Task StringReplace(string search, string replace, params string[] relativeSegments);
     Task ReplaceLine(string search, string replace, params string[] relativeSegments);
@@ -74,7 +75,7 @@ public interface IMenuLayoutService
 public interface IProjectCreator
 {
     Project CurrentProject { get; }
-    void CheckAndCreateProject(string name, string root);
+    void CheckAndCreateProject(string name, string root, bool copyCurrent = false);
     void RestoreProject(Project project);
     string FileCopy(string sourcePath, string subFolder);
     void FileDelete(string fileOrPath, string subFolder);

@@ -27,9 +27,17 @@ public class ProjectCreator(AppState appState) : IProjectCreator
 
     public Project CurrentProject { get; private set; } = new();
 
-    public void CheckAndCreateProject(string name, string root)
+    public void CheckAndCreateProject(string name, string root, bool copyCurrent = false)
     {
         var fullPath = Path.Combine(root, name);
+        // A copy of the open project under the new name; the template fills in what it lacks.
+        if (copyCurrent && Directory.Exists(CurrentProject.FullPath))
+            foreach (var file in Directory.GetFiles(CurrentProject.FullPath, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(fullPath, Path.GetRelativePath(CurrentProject.FullPath, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
+                File.Copy(file, copy);
+            }
         foreach (var folder in FoldersToCopy)
             Directory.CreateDirectory(Path.Combine(fullPath, folder));
         foreach (var file in FilesToCopy)

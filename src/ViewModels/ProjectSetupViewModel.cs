@@ -748,10 +748,10 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
                         return;
                     }
                     
-                    // Reached on None or No. No keeps the current in-memory state and creates the
+                    // Reached on None or No. No keeps the current in-memory state and copies the
                     // project under the new name.
                     _projectCreator.CheckAndCreateProject(CurrentProjConfig.ProjectName,
-                        CurrentProjConfig.ProjectRootFolder);
+                        CurrentProjConfig.ProjectRootFolder, result == ButtonResult.No);
                     StatusService.Status.Message = "PROJECT: " + _projectCreator.CurrentProject.Name;
                     StatusService.Status.Message += " | PROJECT PATH: " + _projectCreator.CurrentProject.FullPath;
                     NotificationService.Status.Message = " | Project successfully created....Ready ";

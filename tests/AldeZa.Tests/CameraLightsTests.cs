@@ -43,7 +43,7 @@ public class CameraLightsTests
         var project = NewProject(name);
         if (preview)
         {
-            await Answering(() => Get<IHtmlCreator>().BuildNodePackages(project.FullPath), "Ok");
+            await UseNpm();
             // Other test runs on this machine serve on the same port: wait a while for it to be free.
             for (int i = 0; i < 240 && await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 1, 0); i++)
                 await Task.Delay(500);

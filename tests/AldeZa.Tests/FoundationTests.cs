@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using AldeZa.Helpers;
 using AldeZa.ViewModels;
@@ -26,6 +27,22 @@ public class FoundationTests
         window.Close();
         Assert.True(window.IsVisible);
         vm.StopTimer();
+    }
+
+    [AvaloniaFact]
+    public async Task LicenceWindow_ClosedWithChecksPassed_OpensTheMainWindow()
+    {
+        var desktop = new ClassicDesktopStyleApplicationLifetime();
+        var vm = new LScreenViewModel();
+        var licence = App.ShowLicenceWindow(desktop, vm);
+        vm.Checks = true; // as a trial started or a licence imported in the window leaves it
+        await vm.CancelBtnClickCommand.ExecuteAsync(null);
+
+        Assert.False(licence.IsVisible);
+        var main = Assert.IsType<MainWindow>(desktop.MainWindow);
+        Assert.True(main.IsVisible);
+        main.Close();
+        App.MainWindow = null;
     }
 
     [AvaloniaFact]

@@ -64,7 +64,7 @@ public class HtmlTests
         var vm = Get<HTMLSetupViewModel>();
         var html = vm.CurrentHtml;
         Get<AppState>().CurrentProjectConfig.MenuItems.AddOrUpdate("Info", true, "", "", "<p>About us</p>");
-        await Answering(() => Get<IHtmlCreator>().BuildNodePackages(project.FullPath), "Ok");
+        await UseNpm();
         await NodeServerManager.StartNodeServerAsync(project.FullPath);
         var web = window.FindControl<NativeWebView>("WebViewControl")!;
         var errors = new List<string>();

@@ -41,7 +41,7 @@ public class MainWindowTests
         for (int i = 0; i < 50 && !Get<ProjectSetupViewModel>().IsNodeInstalled; i++)
             await Task.Delay(100);
         var project = NewProject("Preview");
-        await Answering(() => Get<IHtmlCreator>().BuildNodePackages(project.FullPath), "Ok");
+        await UseNpm();
         await NodeServerManager.StartNodeServerAsync(project.FullPath);
         try
         {

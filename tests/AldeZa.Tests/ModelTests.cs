@@ -362,8 +362,8 @@ public class ModelTests
         var project = NewProject("Upload");
         try
         {
-            // NPM mode (the template's import map): offline, node_modules.zip is unpacked.
-            await Answering(() => Get<IHtmlCreator>().BuildNodePackages(project.FullPath), "Ok");
+            // NPM mode: offline, node_modules.zip is unpacked.
+            await UseNpm();
             Assert.True(File.Exists(Path.Combine(project.FullPath, "node_modules", "three", "package.json")));
             // Port 3000 is fixed: wait while another program's preview still holds it.
             for (int i = 0; i < 120 && await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 1, 0); i++)

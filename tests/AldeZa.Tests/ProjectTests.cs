@@ -96,12 +96,27 @@ public class ProjectTests
             var alpha = Get<IProjectCreator>().CurrentProject;
             Assert.Equal(Path.Combine(root, "Alpha"), alpha.FullPath);
             Assert.All(ProjectCreator.FilesToCopy, f => Assert.True(File.Exists(Path.Combine(alpha.FullPath, f)), f));
+            // The template is what the default settings (CDN) generate.
+            Assert.Contains("https://cdn.jsdelivr.net/npm/three@v0.185.0/build/three.module.js", Read(alpha, "index.html"));
+            Assert.Contains("gstatic.com/draco", Read(alpha, "js/App/model.js"));
             var web = window.FindControl<NativeWebView>("WebViewControl")!;
             await Until(async () => await web.InvokeScript("location.href") == "http://localhost:3000/");
 
-            // Alpha's server still runs when Beta is made (No: keep the work, new name).
+            // Alpha's work: NPM, no statistics, a model. Beta (No: copy the project, new name) keeps it.
+            await UseNpm();
+            tab.FindControl<CheckBox>("addStats")!.IsChecked = false;
+            await Click(tab, "updateProjSettings");
+            WriteGltf(Path.Combine(alpha.FullPath, "assets", "model"));
+            await Click(tab, "refreshPreview");
+            await Until(async () => await web.InvokeScript("String(!!window.app?.scene)") == "true");
+            var errors = new List<string>();
+            web.ConsoleMessage += (_, e) => { if (e.Level == "error") errors.Add(e.Message); };
             var texts = await Create(tab, "Beta", root, "No");
             Assert.Contains("already work on project Alpha", texts.Single());
+            Assert.Equal(Read(alpha, "js/MainApp.js"), Read(Get<IProjectCreator>().CurrentProject, "js/MainApp.js"));
+            Assert.True(File.Exists(Path.Combine(root, "Beta", "assets", "model", "tri.gltf")));
+            await Until(async () => await web.InvokeScript("String(!!window.app?.scene)") == "true");
+            Assert.Empty(errors);
             File.WriteAllText(Path.Combine(root, "Beta", "beta.txt"), "Beta");
             await Until(() => Served("beta.txt"));
 
@@ -292,7 +307,7 @@ public class ProjectTests
         {
             var project = NewProject("Settings");
             string[] boxes = ["addGrid", "addAxisHelper", "addStats", "arrowHelperRayCast", "addCameraHelper", "addObjectHelper",
-                "incFullScreenButton", "incHelp", "incSceneExort", "addRemoveAllHtml"];
+                "incFullScreenButton", "incHelp", "incSceneExort", "addRemoveAllHtml", "incLoader"];
             string MainApp() => Read(project, "js/MainApp.js");
             foreach (var on in new[] { true, false })
             {
@@ -310,6 +325,7 @@ public class ProjectTests
                 Assert.Equal(on, Read(project, "index.html").Contains("Controls Help"));
                 Assert.Equal(on, Read(project, "index.html").Contains("id=\"exportGltf\""));
                 Assert.Equal(!on, Read(project, "css/style.css").Contains("#mainContent {"));
+                Assert.Equal(!on, Read(project, "css/style.css").Contains("#loaderText, #customLoader {\n    display: none !important;"));
             }
         }
         finally { await Close(window); }

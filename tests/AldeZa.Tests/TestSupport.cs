@@ -88,11 +88,24 @@ public static class TestSupport
     public static Project NewProject(string name = "Demo")
     {
         // The template's MainApp.js imports what a fresh state lists; an earlier test may have dropped some.
-        // The template's MainApp.js imports what a fresh state lists; an earlier test may have dropped some.
         FreshState().AllMainAppImports = new AppState().AllMainAppImports;
         var creator = Get<IProjectCreator>();
         creator.CheckAndCreateProject(name, Directory.CreateTempSubdirectory("aldeza-proj-").FullName);
         return creator.CurrentProject;
+    }
+
+    /// <summary>
+    /// The project's page in NPM mode, written by the CDN/NPM switch (offline the packages come from
+    /// node_modules.zip). The switch runs on a settings object of its own, so the Project tab's
+    /// handlers (Node server, preview) stay out of it.
+    /// </summary>
+    public static async Task UseNpm()
+    {
+        var state = FreshState();
+        var config = state.CurrentProjectConfig;
+        state.CurrentProjectConfig = new ProjectConfig { UseCdnOrNpm = "rbFromNpm" };
+        try { await Answering(() => Get<IHtmlCreator>().FromCdnOrNPM(), "Ok"); }
+        finally { state.CurrentProjectConfig = config; }
     }
 
     public static string Read(Project project, string relative) => File.ReadAllText(Path.Combine(project.FullPath, relative));

@@ -8,7 +8,7 @@ async function getLoader(ext) {
         const { GLTFLoader } = await import('three/addons/loaders/GLTFLoader.js');
         const { DRACOLoader } = await import('three/addons/loaders/DRACOLoader.js');
         const dracoLoader = new DRACOLoader();
-   dracoLoader.setDecoderPath( './node_modules/three/examples/jsm/libs/draco/' );
+    dracoLoader.setDecoderPath( 'https://www.gstatic.com/draco/versioned/decoders/1.5.7/' );
         return new GLTFLoader().setDRACOLoader(dracoLoader);
     }
     if (ext === 'obj') {
