@@ -24,7 +24,9 @@ public class BulkExportService(AppState appState, IProjectCreator projectCreator
         var config = appState.CurrentBulkExportConfig;
         var project = projectCreator.CurrentProject;
         var projectInfo = appState.ProjectInfo;
-        var modelPath = appState.CurrentModelState.Path;
+        // The Model tab's own model state (its preview and undo history follow it) is left alone:
+        // each model gets a copy of it for the generators.
+        var modelState = appState.CurrentModelState;
         var loadedModel = appState.CurrentLoadedModel;
         var made = new List<(string Folder, string Model)>();
         try
@@ -37,6 +39,7 @@ public class BulkExportService(AppState appState, IProjectCreator projectCreator
                 appState.CurrentLoadedModel = await objectLoader.LoadAsync(Path.GetExtension(path).TrimStart('.'), path, true);
                 if (appState.CurrentLoadedModel == null) continue;
                 projectCreator.CheckAndCreateProject(name, config.BulkExportFolder);
+                appState.CurrentModelState = DeepCopyHelper.Clone(modelState)!;
                 appState.CurrentModelState.Path = path;
                 await objectCreator.LoadObjToScene(true);
 
@@ -49,7 +52,10 @@ public class BulkExportService(AppState appState, IProjectCreator projectCreator
                 if (config.IncludePostProcessing) await postProcessingCreator.PostProcessingAddToScene(true);
                 if (config.IncludeHtmlSetup) await htmlCreator.UpdateMainHtmlSetup();
                 if (appState.CurrentProjectConfig.UseCdnOrNpm == "rbFromNpm")
+                {
                     await htmlCreator.BuildNodePackages(projectCreator.CurrentProject.FullPath, true);
+                    await htmlCreator.EditHTML("<!--START_IMPORT_MAP-->", "<!--END_IMPORT_MAP-->", htmlCreator.SetImportMap(), "index.html");
+                }
                 made.Add((projectCreator.CurrentProject.FullPath, projectCreator.CleanInvalidPathChars(Path.GetFileName(path))));
             }
             if (RequestPageScript != null && appState.CurrentProjectConfig.UseNodeServer && made.Count > 0)
@@ -60,7 +66,7 @@ public class BulkExportService(AppState appState, IProjectCreator projectCreator
         {
             projectCreator.RestoreProject(project);
             appState.ProjectInfo = projectInfo;
-            appState.CurrentModelState.Path = modelPath;
+            appState.CurrentModelState = modelState;
             appState.CurrentLoadedModel = loadedModel;
         }
     }
@@ -90,6 +96,7 @@ public class BulkExportService(AppState appState, IProjectCreator projectCreator
         await NodeServerManager.KillAllNodeJs();
         if (string.IsNullOrEmpty(projectFolder)) return;
         await NodeServerManager.StartNodeServerAsync(projectFolder);
+        await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 20, 250);
         await RequestPageScript!(new Uri(WebViewProvider.ServerAddress), "");
     }
 }

@@ -237,8 +237,21 @@ public class ExportTests
             Dispatcher.UIThread.RunJobs();
             var export = window.GetVisualDescendants().OfType<Button>().Single(b => (string?)b.Content == "Export All");
             Assert.Same(vm, export.DataContext);
+            // The open project's model state is not touched (its change handler reloads the preview and records undo).
+            var model = state.CurrentModelState;
+            int modelChanges = 0;
+            model.PropertyChanged += (_, _) => modelChanges++;
+            var web = window.FindControl<NativeWebView>("WebViewControl")!;
+            var errors = new List<string>();
+            web.ConsoleMessage += (_, e) => { if (e.Level == "error") errors.Add(e.Message); };
             var texts = await Answering(() => ((IAsyncRelayCommand)export.Command!).ExecuteAsync(null), "Ok");
             Assert.Contains("Cannot read file from disk", texts.Single());
+            Assert.Same(model, state.CurrentModelState);
+            Assert.Equal(0, modelChanges);
+            const string loaded = "String(location.href === 'http://localhost:3000/' && !!window.app?.scene)";
+            for (int i = 0; i < 100 && await web.InvokeScript(loaded) != "true"; i++) await Task.Delay(200);
+            Assert.Equal("true", await web.InvokeScript(loaded));
+            Assert.Empty(errors);
 
             Assert.Equal(["box", "tri"], Directory.GetDirectories(bulk).Select(Path.GetFileName).Order());
             foreach (var (name, file, cameras) in new[] { ("tri", "tri.gltf", true), ("box", "box.obj", false) })
