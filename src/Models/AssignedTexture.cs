@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace AldeZa.Models;
 
@@ -21,15 +22,15 @@ public class AssignedTexture
     public ObservableCollection<TextureItem> Textures { get; set; } = new();
 }
 
-public class TextureFeatures
+public class TextureFeatures : ObservableObject
 {
     private string _niceName = string.Empty;
 
-    /// <summary>Raised when NiceName changes.</summary>
+    /// <summary>Raised when NiceName changes (as is PropertyChanged, which the Model tab's list binds).</summary>
     public event Action? Changed;
 
     /// <summary>The label the page shows, "Textures assigned for X" unless the user renames it.</summary>
-    public string NiceName { get => _niceName; set { _niceName = value; Changed?.Invoke(); } }
+    public string NiceName { get => _niceName; set { _niceName = value; Changed?.Invoke(); OnPropertyChanged(); } }
 }
 
 public class TextureItem

@@ -266,9 +266,12 @@ public class ModelTests
             {
                 var vm = (TexturesViewModel)dialog.DataContext!;
                 vm.RemoveTextureCommand.Execute(vm.Textures.First(t => t.Path == red));
+                dialog.FindControl<TextBox>("NiceNameBox")!.Text = "Body finish";
                 await vm.SaveTexturesCommand.ExecuteAsync(null);
             });
             Assert.Equal([blue], group.Textures.Select(t => t.Path));
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal("Body finish", view.FindControl<ListBox>("TexturesList")!.GetVisualDescendants().OfType<TextBox>().Single().Text);
             Click(ItemButton(view, "TexturesList", "Remove"));
             Assert.Empty(Vm.CurrentModel.AllTextures);
 
