@@ -3,6 +3,7 @@ using System.Text;
 using Avalonia.Media;
 using AldeZa.Helpers;
 using AldeZa.Models;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace AldeZa.Services;
@@ -209,7 +210,7 @@ public class ObjectCreator : IObjectCreator
     {
         var ext = Path.GetExtension(modelFile).TrimStart('.').ToLowerInvariant();
         var isGltf = ext is "gltf" or "glb";
-        var three = new List<string> { "AnimationMixer", "BoxHelper", "TextureLoader", "SRGBColorSpace", "RepeatWrapping" };
+        var three = new List<string> { "AnimationMixer", "BoxHelper", "TextureLoader", "SRGBColorSpace", "RepeatWrapping", "Float32BufferAttribute" };
         var addons = new StringBuilder();
         string createLoader;
 
@@ -317,12 +318,49 @@ public class ObjectCreator : IObjectCreator
             // Written by AldeZa for the uploaded model; rewritten on every upload.
             const modelUrl = '{{Url(ModelFolder, modelFile)}}';
 
+            // Object setup: the model file's up axis (turned to the page's Y), UVs for meshes that have
+            // none (uvType 0 box, 1 planar, 2 cylindrical, 3 spherical, along/around uvAxis), and picks
+            // limited to the meshes the menu groups name.
+            const upAxis = '{{Model.UpDirection}}';
+            const addMissingUv = {{b(Model.AddMissingUv)}};
+            const uvType = {{Model.SelectedUvType}};
+            const uvAxis = '{{Model.UvMapAxis}}';
+            const raycastLimited = {{b(Model.RaycastLimited)}};
+            const groupKeys = {{JsonConvert.SerializeObject(Model.AllTextures.Select(t => t.Name).Concat(Model.AllObjectSwaps.Select(s => s.Name)))}};
+
             {{createLoader}}
 
             {{env}}
+            // 'All' projects each vertex along the axis its normal points along most.
+            function addUv(geometry) {
+                if (!geometry.attributes.normal) geometry.computeVertexNormals();
+                geometry.computeBoundingBox();
+                const { min, max } = geometry.boundingBox;
+                const size = max.clone().sub(min).toArray().map((s) => s || 1);
+                const side = Math.max(...size);
+                const { position, normal } = geometry.attributes;
+                const uv = [];
+                for (let i = 0; i < position.count; i++) {
+                    const q = [position.getX(i) - min.x, position.getY(i) - min.y, position.getZ(i) - min.z];
+                    const n = [normal.getX(i), normal.getY(i), normal.getZ(i)].map(Math.abs);
+                    const a = uvAxis === 'All' ? n.indexOf(Math.max(...n)) : 'XYZ'.indexOf(uvAxis);
+                    const [b, c] = [(a + 1) % 3, (a + 2) % 3];
+                    const d = q.map((v, k) => v / size[k] - 0.5);
+                    const around = Math.atan2(d[c], d[b]) / (2 * Math.PI) + 0.5;
+                    uv.push(...[
+                        [q[b] / side, q[c] / side],
+                        [d[b] + 0.5, d[c] + 0.5],
+                        [around, d[a] + 0.5],
+                        [around, 1 - Math.acos(d[a] / (Math.hypot(...d) || 1)) / Math.PI],
+                    ][uvType]);
+                }
+                geometry.setAttribute('uv', new Float32BufferAttribute(uv, 2));
+            }
+
             function setupMeshes(object) {
                 object.traverse((o) => {
                     if (!o.isMesh) return;
+                    if (addMissingUv && !o.geometry.attributes.uv) addUv(o.geometry);
                     o.castShadow = {{b(Model.CastShadows)}};
                     o.receiveShadow = {{b(Model.ReceiveShadows)}};
                     o.frustumCulled = {{b(Model.UseCulling)}};
@@ -345,7 +383,13 @@ public class ObjectCreator : IObjectCreator
                         object.position.set({{Model.PosX.DtoJs()}}, {{Model.PosY.DtoJs()}}, {{Model.PosZ.DtoJs()}});
                         object.rotation.set({{Rad(Model.RotX)}}, {{Rad(Model.RotY)}}, {{Rad(Model.RotZ)}});
                         object.scale.setScalar({{Model.Scale.DtoJs()}});
+                        if (upAxis === 'X') object.rotateZ(Math.PI / 2);
+                        if (upAxis === 'Z') object.rotateX(-Math.PI / 2);
                         setupMeshes(object);
+                        if (raycastLimited) {
+                            const picks = groupKeys.flatMap((key) => targetsOf(key, object));
+                            object.traverse((o) => o.isMesh && !picks.includes(o) && (o.userData.noPick = true));
+                        }
             {{plane}}
             {{_htmlCreator.AddObjHelper()}}
                         resolve(object);
@@ -362,15 +406,15 @@ public class ObjectCreator : IObjectCreator
 
             // The meshes a menu group names: "Global" (the selected object, else the whole model) or
             // the tree's "P: mesh*M: material" (by mesh name, else by material name).
-            function targetsOf(key) {
+            function targetsOf(key, root = window.app.object) {
                 const app = window.app;
                 const found = [];
                 if (key === 'Global') {
-                    (app.selected ?? app.object)?.traverse((o) => o.isMesh && found.push(o));
+                    (app.selected ?? root)?.traverse((o) => o.isMesh && found.push(o));
                     return found;
                 }
                 const [mesh, mat] = key.replace(/(^|\*)[OPM]: /g, '$1').split('*');
-                app.object?.traverse((o) => {
+                root?.traverse((o) => {
                     if (o.isMesh && (o.name === mesh || o.parent?.name === mesh || [o.material].flat().some((m) => m?.name === (mat ?? mesh)))) found.push(o);
                 });
                 return found;

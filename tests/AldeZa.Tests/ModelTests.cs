@@ -181,6 +181,11 @@ public class ModelTests
             view.FindControl<CheckBox>("objCastShadows")!.IsChecked = false;
             view.FindControl<CheckBox>("useCulling")!.IsChecked = false;
             view.FindControl<ToggleSwitch>("createPlane")!.IsChecked = true;
+            view.FindControl<RadioButton>("objUpX")!.IsChecked = true;
+            view.FindControl<CheckBox>("objAddMissingUv")!.IsChecked = false;
+            view.FindControl<ComboBox>("selectedUvType")!.SelectedIndex = 3;
+            view.FindControl<RadioButton>("UVMapAxisAll")!.IsChecked = true;
+            view.FindControl<CheckBox>("raycastLimited")!.IsChecked = false;
             await Settle();
             view.FindControl<NumericUpDown>("planeWidth")!.Value = 40;
             await Settle();
@@ -203,6 +208,7 @@ public class ModelTests
             Assert.Contains("o.frustumCulled = false;", js);
             Assert.Contains("new PlaneGeometry(40, 10)", js);
             Assert.Contains("'assets/other/envB.png'", js);
+            Assert.Contains("const upAxis = 'X';\nconst addMissingUv = false;\nconst uvType = 3;\nconst uvAxis = 'All';\nconst raycastLimited = false;", js.ReplaceLineEndings("\n"));
 
             // Undo: the env map goes back to A and its preview is drawn again; then the plane width.
             var imageB = Vm.EnvMapImage;
@@ -381,7 +387,14 @@ public class ModelTests
             var dir = TempDir();
             var obj = WriteObj(dir);
             await Load(view, obj);
-            Vm.CurrentModel.AllTextures.Add(new AssignedTexture { Name = "Global", Features = { NiceName = "Colours" }, Textures = { new TextureItem { Path = Path.Combine(dir, "wood.png") } } });
+            Vm.CurrentModel.AllTextures.Add(new AssignedTexture { Name = "P: Seat*M: Wood", Features = { NiceName = "Colours" }, Textures = { new TextureItem { Path = Path.Combine(dir, "wood.png") } } });
+
+            // Z up, planar UVs along Z for the Leg (its faces have none), picks limited to the Seat's group.
+            view.FindControl<RadioButton>("objUpZ")!.IsChecked = true;
+            view.FindControl<CheckBox>("objAddMissingUv")!.IsChecked = true;
+            view.FindControl<ComboBox>("selectedUvType")!.SelectedIndex = 1;
+            view.FindControl<RadioButton>("UVMapAxisZ")!.IsChecked = true;
+            view.FindControl<CheckBox>("raycastLimited")!.IsChecked = true;
 
             Click(view, "loadObjectToScene");
             var model = Path.Combine(project.FullPath, "assets", "model");
@@ -394,6 +407,12 @@ public class ModelTests
             Assert.Equal("PK", File.ReadAllText(Path.Combine(model, "box.usdz"))[..2]);
 
             await PageSays(web, "(async () => { await window.app.ready; let n = 0; app.object?.traverse((o) => o.isMesh && n++); return String(n); })()", "2");
+            await PageSays(web, """
+                (async () => { await app.ready; const o = app.object, r = app.renderer.domElement.getBoundingClientRect();
+                  const at = (name, x, y) => { const v = o.getObjectByName(name).localToWorld(o.position.clone().set(x, y, 0)).project(app.camera);
+                    return app.raycast.pick({ clientX: r.left + (v.x + 1) / 2 * r.width, clientY: r.top + (1 - v.y) / 2 * r.height })?.object.name ?? 'none'; };
+                  return [Math.round(o.getWorldDirection(o.position.clone()).y), o.getObjectByName('Leg').geometry.attributes.uv?.array.join(), at('Seat', 0.67, 0.33), at('Leg', 0.33, 0.67)].join(' '); })()
+                """, "1 0,0,1,1,0,1 Seat none");
 
             // A new model releases the old one's tracked files, its .mtl too.
             await Load(view, WriteGltf(dir));

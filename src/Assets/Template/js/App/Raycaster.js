@@ -26,7 +26,7 @@ export class Raycast {
         const r = this.app.renderer.domElement.getBoundingClientRect();
         this.pointer.set(((e.clientX - r.left) / r.width) * 2 - 1, -((e.clientY - r.top) / r.height) * 2 + 1);
         this.raycaster.setFromCamera(this.pointer, this.app.camera);
-        return this.raycaster.intersectObjects(this.app.objects, true).find((h) => h.object.visible) ?? null;
+        return this.raycaster.intersectObjects(this.app.objects, true).find((h) => h.object.visible && !h.object.userData.noPick) ?? null;
     }
 
     onMove(e) {
