@@ -34,8 +34,9 @@ public class HtmlCreator : IHtmlCreator
         _appState = appState;
     }
     /// <summary>
-    /// Regenerates the user-driven blocks in index.html, style.css and main.js, then the menu and
-    /// the flyout constants. It returns true even when some of the edits failed.
+    /// Regenerates the user-driven blocks in index.html, style.css and main.js, the style.css
+    /// extras (Hide Loader Text), then the menu and the flyout constants. It returns true even when
+    /// some of the edits failed.
     /// </summary>
     public async Task<bool> UpdateMainHtmlSetup()
     {
@@ -78,6 +79,7 @@ public class HtmlCreator : IHtmlCreator
         {
             await EditHTMLBatch(reps, segments);
         }
+        await SetAllHtmlElements();
 
         // The menu is rebuilt after the index.html batch has been written, because it reads and
         // writes the same file again.

@@ -1,6 +1,9 @@
 using System.Windows.Input;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -72,14 +75,24 @@ public class HtmlTests
         int reloads = 0;
         Action counted = () => reloads++;
         vm.RequestReload += counted;
+        // A model whose "Seat" has a texture group: its menu panel is the flyout of the picked Seat.
+        var model = Get<AppState>().CurrentModelState;
+        var (modelPath, dir) = (model.Path, Directory.CreateTempSubdirectory("aldeza-model-").FullName);
+        var seat = new AssignedTexture { Name = "P: Seat*M: Wood", Textures = { new TextureItem { Path = Path.Combine(dir, "wood.png") } } };
+        // Flyout and tabs widths (%) for screens narrower than 768, 992, 1200 px, and wider.
+        static string Band(string width, params int[] pcts) => pcts[new[] { 768, 992, 1200 }.Count(b => double.Parse(width) >= b)].ToString();
         try
         {
+            model.Path = WriteObj(dir);
+            model.AllTextures.Add(seat);
+            await Get<IObjectCreator>().LoadObjToScene(true);
             Assert.True(await WebViewProvider.WaitForServerAsync("http://localhost:3000/", 20, 250));
             Get<ProjectSetupViewModel>().NavigatePreviewCommand.Execute(null);
-            async Task<string?> Page(string script, string want)
+            async Task<string?> Page(string script, string want) => await PageWhen(script, got => got == want);
+            async Task<string?> PageWhen(string script, Func<string?, bool> ok)
             {
                 string? got = null;
-                for (int i = 0; i < 300 && got != want; i++) { await Task.Delay(200); got = await web.InvokeScript(script); }
+                for (int i = 0; i < 300 && !ok(got); i++) { await Task.Delay(200); got = await web.InvokeScript(script); }
                 return got;
             }
             Assert.Equal("true", await Page("String(!!(window.app && app.renderer))", "true"));
@@ -92,7 +105,12 @@ public class HtmlTests
             html.FlyoutMenu.FlyoutImgAnimDelay = 321;
             html.FlyoutMenu.FlyoutCloseBtnEnabled = true;
             html.MyTooltips.TooltipShowtimer = 555;
-            html.FlyoutSizes.TabsWidthSmall = 77;
+            html.FlyoutMenu.FlyoutRowImgCount = 2;
+            html.FlyoutMenu.FlyoutBackColor = Color.Parse("#405060");
+            html.FlyoutMenu.FlyoutCloseBtnColor = Color.Parse("#FF0000");
+            (html.FlyoutSizes.FlyoutWidthSmall, html.FlyoutSizes.FlyoutWidthMedium, html.FlyoutSizes.FlyoutWidthLarge, html.FlyoutSizes.FlyoutWidthXLarge) = (60, 45, 35, 25);
+            (html.FlyoutSizes.TabsWidthSmall, html.FlyoutSizes.TabsWidthMedium, html.FlyoutSizes.TabsWidthLarge, html.FlyoutSizes.TabsWidthXLarge) = (77, 66, 55, 44);
+            html.UserHtml.LoaderDisableCb = true;
             html.UserHtml.UserHeaderCode = "<p id=\"userHeader\">Hello</p>";
             html.UserHtml.UserCssCode = "#userHeader { color: rgb(1, 2, 3); }";
             html.UserHtml.UserJsCode = "window.userCode = 42;";
@@ -112,6 +130,11 @@ public class HtmlTests
                 Assert.True(tabs == index.Contains("openTab('info'"), pos);
                 Assert.Contains(tabs ? "<div id=\"info\" class=\"tabContent\"" : "<h3 class=\"accordion\"  >Info</h3>", index);
                 Assert.Equal(tabs, view.FindControl<DockPanel>("FlyoutTabSizes")!.IsVisible);
+                if (tabs)
+                {
+                    var sizes = (await web.InvokeScript($"(() => {{ document.getElementById('{pos.ToLowerInvariant()}').classList.add('open'); return innerWidth + '|' + Math.round(document.getElementById('tabSetup').offsetWidth / innerWidth * 100); }})()"))!.Split('|');
+                    Assert.Equal(Band(sizes[0], 77, 66, 55, 44), sizes[1]);
+                }
             }
             Assert.Equal(6, reloads);
 
@@ -129,10 +152,48 @@ public class HtmlTests
             Assert.Equal("rgb(1, 2, 3)", await web.InvokeScript("getComputedStyle(document.getElementById('userHeader')).color"));
             Assert.Equal("7px", await web.InvokeScript("getComputedStyle(document.querySelector('.tablink, .button')).borderRadius"));
             Assert.Equal("true", await web.InvokeScript("String(!!document.querySelector('#left h3.accordion') && !document.querySelector('#tabs'))"));
+            Assert.Equal("none", await web.InvokeScript("(() => { const l = document.getElementById('loaderText'); l.classList.remove('hidden'); return getComputedStyle(l).display; })()"));
+
+            // A click on the Seat in the 3D view opens its texture group in the flyout, from the top
+            // right, at the width set for the screen's width.
+            const string flyout = """
+                (() => { const f = document.getElementById('flyout'), r = f.getBoundingClientRect(), c = document.getElementById('flyoutContent');
+                  return [f.className, Math.round(r.right) === innerWidth && Math.round(r.top) === 0, getComputedStyle(f).backgroundColor,
+                    getComputedStyle(document.getElementById('flyoutClose')).color, getComputedStyle(c).gridTemplateColumns.split(' ').length,
+                    c.querySelectorAll('img.texThumb').length, innerWidth, Math.round(r.width / innerWidth * 100)].join('|'); })()
+                """;
+            var widths = new List<string>();
+            foreach (var width in new[] { window.Width, 1900 })
+            {
+                window.Width = width;
+                Dispatcher.UIThread.RunJobs();
+                await PageWhen("String(innerWidth)", w => w != null && !widths.Contains(w));
+                var xy = (await PageWhen("""
+                    (() => { const o = app.object?.getObjectByName('Seat'); if (!o) return '';
+                      const p = o.geometry.attributes.position, v = o.position.clone().set(0, 0, 0);
+                      for (let i = 0; i < 3; i++) v.add(o.position.clone().fromBufferAttribute(p, i));
+                      v.divideScalar(3).applyMatrix4(o.matrixWorld).project(app.camera);
+                      const r = app.renderer.domElement.getBoundingClientRect();
+                      return (r.left + (v.x + 1) / 2 * r.width) + ',' + (r.top + (1 - v.y) / 2 * r.height); })()
+                    """, v => v?.Contains(',') == true))!.Split(',');
+                await web.InvokeScript("document.getElementById('flyoutClose').click()");
+                var at = web.TranslatePoint(new Point(double.Parse(xy[0]), double.Parse(xy[1])), window)!.Value;
+                window.MouseDown(at, MouseButton.Left);
+                window.MouseUp(at, MouseButton.Left);
+                var got = (await PageWhen(flyout, v => v?.StartsWith("from-top-right open|true|") == true))!.Split('|');
+                Assert.Equal("from-top-right open|true|rgb(64, 80, 96)|rgb(255, 0, 0)|2|1", string.Join('|', got[..^2]));
+                Assert.Equal(Band(got[^2], 60, 45, 35, 25), got[^1]);
+                widths.Add(got[^2]);
+            }
+            Assert.NotEqual(widths[0], widths[1]);
+            Assert.Equal("false", await web.InvokeScript("document.getElementById('flyoutClose').click(); String(document.getElementById('flyout').classList.contains('open'))"));
         }
         finally
         {
             vm.RequestReload -= counted;
+            model.AllTextures.Remove(seat);
+            model.Path = modelPath;
+            Get<AppState>().CurrentProjectConfig.MenuItems.ClearCategory("TextureGroups");
             Get<AppState>().CurrentProjectConfig.MenuItems.Remove("Info");
             await Close(window);
         }

@@ -16,6 +16,7 @@ export class Raycast {
         this.pointer = new Vector2();
         this.hovered = null;
         this.tooltip = document.getElementById('tooltip');
+        this.flyout = createFlyout();
         const el = app.renderer.domElement;
         el.addEventListener('pointermove', (e) => this.onMove(e));
         el.addEventListener('click', (e) => this.onClick(e));
@@ -70,6 +71,7 @@ export class Raycast {
 
     onClick(e) {
         const obj = this.pick(e)?.object;
+        showFlyout(this.flyout, obj);
         if (!obj) return;
         if (obj.userData.raycast) {
             obj.dispatchEvent({ type: 'click' });
@@ -82,4 +84,27 @@ export class Raycast {
             panel?.parentElement?.previousElementSibling?.click();
         }
     }
+}
+
+// The flyout: the picked object's menu panel (class flyoutCheck, data-valueText = the object's
+// name), coming in from the flyMotion side after animDelay; a click elsewhere closes it.
+function createFlyout() {
+    const flyout = document.createElement('div');
+    flyout.id = 'flyout';
+    flyout.className = flyMotion;
+    flyout.innerHTML = (showCloseBtn ? '<button id="flyoutClose" title="Close">&times;</button>' : '') + '<div id="flyoutContent"></div>';
+    flyout.querySelector('#flyoutClose')?.addEventListener('click', () => flyout.classList.remove('open'));
+    document.body.append(flyout);
+    return flyout;
+}
+
+function showFlyout(flyout, obj) {
+    const panels = [...document.querySelectorAll('.flyoutCheck')];
+    let panel;
+    for (let o = obj; o && !panel; o = o.parent) panel = panels.find((p) => p.dataset.valuetext === o.name);
+    clearTimeout(flyout.timer);
+    flyout.classList.remove('open');
+    if (!panel) return;
+    flyout.querySelector('#flyoutContent').innerHTML = panel.innerHTML;
+    flyout.timer = setTimeout(() => flyout.classList.add('open'), animDelay);
 }
