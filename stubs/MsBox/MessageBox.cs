@@ -6,7 +6,7 @@ using MsBox.Avalonia.Enums;
 
 namespace MsBox.Avalonia.Enums
 {
-    public enum ButtonEnum { Ok, YesNo, YesNoCancel, OkCancel }
+    public enum ButtonEnum { Ok, YesNo, YesNoCancel }
 
     public enum ButtonResult { Ok, Yes, No, Cancel, None }
 }
@@ -44,7 +44,6 @@ namespace MsBox.Avalonia
         {
             ButtonEnum.YesNo => [ButtonResult.Yes, ButtonResult.No],
             ButtonEnum.YesNoCancel => [ButtonResult.Yes, ButtonResult.No, ButtonResult.Cancel],
-            ButtonEnum.OkCancel => [ButtonResult.Ok, ButtonResult.Cancel],
             _ => [ButtonResult.Ok]
         };
 

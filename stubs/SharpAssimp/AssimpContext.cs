@@ -165,25 +165,13 @@ internal sealed class ObjReader(string path)
                 material = _scene.Materials[MaterialIndex(Rest(raw, t[0]))];
                 continue;
             }
-            TextureType type = t[0].ToLowerInvariant() switch
-            {
-                "map_kd" => TextureType.Diffuse,
-                "map_ks" => TextureType.Specular,
-                "map_ka" => TextureType.Ambient,
-                "map_ke" => TextureType.Emissive,
-                "map_bump" or "bump" => TextureType.Height,
-                "norm" or "map_kn" => TextureType.Normals,
-                "map_ns" => TextureType.Shininess,
-                "map_d" => TextureType.Opacity,
-                "disp" => TextureType.Displacement,
-                "refl" => TextureType.Reflection,
-                "map_pr" or "map_pm" or "map_ps" => TextureType.Unknown,
-                _ => TextureType.None,
-            };
-            if (material is not null && type != TextureType.None && TexturePath(t) is { Length: > 0 } texture)
-                material.Textures.Add(new TextureSlot(texture, type));
+            if (material is not null && TextureStatements.Contains(t[0].ToLowerInvariant()) && TexturePath(t) is { Length: > 0 } texture)
+                material.Textures.Add(new TextureSlot(texture));
         }
     }
+
+    private static readonly string[] TextureStatements =
+        ["map_kd", "map_ks", "map_ka", "map_ke", "map_bump", "bump", "norm", "map_kn", "map_ns", "map_d", "disp", "refl", "map_pr", "map_pm", "map_ps"];
 
     // Skips the statement's options (-s 1 1 1, -bm 0.5, -clamp on ...); the rest is the file name.
     private static string TexturePath(string[] t)

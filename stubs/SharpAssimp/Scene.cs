@@ -28,7 +28,6 @@ public class Node
     public List<Node> Children { get; } = [];
     public List<int> MeshIndices { get; } = [];
     public bool HasMeshes => MeshIndices.Count > 0;
-    public bool HasChildren => Children.Count > 0;
 }
 
 public class Mesh
@@ -48,9 +47,7 @@ public class Material
     public TextureSlot[] GetAllMaterialTextures() => [.. Textures];
 }
 
-public enum TextureType { None, Diffuse, Specular, Ambient, Emissive, Height, Normals, Shininess, Opacity, Displacement, Reflection, Unknown }
-
-public readonly record struct TextureSlot(string FilePath, TextureType TextureType);
+public readonly record struct TextureSlot(string FilePath);
 
 public class Animation
 {

@@ -5,9 +5,7 @@ namespace WooCommerceNET.WooCommerce.v3.Base;
 public class WCItem<T>(RestAPI api, string endpoint) where T : class
 {
     public Task<List<T>> GetAll(Dictionary<string, string>? parms = null) => api.GetAllAsync<T>(endpoint, parms);
-    public Task<T> Get(ulong? id) => api.SendAsync<T>(HttpMethod.Get, $"{endpoint}/{Id(id)}");
     public Task<T> Add(T item) => api.SendAsync<T>(HttpMethod.Post, endpoint, item);
-    public Task<T> Update(ulong? id, T item) => api.SendAsync<T>(HttpMethod.Put, $"{endpoint}/{Id(id)}", item);
     /// <summary>force = true deletes for good (categories, tags, attributes and terms need it).</summary>
     public Task<T> Delete(ulong? id, bool force = true) =>
         api.SendAsync<T>(HttpMethod.Delete, $"{endpoint}/{Id(id)}", null, Force(force));
@@ -23,8 +21,6 @@ public class WCSubItem<T>(RestAPI api, string parentEndpoint, string child) wher
 
     public Task<List<T>> GetAll(ulong? parentId, Dictionary<string, string>? parms = null) => api.GetAllAsync<T>(Path(parentId), parms);
     public Task<T> Add(T item, ulong? parentId) => api.SendAsync<T>(HttpMethod.Post, Path(parentId), item);
-    public Task<T> Update(ulong? id, T item, ulong? parentId) =>
-        api.SendAsync<T>(HttpMethod.Put, $"{Path(parentId)}/{WCItem<T>.Id(id)}", item);
     public Task<T> Delete(ulong? id, ulong? parentId, bool force = true) =>
         api.SendAsync<T>(HttpMethod.Delete, $"{Path(parentId)}/{WCItem<T>.Id(id)}", null, WCItem<T>.Force(force));
     /// <summary>POST {parent}/{id}/{child}/batch: creates, updates and deletes in one call (100 items at most).</summary>

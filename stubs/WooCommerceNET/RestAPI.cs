@@ -73,23 +73,22 @@ public class RestAPI : IDisposable
         string text = await response.Content.ReadAsStringAsync();
         if (!response.IsSuccessStatusCode)
         {
-            (string? code, string? message) = ErrorOf(text);
-            throw new WooCommerceException(message ?? $"{(int)response.StatusCode} {response.ReasonPhrase}", (int)response.StatusCode, code);
+            throw new WooCommerceException(ErrorOf(text) ?? $"{(int)response.StatusCode} {response.ReasonPhrase}", (int)response.StatusCode);
         }
         int pages = response.Headers.TryGetValues("X-WP-TotalPages", out var values)
             && int.TryParse(values.FirstOrDefault(), out int n) ? n : 1;
         return (text, pages);
     }
 
-    private static (string? Code, string? Message) ErrorOf(string text)
+    private static string? ErrorOf(string text)
     {
         try
         {
-            return JToken.Parse(text) is JObject o ? ((string?)o["code"], (string?)o["message"]) : (null, null);
+            return JToken.Parse(text) is JObject o ? (string?)o["message"] : null;
         }
         catch (JsonException)
         {
-            return (null, null);
+            return null;
         }
     }
 
@@ -98,11 +97,11 @@ public class RestAPI : IDisposable
         try
         {
             return JsonConvert.DeserializeObject<T>(json, Json)
-                ?? throw new WooCommerceException($"Empty answer from {Url}{endpoint}.", 200, null);
+                ?? throw new WooCommerceException($"Empty answer from {Url}{endpoint}.", 200);
         }
         catch (JsonException ex)
         {
-            throw new WooCommerceException($"The answer from {Url}{endpoint} is not WooCommerce JSON: {ex.Message}", 200, null);
+            throw new WooCommerceException($"The answer from {Url}{endpoint} is not WooCommerce JSON: {ex.Message}", 200);
         }
     }
 
@@ -125,9 +124,7 @@ public class RestAPI : IDisposable
 }
 
 /// <summary>An error answer from the shop; Message is the server's message.</summary>
-public class WooCommerceException(string message, int statusCode, string? code) : Exception(message)
+public class WooCommerceException(string message, int statusCode) : Exception(message)
 {
     public int StatusCode { get; } = statusCode;
-    /// <summary>The shop's error code, e.g. "woocommerce_rest_cannot_view".</summary>
-    public string? Code { get; } = code;
 }

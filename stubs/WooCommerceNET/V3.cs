@@ -18,29 +18,18 @@ public class Product
 {
     public ulong? id { get; set; }
     public string? name { get; set; }
-    public string? slug { get; set; }
-    public string? permalink { get; set; }
     /// <summary>"simple" or "variable".</summary>
     public string? type { get; set; }
     /// <summary>"draft", "pending", "private" or "publish".</summary>
     public string? status { get; set; }
     public string? description { get; set; }
-    public string? short_description { get; set; }
     public string? sku { get; set; }
-    public decimal? price { get; set; }
     public decimal? regular_price { get; set; }
-    public decimal? sale_price { get; set; }
-    [JsonProperty("virtual")] public bool? @virtual { get; set; }
-    public bool? downloadable { get; set; }
     public decimal? weight { get; set; }
     public ProductDimension? dimensions { get; set; }
     public List<ProductCategoryLine>? categories { get; set; }
-    public List<ProductTagLine>? tags { get; set; }
     public List<ProductImage>? images { get; set; }
     public List<ProductAttributeLine>? attributes { get; set; }
-    public List<VariationAttribute>? default_attributes { get; set; }
-    /// <summary>Ids of the product's variations (read only).</summary>
-    public List<ulong>? variations { get; set; }
 }
 
 public class ProductDimension
@@ -53,30 +42,17 @@ public class ProductDimension
 public class ProductCategoryLine
 {
     public ulong? id { get; set; }
-    public string? name { get; set; }
-    public string? slug { get; set; }
-}
-
-public class ProductTagLine
-{
-    public ulong? id { get; set; }
-    public string? name { get; set; }
-    public string? slug { get; set; }
 }
 
 public class ProductImage
 {
-    public ulong? id { get; set; }
     public string? src { get; set; }
-    public string? name { get; set; }
-    public string? alt { get; set; }
 }
 
-/// <summary>An attribute as set on a product: a global one by id, or a local one by name.</summary>
+/// <summary>An attribute as set on a product: a global one by id.</summary>
 public class ProductAttributeLine
 {
     public ulong? id { get; set; }
-    public string? name { get; set; }
     public int? position { get; set; }
     public bool? visible { get; set; }
     /// <summary>Used for variations.</summary>
@@ -88,29 +64,18 @@ public class ProductCategory
 {
     public ulong? id { get; set; }
     public string? name { get; set; }
-    public string? slug { get; set; }
-    public ulong? parent { get; set; }
-    public string? description { get; set; }
-    public ProductImage? image { get; set; }
-    public int? count { get; set; }
 }
 
 public class ProductTag
 {
-    public ulong? id { get; set; }
     public string? name { get; set; }
-    public string? slug { get; set; }
-    public string? description { get; set; }
-    public int? count { get; set; }
 }
 
 public class ProductAttribute
 {
     public ulong? id { get; set; }
     public string? name { get; set; }
-    public string? slug { get; set; }
     public string? type { get; set; }
-    public string? order_by { get; set; }
     public bool? has_archives { get; set; }
 }
 
@@ -118,10 +83,6 @@ public class ProductAttributeTerm
 {
     public ulong? id { get; set; }
     public string? name { get; set; }
-    public string? slug { get; set; }
-    public string? description { get; set; }
-    public int? menu_order { get; set; }
-    public int? count { get; set; }
 }
 
 public class Variation
@@ -130,7 +91,6 @@ public class Variation
     public string? description { get; set; }
     public string? sku { get; set; }
     public string? global_unique_id { get; set; }
-    public decimal? price { get; set; }
     public decimal? regular_price { get; set; }
     public decimal? sale_price { get; set; }
     public DateTime? date_on_sale_from { get; set; }
@@ -144,7 +104,6 @@ public class Variation
     public string? stock_status { get; set; }
     public decimal? weight { get; set; }
     public ProductDimension? dimensions { get; set; }
-    public string? shipping_class { get; set; }
     public ProductImage? image { get; set; }
     public List<VariationAttribute>? attributes { get; set; }
     public int? menu_order { get; set; }
@@ -159,23 +118,18 @@ public class VariationAttribute
 
 public class VariationDownload
 {
-    public string? id { get; set; }
     public string? name { get; set; }
     public string? file { get; set; }
 }
 
-/// <summary>Body of a batch call: items to create, items (with id) to update, ids to delete.</summary>
+/// <summary>Body of a batch call: items to create.</summary>
 public class BatchObject<T>
 {
     public List<T>? create { get; set; }
-    public List<T>? update { get; set; }
-    public List<ulong>? delete { get; set; }
 }
 
-/// <summary>Answer of a batch call: the created, updated and deleted items.</summary>
+/// <summary>Answer of a batch call: the created items.</summary>
 public class BatchResult<T>
 {
     public List<T>? create { get; set; }
-    public List<T>? update { get; set; }
-    public List<T>? delete { get; set; }
 }

@@ -16,12 +16,10 @@ public class Gltf
 public class Asset
 {
     public string? Version { get; set; }
-    public string? Generator { get; set; }
 }
 
 public class Accessor
 {
-    public string? Name { get; set; }
     public int Count { get; set; }
 }
 
@@ -37,7 +35,6 @@ public class Camera
 
 public class Image
 {
-    public string? Name { get; set; }
     public string? Uri { get; set; }
 }
 
