@@ -339,7 +339,7 @@ namespace AldeZa.Views
 
             if (!OperatingSystem.IsMacOS())
             {
-                // Cleared first so that repeat calls do not duplicate entries. On Windows the full
+                // Cleared first so that repeat calls do not duplicate entries. Off macOS the full
                 // path is the header, while on macOS the header is only the file name and the full
                 // path appears as a tooltip.
                 RecentProjectsMenu.Items.Clear();

@@ -160,8 +160,7 @@ public class CameraLightsTests
             var list = view.FindControl<ListBox>("StoredTweenPoints")!;
             Dispatcher.UIThread.RunJobs();
             Control Item(CameraPoint p) => list.ContainerFromItem(p)!;
-            Item(first).GetVisualDescendants().OfType<TextBox>().Single().Text = "Front";
-            Item(second).GetVisualDescendants().OfType<TextBox>().Single().Text = "Top";
+            (first.Name, second.Name) = ("Front", "Top");
             await Press(Item(third).GetVisualDescendants().OfType<Button>().Last());
             Assert.Equal(["Front", "Top"], config.AllTweens.Select(t => t.Name));
 
