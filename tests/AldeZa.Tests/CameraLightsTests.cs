@@ -35,9 +35,7 @@ public class CameraLightsTests
     /// <summary>The main window on a new project; with a preview, the page served by Node and loaded.</summary>
     private static async Task<(MainWindow, Project)> OpenMain(string name, bool preview)
     {
-        var window = new MainWindow();
-        App.MainWindow = window;
-        window.Show();
+        var window = TestSupport.OpenMain();
         for (int i = 0; i < 50 && !Get<ProjectSetupViewModel>().IsNodeInstalled; i++)
             await Task.Delay(100);
         var project = NewProject(name);
@@ -53,14 +51,6 @@ public class CameraLightsTests
             await Page(window, "String(!!window.app?.camData)", v => v == "true");
         }
         return (window, project);
-    }
-
-    private static async Task CloseMain(Window window)
-    {
-        Get<MainWindowViewModel>().SelectedTabIndex = 0; // the next main window opens on the Project tab
-        Get<AppState>().ProjectInfo = null!;
-        window.Close();
-        await NodeServerManager.KillAllNodeJs();
     }
 
     /// <summary>Polls a script in the preview until its result passes.</summary>
@@ -130,7 +120,7 @@ public class CameraLightsTests
         }
         finally
         {
-            await CloseMain(window);
+            await Close(window);
         }
     }
 
@@ -236,7 +226,7 @@ public class CameraLightsTests
             state.CurrentProjectConfig.MenuItems.ClearCategory("TextureGroups");
             state.AllMainAppImports.Remove("Sprites");
             state.AllMainAppImports.Remove("Tweens");
-            await CloseMain(window);
+            await Close(window);
         }
     }
 
@@ -333,7 +323,7 @@ public class CameraLightsTests
         {
             lights.Clear();
             Get<AppState>().CurrentProjectConfig.MenuItems.Remove("Lights");
-            await CloseMain(window);
+            await Close(window);
         }
     }
 
@@ -378,7 +368,7 @@ public class CameraLightsTests
         }
         finally
         {
-            await CloseMain(window);
+            await Close(window);
         }
     }
 
@@ -410,7 +400,7 @@ public class CameraLightsTests
         {
             vm.AddDragControls = false;
             vm.SelectedControlType = "Orbit Controls";
-            await CloseMain(window);
+            await Close(window);
         }
     }
 

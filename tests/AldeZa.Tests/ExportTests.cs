@@ -200,9 +200,7 @@ public class ExportTests
     [AvaloniaFact]
     public async Task Bulk_TwoModels_TwoProjectsWithCheckedSections_EachItsModelCamerasAndUsdz_BadModelSkipped()
     {
-        var window = new MainWindow();
-        App.MainWindow = window;
-        window.Show();
+        var window = OpenMain();
         var state = FreshState();
         var src = Directory.CreateTempSubdirectory("aldeza-models-").FullName;
         var bulk = Directory.CreateTempSubdirectory("aldeza-bulk-").FullName;
@@ -261,9 +259,7 @@ public class ExportTests
             vm.BulkExportConfig.IncludeLightSetup = true;
             state.CurrentProjectConfig.UseCdnOrNpm = packages;
             state.CurrentProjectConfig.UseNodeServer = node;
-            state.ProjectInfo = null!;
-            window.Close();
-            await NodeServerManager.KillAllNodeJs();
+            await Close(window);
         }
     }
 }

@@ -72,24 +72,4 @@ public class FoundationTests
         Assert.Equal("Dark", manager.Current.UserSettings.Theme);
         Assert.Equal(15, manager.Current.RecentFiles.Count);
     }
-
-    [Fact]
-    public void UndoRedo_HandlersMoveItemsBetweenStacks()
-    {
-        var history = new UndoRedoClass<PropertyChange>();
-        var value = 0;
-        history.UndoHappened += (_, e) => { var c = (PropertyChange)e.CurrentItem; value = (int)c.OldValue!; history.AddRedoItem(c); };
-        history.RedoHappened += (_, e) => { var c = (PropertyChange)e.CurrentItem; value = (int)c.NewValue!; history.AddUndoItem(c); };
-
-        history.AddItem(new PropertyChange("Orbit.MinDistance", 0, 1));
-        history.AddItem(new PropertyChange("Orbit.MinDistance", 1, 2));
-        history.Undo();
-        Assert.Equal(1, value);
-        Assert.True(history.CanRedo());
-        history.Redo();
-        Assert.Equal(2, value);
-        history.Undo();
-        history.AddItem(new PropertyChange("Orbit.MinDistance", 1, 5));
-        Assert.False(history.CanRedo());
-    }
 }

@@ -20,23 +20,13 @@ public class HtmlTests
     /// <summary>The main window with its HTML tab selected.</summary>
     private static (MainWindow Window, HTMLSetup View) OpenTab()
     {
-        var window = new MainWindow();
-        App.MainWindow = window;
-        window.Show();
-        Host();
+        var window = OpenMain();
         var tabs = window.GetVisualDescendants().OfType<TabControl>().Single().Items.Cast<TabItem>().ToList();
         Get<MainWindowViewModel>().SelectedTabIndex = tabs.FindIndex(t => (string)t.Header! == "HTML");
         Dispatcher.UIThread.RunJobs();
         var view = window.GetVisualDescendants().OfType<HTMLSetup>().Single();
         Assert.IsType<HTMLSetupViewModel>(view.DataContext);
         return (window, view);
-    }
-
-    private static async Task Close(Window window)
-    {
-        Get<AppState>().ProjectInfo = null!;
-        window.Close();
-        await NodeServerManager.KillAllNodeJs();
     }
 
     /// <summary>Runs the command of the tab's button bound to it.</summary>

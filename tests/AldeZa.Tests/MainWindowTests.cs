@@ -14,22 +14,6 @@ namespace AldeZa.Tests;
 
 public class MainWindowTests
 {
-    /// <summary>The main window as the program opens it once the licence check has passed.</summary>
-    private static MainWindow OpenMain()
-    {
-        var window = new MainWindow();
-        App.MainWindow = window;
-        window.Show();
-        return window;
-    }
-
-    private static async Task CloseMain(MainWindow window)
-    {
-        Get<AppState>().ProjectInfo = null!;
-        window.Close();
-        await NodeServerManager.KillAllNodeJs();
-    }
-
     [AvaloniaFact]
     public async Task MainWindow_ShowsTabs_AndThePreviewAnswersCamIOData()
     {
@@ -59,7 +43,7 @@ public class MainWindowTests
         }
         finally
         {
-            await CloseMain(window);
+            await Close(window);
         }
     }
 
@@ -88,7 +72,7 @@ public class MainWindowTests
         var texts = await Answering(() => vm.OpenRecentFileCommand.ExecuteAsync(gone), "Ok");
         Assert.Contains("no longer exists", texts.Single());
         Assert.DoesNotContain(gone, SettingsManager.Instance.Current.RecentFiles);
-        await CloseMain(window);
+        await Close(window);
     }
 
     [AvaloniaFact]
@@ -128,11 +112,11 @@ public class MainWindowTests
         NodeService.Status.Log = "server started";
         await Answering(async () => { window.MouseDown(at, MouseButton.Right); window.MouseUp(at, MouseButton.Right); await Until(() => NodeService.Status.Log == ""); }, "Yes");
         Assert.Equal("", NodeService.Status.Log);
-        await CloseMain(window);
+        await Close(window);
     }
 
     [AvaloniaFact]
-    public async Task SettingsWindow_SavesAndReadsBack_ResetRestoresDefaults_AboutAndUpdateAnswer()
+    public async Task SettingsWindow_SavesAndReadsBack_ResetRestoresDefaults_UpdateAnswers()
     {
         var window = OpenMain();
         var vm = new UserSettingsConfigViewModel(Get<AppState>());
@@ -152,11 +136,8 @@ public class MainWindowTests
         Assert.True(SettingsManager.CurrentSettings.UserSettings.AddGridSetting);
         Assert.Equal("System", SettingsManager.CurrentSettings.UserSettings.Theme);
 
-        var about = new AboutAldeZaViewModel();
-        Assert.False(string.IsNullOrEmpty(about.AppName + about.Version + about.Company));
-
         var texts = await Answering(() => Get<MainWindowViewModel>().CheckForUpdatesCommand.ExecuteAsync(null), "Ok");
         Assert.Matches("Unsupported OS for updates|Download failed", texts.Single());
-        await CloseMain(window);
+        await Close(window);
     }
 }

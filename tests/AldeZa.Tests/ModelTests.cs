@@ -1,5 +1,3 @@
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Media;
@@ -22,33 +20,11 @@ public class ModelTests
 
     private static (MainWindow Window, ModelMaterials View) OpenModelTab()
     {
-        Picker.Register();
-        var window = new MainWindow();
-        App.MainWindow = window;
-        window.Show();
+        var window = OpenMain();
         var tabs = window.GetVisualDescendants().OfType<TabControl>().Single().Items.OfType<TabItem>().ToList();
         Get<MainWindowViewModel>().SelectedTabIndex = tabs.FindIndex(t => (string)t.Header! == "Model");
         Dispatcher.UIThread.RunJobs();
         return (window, window.GetVisualDescendants().OfType<ModelMaterials>().Single());
-    }
-
-    private static async Task Close(MainWindow window)
-    {
-        Get<MainWindowViewModel>().SelectedTabIndex = 0;
-        Get<AppState>().ProjectInfo = null!;
-        window.Close();
-        await NodeServerManager.KillAllNodeJs();
-    }
-
-    private static async Task Until(Func<bool> done, int seconds = 20)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < deadline)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(20);
-        }
-        Assert.True(done(), "Timed out");
     }
 
     /// <summary>Runs the UI for a while; the default outlasts the 400 ms that join edits into one history entry.</summary>
@@ -57,17 +33,10 @@ public class ModelTests
         for (int i = 0; i < ms / 20; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(20); }
     }
 
-    /// <summary>Presses the button as its automation peer does (click event and command, when enabled).</summary>
-    private static void Click(Button button) => ((IInvokeProvider)ControlAutomationPeer.CreatePeerForElement(button)).Invoke();
-
-    private static void Click(Control view, string name) => Click(view.FindControl<Button>(name)!);
-
     private static Button ItemButton(Control view, string list, string content) =>
         view.FindControl<ListBox>(list)!.GetVisualDescendants().OfType<Button>().First(b => (string?)b.Content == content);
 
     private static string[] Texts(Control control) => control.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text ?? "").ToArray();
-
-    private static string TempDir() => Directory.CreateTempSubdirectory("aldeza-model-").FullName;
 
     private static string CopyOf(string file, string name)
     {
@@ -80,7 +49,7 @@ public class ModelTests
     private static async Task Load(ModelMaterials view, string path)
     {
         Picker.Next.Enqueue([path]);
-        Click(view, "loadModel");
+        _ = Click(view, "loadModel");
         await Until(() => Vm.CurrentModel.Path == path && Vm.SceneRoots.FirstOrDefault()?.Name == Path.GetFileNameWithoutExtension(path));
         await Settle(100);
     }
@@ -88,12 +57,11 @@ public class ModelTests
     /// <summary>Clicks a button that opens a dialog window, acts in it and waits until the command ends.</summary>
     private static async Task InDialog<TWindow>(Button opener, Func<TWindow, Task> act) where TWindow : Window
     {
-        var command = (CommunityToolkit.Mvvm.Input.IAsyncRelayCommand)opener.Command!;
-        Click(opener);
+        var clicked = Click(opener);
         TWindow? dialog = null;
         await Until(() => (dialog = App.MainWindow!.OwnedWindows.OfType<TWindow>().FirstOrDefault()) != null);
         await act(dialog!);
-        await Until(() => !command.IsRunning);
+        await clicked;
     }
 
     /// <summary>Runs the script in the preview until it returns the expected text.</summary>
@@ -149,7 +117,7 @@ public class ModelTests
         try
         {
             Picker.Next.Enqueue(["asset:tri.gltf"]);
-            await Answering(async () => { Click(view, "loadModel"); await Until(() => Vm.CurrentModel.Path?.EndsWith("_asset:tri.gltf") == true); });
+            await Answering(async () => { _ = Click(view, "loadModel"); await Until(() => Vm.CurrentModel.Path?.EndsWith("_asset:tri.gltf") == true); });
             Assert.Equal("gltf", Vm.CurrentModel.Ext);
             Assert.StartsWith(Path.GetTempPath(), Vm.CurrentModel.Path);
             Assert.Equal("O: Tri", Vm.SceneRoots.Single().Objects.Single().Name);
@@ -185,11 +153,11 @@ public class ModelTests
             view.FindControl<NumericUpDown>("planeWidth")!.Value = 40;
             await Settle();
             Picker.Next.Enqueue([envA]);
-            Click(view, "objLevEnvMapLoadBtn");
+            _ = Click(view, "objLevEnvMapLoadBtn");
             await Until(() => Vm.CurrentModel.EnvMap.Path == envA && Vm.EnvMapImage != null);
             await Settle();
             Picker.Next.Enqueue([envB]);
-            Click(view, "objLevEnvMapLoadBtn");
+            _ = Click(view, "objLevEnvMapLoadBtn");
             await Until(() => Vm.CurrentModel.EnvMap.Path == envB);
             await Settle();
             Assert.Equal(envB, view.FindControl<TextBox>("objLevEnvMapPath")!.Text);
@@ -206,19 +174,19 @@ public class ModelTests
 
             // Undo: the env map goes back to A and its preview is drawn again; then the plane width.
             var imageB = Vm.EnvMapImage;
-            Click(view, "undoModel");
+            await Click(view, "undoModel");
             Assert.Equal(envA, Vm.CurrentModel.EnvMap.Path);
             Assert.NotSame(imageB, Vm.EnvMapImage);
             Get<MainWindowViewModel>().UndoCommand.Execute(null);
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(10m, view.FindControl<NumericUpDown>("planeWidth")!.Value);
-            Click(view, "redoModel");
+            await Click(view, "redoModel");
             Assert.Equal(40, Vm.CurrentModel.GroundPlane.Width);
-            Click(view, "redoModel");
+            await Click(view, "redoModel");
             Assert.Equal(envB, Vm.CurrentModel.EnvMap.Path);
             Assert.False(view.FindControl<Button>("redoModel")!.IsEffectivelyEnabled);
 
-            Click(view, "objLevEnvMapRemoveBtn");
+            _ = Click(view, "objLevEnvMapRemoveBtn");
             await Until(() => Vm.EnvMapImage == null);
             Assert.Null(Vm.CurrentModel.EnvMap.Path);
             Assert.Equal("None", view.FindControl<TextBox>("objLevEnvMapPath")!.Text);
@@ -269,7 +237,7 @@ public class ModelTests
                 await vm.SaveTexturesCommand.ExecuteAsync(null);
             });
             Assert.Equal([blue], group.Textures.Select(t => t.Path));
-            Click(ItemButton(view, "TexturesList", "Remove"));
+            await Click(ItemButton(view, "TexturesList", "Remove"));
             Assert.Empty(Vm.CurrentModel.AllTextures);
 
             await InDialog<TexturesControl>(view.FindControl<Button>("addGlobalTextures")!, async dialog =>
@@ -344,7 +312,7 @@ public class ModelTests
             Assert.False(Get<AppState>().IsBusy);
 
             Vm.CurrentModel.AllTextures.Clear();
-            Click(ItemButton(view, "SwapsList", "Remove"));
+            await Click(ItemButton(view, "SwapsList", "Remove"));
             Assert.Empty(Vm.CurrentModel.AllObjectSwaps);
         }
         finally
@@ -380,7 +348,7 @@ public class ModelTests
             await Load(view, obj);
             Vm.CurrentModel.AllTextures.Add(new AssignedTexture { Name = "Global", Features = { NiceName = "Colours" }, Textures = { new TextureItem { Path = Path.Combine(dir, "wood.png") } } });
 
-            Click(view, "loadObjectToScene");
+            _ = Click(view, "loadObjectToScene");
             var model = Path.Combine(project.FullPath, "assets", "model");
             await Until(() => File.Exists(Path.Combine(model, "box.usdz")), 120);
             Assert.True(File.Exists(Path.Combine(model, "box.mtl")) && File.Exists(Path.Combine(model, "wood.png")));

@@ -1,11 +1,8 @@
 using System.Net.Http;
 using System.Text;
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
 using AldeZa.Helpers;
 using AldeZa.Models;
@@ -13,7 +10,6 @@ using AldeZa.Services;
 using AldeZa.UserControls;
 using AldeZa.ViewModels;
 using AldeZa.Views;
-using CommunityToolkit.Mvvm.Input;
 using static AldeZa.Tests.TestSupport;
 
 namespace AldeZa.Tests;
@@ -25,30 +21,11 @@ public class ProjectTests
 
     private static async Task<(MainWindow, ProjectSetup)> OpenTab()
     {
-        Picker.Register();
         Get<MainWindowViewModel>().SelectedTabIndex = 0;
-        var window = new MainWindow();
-        App.MainWindow = window;
-        window.Show();
+        var window = OpenMain();
         for (int i = 0; i < 50 && !Get<ProjectSetupViewModel>().IsNodeInstalled; i++)
             await Task.Delay(100);
         return (window, window.GetVisualDescendants().OfType<ProjectSetup>().Single());
-    }
-
-    private static async Task Close(MainWindow window)
-    {
-        Get<AppState>().ProjectInfo = null!;
-        window.Close();
-        await NodeServerManager.KillAllNodeJs();
-    }
-
-    /// <summary>Clicks the tab's button as a user does and waits for its command's run.</summary>
-    private static async Task Click(Control tab, string name)
-    {
-        var button = tab.FindControl<Button>(name)!;
-        ControlAutomationPeer.CreatePeerForElement(button).GetProvider<IInvokeProvider>()!.Invoke();
-        await ((button.Command as IAsyncRelayCommand)?.ExecutionTask ?? Task.CompletedTask);
-        Dispatcher.UIThread.RunJobs(); // the command's own end (its button enabled again)
     }
 
     /// <summary>No project open yet, as at the program's start; Node switched as given.</summary>
@@ -66,16 +43,6 @@ public class ProjectTests
         await Click(tab, "pickProjFolder");
         return await Answering(() => Click(tab, "projectCreate"), answers);
     }
-
-    private static string TempDir() => Directory.CreateTempSubdirectory("aldeza-root-").FullName;
-
-    private static async Task Until(Func<Task<bool>> ok)
-    {
-        for (int i = 0; i < 150 && !await ok(); i++) await Task.Delay(200);
-        Assert.True(await ok(), "Timed out");
-    }
-
-    private static Task Until(Func<bool> ok) => Until(() => Task.FromResult(ok()));
 
     /// <summary>True when the preview server at port 3000 serves this file of the project.</summary>
     private static async Task<bool> Served(string file)

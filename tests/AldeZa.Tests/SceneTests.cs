@@ -13,7 +13,6 @@ using AldeZa.Services;
 using AldeZa.UserControls;
 using AldeZa.ViewModels;
 using AldeZa.Views;
-using CommunityToolkit.Mvvm.Input;
 using static AldeZa.Tests.TestSupport;
 
 namespace AldeZa.Tests;
@@ -32,8 +31,6 @@ public class SceneTests
 
     private static T Named<T>(Visual root, string name) where T : Control =>
         root.GetVisualDescendants().OfType<T>().First(c => c.Name == name);
-
-    private static Task Click(Button button) => ((IAsyncRelayCommand)button.Command!).ExecuteAsync(null);
 
     private static string Png(string folder, string name)
     {

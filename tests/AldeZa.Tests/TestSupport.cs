@@ -1,12 +1,17 @@
 using System.Diagnostics;
 using System.Reflection;
 using Avalonia;
+using Avalonia.Automation.Peers;
+using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Controls.Platform;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using AldeZa.Models;
 using AldeZa.Services;
+using AldeZa.ViewModels;
+using AldeZa.Views;
+using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using MsBox.Avalonia;
 
@@ -56,13 +61,50 @@ public static class TestSupport
         return texts;
     }
 
-    /// <summary>Waits (pumping the UI) until the condition holds, at most the given seconds.</summary>
-    public static async Task Until(Func<bool> condition, int seconds = 30)
+    /// <summary>Waits (pumping the UI) until the condition holds, at most the given seconds; fails when it does not.</summary>
+    public static async Task Until(Func<Task<bool>> condition, int seconds = 30)
     {
         var deadline = DateTime.UtcNow.AddSeconds(seconds);
-        while (!condition() && DateTime.UtcNow < deadline)
+        while (!await condition() && DateTime.UtcNow < deadline)
+        {
+            Dispatcher.UIThread.RunJobs();
             await Task.Delay(20);
+        }
+        Assert.True(await condition(), "Timed out");
     }
+
+    public static Task Until(Func<bool> condition, int seconds = 30) => Until(() => Task.FromResult(condition()), seconds);
+
+    /// <summary>The main window as the program opens it once the licence check has passed.</summary>
+    public static MainWindow OpenMain()
+    {
+        Picker.Register();
+        var window = new MainWindow();
+        App.MainWindow = window;
+        window.Show();
+        return window;
+    }
+
+    /// <summary>Closes the main window with no project open, ends the Node server; the next main window opens on the Project tab.</summary>
+    public static async Task Close(Window window)
+    {
+        Get<MainWindowViewModel>().SelectedTabIndex = 0;
+        Get<AppState>().ProjectInfo = null!;
+        window.Close();
+        await NodeServerManager.KillAllNodeJs();
+    }
+
+    /// <summary>Presses the button as its automation peer does (click event and command, when enabled); ends with the command's run.</summary>
+    public static async Task Click(Button button)
+    {
+        ((IInvokeProvider)ControlAutomationPeer.CreatePeerForElement(button)).Invoke();
+        await ((button.Command as IAsyncRelayCommand)?.ExecutionTask ?? Task.CompletedTask);
+        Dispatcher.UIThread.RunJobs(); // the command's own end (its button enabled again)
+    }
+
+    public static Task Click(Control view, string name) => Click(view.FindControl<Button>(name)!);
+
+    public static string TempDir() => Directory.CreateTempSubdirectory("aldeza-").FullName;
 
     /// <summary>Fills AppState's configurations as the view models' constructors do.</summary>
     public static AppState FreshState()
@@ -87,7 +129,6 @@ public static class TestSupport
     /// <summary>A new project from the web template in a temporary root.</summary>
     public static Project NewProject(string name = "Demo")
     {
-        // The template's MainApp.js imports what a fresh state lists; an earlier test may have dropped some.
         // The template's MainApp.js imports what a fresh state lists; an earlier test may have dropped some.
         FreshState().AllMainAppImports = new AppState().AllMainAppImports;
         var creator = Get<IProjectCreator>();
