@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using AldeZa.Helpers;
 using AldeZa.Services;
@@ -82,7 +83,7 @@ public class MainWindowTests
         var project = NewProject("Closing");
         Assert.True(window.IsVisible);
 
-        var texts = await Answering(async () => { window.Close(); await Until(() => window.OwnedWindows.Count > 0); await Until(() => window.OwnedWindows.Count == 0); }, "Cancel");
+        var texts = await Answering(async () => { window.Close(); Dispatcher.UIThread.RunJobs(); await Until(() => window.OwnedWindows.Count == 0); }, "Cancel");
         Assert.Equal("Do you want to save current project?", texts.Single());
         Assert.True(window.IsVisible);
 
