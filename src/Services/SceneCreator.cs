@@ -435,7 +435,9 @@ namespace AldeZa.Services
         private string SetRendererEncodingType(int RendererEncoding)
         {
             string[] rendererEncondingTypes = { "NoColorSpace", "NoColorSpace", "SRGBColorSpace", "LinearSRGBColorSpace" };
-            if (RendererEncoding < 1)
+            // three's renderer takes no NoColorSpace output (its outputColorSpace setter throws on it),
+            // so the placeholder and NoColorSpace both become sRGB.
+            if (RendererEncoding < 2)
             {
                 RendererEncoding = 2;
                 SceneConfig.WebGl.RendererEncoding = 2;

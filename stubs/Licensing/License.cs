@@ -25,10 +25,9 @@ namespace Standard.Licensing
 
 namespace Standard.Licensing.Validation
 {
+    /// <summary>One reason the licence is refused (expired or no date; signature not verified).</summary>
     public interface IValidationFailure
     {
-        string Message { get; }
-        string HowToResolve { get; }
     }
 
     public interface IValidationChain
@@ -39,7 +38,7 @@ namespace Standard.Licensing.Validation
         IEnumerable<IValidationFailure> AssertValidLicense();
     }
 
-    internal sealed record ValidationFailure(string Message, string HowToResolve) : IValidationFailure;
+    internal sealed record ValidationFailure : IValidationFailure;
 
     internal sealed class ValidationChain(License license) : IValidationChain
     {
@@ -50,7 +49,7 @@ namespace Standard.Licensing.Validation
             var text = license.Document?.Root?.Element("Expiration")?.Value;
             if (!DateTime.TryParse(text, System.Globalization.CultureInfo.InvariantCulture,
                     System.Globalization.DateTimeStyles.AdjustToUniversal, out var expires) || expires < now)
-                _failures.Add(new ValidationFailure("Licence expired or without expiration date.", "Renew the licence."));
+                _failures.Add(new ValidationFailure());
             return this;
         }
 
@@ -58,7 +57,7 @@ namespace Standard.Licensing.Validation
 
         public IValidationChain Signature(string publicKey)
         {
-            _failures.Add(new ValidationFailure("Licence signature cannot be verified.", "Validate the licence online."));
+            _failures.Add(new ValidationFailure());
             return this;
         }
 

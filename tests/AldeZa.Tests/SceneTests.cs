@@ -91,13 +91,11 @@ public class SceneTests
         }
         Assert.True(File.Exists(Path.Combine(project.FullPath, "assets/other/studio_sky.png")));
         Assert.Equal(cases.Length, reloads);
-        // Antialias off on an opaque background; No Color Space is kept.
+        // Antialias off on an opaque background.
         tab.FindControl<CheckBox>("webglAA")!.IsChecked = false;
-        tab.FindControl<ComboBox>("rendererEncoding")!.SelectedIndex = 1;
         await Click(tab.FindControl<Button>("updateScene")!);
         Assert.Contains("new WebGLRenderer({ antialias: false });", Read(project, "js/App/renderer.js"));
-        Assert.Contains("renderer.outputColorSpace = NoColorSpace;", Read(project, "js/App/renderer.js"));
-        Assert.Equal(1, tab.FindControl<ComboBox>("rendererEncoding")!.SelectedIndex);
+        tab.FindControl<CheckBox>("webglAA")!.IsChecked = true;
         vm.RequestReload -= reload;
         ((Window)tab.Parent!).Close();
     }
