@@ -246,9 +246,7 @@ public class ExportTests
             Assert.Contains("Cannot read file from disk", texts.Single());
             Assert.Same(model, state.CurrentModelState);
             Assert.Equal(0, modelChanges);
-            const string loaded = "String(location.href === 'http://localhost:3000/' && !!window.app?.scene)";
-            for (int i = 0; i < 100 && await web.InvokeScript(loaded) != "true"; i++) await Task.Delay(200);
-            Assert.Equal("true", await web.InvokeScript(loaded));
+            await Until(async () => await web.InvokeScript("String(location.href === 'http://localhost:3000/' && !!window.app?.scene)") == "true");
             Assert.Empty(errors);
 
             Assert.Equal(["box", "tri"], Directory.GetDirectories(bulk).Select(Path.GetFileName).Order());
