@@ -216,11 +216,13 @@ public class ExportTests
             await Until(() => Get<ProjectSetupViewModel>().IsNodeInstalled, 5);
             (node, packages) = (state.CurrentProjectConfig.UseNodeServer, state.CurrentProjectConfig.UseCdnOrNpm);
             state.CurrentProjectConfig.UseNodeServer = true;
+            WebViewProvider.SetServerAddress("http://localhost:3000/"); // the project's preview on its Node server
             await Answering(async () =>
             {
                 state.CurrentProjectConfig.UseCdnOrNpm = "rbFromNpm";
                 await Until(() => packages == "rbFromNpm" || File.Exists(Path.Combine(project.FullPath, "node_modules/three/package.json")));
             }, "Ok");
+            await UseNpm(); // the open project's page too when the setting was NPM already
             vm.BulkRemoveAllCommand.Execute(null);
             Assert.Equal(["Please import your 3d models."], await Answering(() => vm.BulkExportAllCommand.ExecuteAsync(null), "Ok"));
 

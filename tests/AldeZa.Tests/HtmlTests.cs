@@ -57,6 +57,7 @@ public class HtmlTests
         var vm = Get<HTMLSetupViewModel>();
         var html = vm.CurrentHtml;
         Get<AppState>().CurrentProjectConfig.MenuItems.AddOrUpdate("Info", true, "", "", "<p>About us</p>");
+        Get<AppState>().CurrentProjectConfig.AddRemoveAllHtml = true; // the page's HTML shown (Generate writes this rule too)
         await UseNpm();
         await NodeServerManager.StartNodeServerAsync(project.FullPath);
         var web = window.FindControl<NativeWebView>("WebViewControl")!;
@@ -122,7 +123,9 @@ public class HtmlTests
                 Assert.Equal(tabs, view.FindControl<DockPanel>("FlyoutTabSizes")!.IsVisible);
                 if (tabs)
                 {
-                    var sizes = (await web.InvokeScript($"(() => {{ document.getElementById('{pos.ToLowerInvariant()}').classList.add('open'); return innerWidth + '|' + Math.round(document.getElementById('tabSetup').offsetWidth / innerWidth * 100); }})()"))!.Split('|');
+                    // Measured once the opened panel is laid out.
+                    var sizes = (await PageWhen($"(() => {{ document.getElementById('{pos.ToLowerInvariant()}').classList.add('open'); return innerWidth + '|' + Math.round(document.getElementById('tabSetup').offsetWidth / innerWidth * 100); }})()",
+                        got => got?.EndsWith("|0") == false))!.Split('|');
                     Assert.Equal(Band(sizes[0], 77, 66, 55, 44), sizes[1]);
                 }
             }
