@@ -75,7 +75,7 @@ namespace AldeZa.Helpers
                 if (guidLine == null)
                     return false;
 
-                string guidValue = guidLine.Substring("GUID=".Length).Trim();
+                string guidValue = guidLine.Trim().Substring("GUID=".Length).Trim();
                 // Guid.ToString() gives the hyphenated form without braces, so a marker value
                 // written with braces does not match.
                 return string.Equals(guidValue, expectedGuid.ToString(), StringComparison.OrdinalIgnoreCase);
@@ -146,9 +146,11 @@ namespace AldeZa.Helpers
                     }
                     catch (Exception ex)
                     {
-                        // A failed copy only sets the status line. The loop goes on, and the asset
-                        // is still registered below.
+                        // A failed copy sets the status line and leaves no partial file, so a later
+                        // run copies it again; the asset is not registered to it.
                         NotificationService.Status.Message = $"Failed to copy {asset.FileName}: {ex.Message}";
+                        File.Delete(tempPath);
+                        continue;
                     }
                 }
 

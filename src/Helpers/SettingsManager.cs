@@ -53,8 +53,10 @@ namespace AldeZa.Helpers
             }
             else
             {
+                // DoNotVerify: without a Documents folder the path is not "", which would put the
+                // settings in whatever folder the program was started from.
                 folder = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments),
+                    Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify),
                     ".config"
                 );
             }
@@ -75,14 +77,20 @@ namespace AldeZa.Helpers
                 return;
             }
 
-            // Content that is not valid Base64 throws FormatException out of Load, and so out of
-            // the first Instance access.
-            string base64 = File.ReadAllText(settingsPath);
-            string jsonString = Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+            try
+            {
+                string base64 = File.ReadAllText(settingsPath);
+                string jsonString = Encoding.UTF8.GetString(Convert.FromBase64String(base64));
 
-
-            // A JSON literal null falls back to defaults.
-            Current = JsonSerializer.Deserialize<AppSettings>(jsonString) ?? new AppSettings();
+                // A JSON literal null falls back to defaults.
+                Current = JsonSerializer.Deserialize<AppSettings>(jsonString) ?? new AppSettings();
+            }
+            catch (Exception e) when (e is FormatException or JsonException)
+            {
+                // A damaged file (not Base64, or not the settings' JSON) gives the defaults a
+                // missing file gives, instead of failing every later settings access.
+                Current = new AppSettings();
+            }
 
             // This prune also saves, so loading an existing file always rewrites it.
             CleanRecentFiles();

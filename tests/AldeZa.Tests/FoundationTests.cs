@@ -88,5 +88,14 @@ public class FoundationTests
         manager.Load();
         Assert.Equal("Dark", manager.Current.UserSettings.Theme);
         Assert.Equal(15, manager.Current.RecentFiles.Count);
+
+        // A file cut short (a crash while saving) loads as the defaults.
+        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), ".config", "AldeZa", "settings.json");
+        var saved = File.ReadAllText(path);
+        File.WriteAllText(path, saved[..(saved.Length / 2 + 1)]);
+        manager.Load();
+        Assert.Equal("System", manager.Current.UserSettings.Theme);
+        File.WriteAllText(path, saved);
+        manager.Load();
     }
 }
