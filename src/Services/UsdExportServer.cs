@@ -191,10 +191,16 @@ namespace AldeZa.Services
       HttpListenerRequest request = context.Request;
       HttpListenerResponse response = context.Response;      
       
-      string modelName = request.Headers["X-Model-Name"] ?? string.Empty;
+      string modelName = Path.GetFileName(request.Headers["X-Model-Name"] ?? string.Empty);
       string modelPath = request.Headers["X-Model-Path"] ?? string.Empty;
       var relPath = Path.Combine([.. modelPath.Split('/')[..^1]]);
-      string fullPath = Path.Combine(_bulkExportFolder, relPath, modelName + ".usdz");
+      string fullPath = Path.GetFullPath(Path.Combine(_bulkExportFolder, relPath, modelName + ".usdz"));
+      // The file is written beside its model in the bulk folder, never outside it.
+      if (!fullPath.StartsWith(Path.GetFullPath(_bulkExportFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+      {
+        response.StatusCode = 400;
+        return;
+      }
 
       Directory.CreateDirectory(Path.GetDirectoryName(fullPath)!);
 
