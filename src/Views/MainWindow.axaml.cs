@@ -93,10 +93,9 @@ namespace AldeZa.Views
             var exportSrv = App.Services.GetRequiredService<IBulkExportService>();
 
 
-            // The model name is inserted into the script inside single quotes without escaping, so
-            // a name containing a quote or backslash changes the script. The export runs in the
-            // page against the local USD export server port. A null script result becomes an empty
-            // string.
+            // The model name goes into the script as a JSON string literal, so a quote or backslash
+            // in it stays text. The export runs in the page against the local USD export server
+            // port. A null script result becomes an empty string.
             modelMatVm.RequestUsdzModel = async (string modelName) =>
             {
                 // The IIFE turns undefined or null into '' so that the host always receives a
@@ -105,7 +104,7 @@ namespace AldeZa.Views
                 string script = $@"
                 (async function() {{
                     while (!window.app) await new Promise(r => setTimeout(r, 200));
-                    var res = await app.exportObjAsUSD('{modelName}', {UsdExportServer.Port});
+                    var res = await app.exportObjAsUSD({System.Text.Json.JsonSerializer.Serialize(modelName)}, {UsdExportServer.Port});
                     return res !== undefined && res !== null ? String(res) : '';
                 }})()";
     
