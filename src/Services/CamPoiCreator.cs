@@ -478,7 +478,7 @@ namespace AldeZa.Services {
         			.start();
         		this.tweenGroup.add(tweenPos);
 
-        		if (targStart.x !== targEnd.x && targStart.y !== targEnd.y && targStart.z !== targEnd.z) {{
+        		if (!targStart.equals(targEnd)) {{
         			let tweenTargetPos = new Tween(this.controls.target).to({{ x: targEnd.x, y: targEnd.y, z: targEnd.z }}, time).easing(Easing.Quadratic.InOut).start();
         			this.tweenGroup.add(tweenTargetPos);
         		}}

@@ -293,16 +293,16 @@ public class CameraCreator : ICameraCreator
 		}
 		else if (camSelected.CamUseAspect == false)
 		{
-			camSelected.CamOrtoFrustum = $"{camSelected.CamOrtoCustomFrustum.DtoJs()} * camAspect / - 2, {camSelected.CamOrtoCustomFrustum.DtoJs()} * camAspect / 2, {camSelected.CamOrtoCustomFrustum.DtoJs()} * camAspect / 2, {camSelected.CamOrtoCustomFrustum.DtoJs()} * camAspect / - 2";
+			camSelected.CamOrtoFrustum = $"{camSelected.CamOrtoCustomFrustum.DtoJs()} * camAspect / - 2, {camSelected.CamOrtoCustomFrustum.DtoJs()} * camAspect / 2, {camSelected.CamOrtoCustomFrustum.DtoJs()} / 2, {camSelected.CamOrtoCustomFrustum.DtoJs()} / - 2";
 		}
 		else
 		{
 			// Both values are known here, so the frustum is computed in C# and rounded to four
-			// places. For example, 10 * 1.777777 = 17.77777, which gives -8.8889, 8.8889, 8.8889,
-			// -8.8889.
+			// places. The width is the size times the aspect, the height the size: for example,
+			// 10 * 1.777777 = 17.77777, which gives -8.8889, 8.8889, 5, -5.
 			var customFrustum = camSelected.CamOrtoCustomFrustum * camSelected.CamCustomAspect;
 
-			camSelected.CamOrtoFrustum = $"{FixForJs(customFrustum / (-2))}, {FixForJs(customFrustum / 2)}, {FixForJs(customFrustum / 2)}, {FixForJs(customFrustum / (-2))}";
+			camSelected.CamOrtoFrustum = $"{FixForJs(customFrustum / (-2))}, {FixForJs(customFrustum / 2)}, {FixForJs(camSelected.CamOrtoCustomFrustum / 2)}, {FixForJs(camSelected.CamOrtoCustomFrustum / (-2))}";
 		}
 
 		return camSelected.CamOrtoFrustum;

@@ -463,20 +463,18 @@ gltfButton.addEventListener('click', async () => {
     }
     public async Task SetFullScreenButton()
     {
+        if (string.IsNullOrEmpty(_projectCreator.CurrentProject.FullPath)) return;
         StringBuilder sb = new StringBuilder();
         sb.AppendLine("<!--START_FULLSCREEN_BUTTON-->");
-        if (!string.IsNullOrEmpty(_projectCreator.CurrentProject.FullPath))
+        if (CurrentProjectConfig.IncFullScreenButton)
         {
-            if (CurrentProjectConfig.IncFullScreenButton)
-            {
-                sb.AppendLine(@"
+            sb.AppendLine(@"
         <div class=""fullScreen"">
             <button class=""button"" id=""fullScreenButton"" onclick=""goFullScreen();"">
                 <span class=""material-symbols-outlined fullscreen fsButtons"">fullscreen</span>
                 <span class=""material-symbols-outlined fullscreen_exit fsButtons hidden"">fullscreen_exit</span>
             </button>
         </div>");
-            }
         }
         sb.AppendLine("<!--END_FULLSCREEN_BUTTON-->");
         await EditHTML("<!--START_FULLSCREEN_BUTTON-->", "<!--END_FULLSCREEN_BUTTON-->", sb.ToString(), "index.html");
