@@ -321,15 +321,10 @@ namespace AldeZa.Services
             if (primitives is null || primitives.Length == 0)
                 return null;
             
-            // A single primitive with no material index produces no entry, so that node
-            // contributes nothing to the tree. In the multi-primitive branch, a missing material
-            // becomes "NoMaterial" instead.
+            // A missing material becomes "NoMaterial" here, as in the multi-primitive branch.
             if (primitives.Length == 1)
             {
                 int? materialIndex = primitives[0].Material;
-
-                if (materialIndex is null)
-                    return null;
 
                 if (string.IsNullOrEmpty(nodeName))
                 {
@@ -337,8 +332,8 @@ namespace AldeZa.Services
                     nodeName = SanitizeNodeName(currentMesh.Name) ?? $"mesh_{meshIndex}";
                 }
 
-                // A material index outside the collected names falls back to "NoMaterial" rather
-                // than throwing.
+                // A missing material index, or one outside the collected names, falls back to
+                // "NoMaterial" rather than throwing.
                 string matName = materialIndex >= 0 && materialIndex < _meshMaterialNames.Count
                     ? _meshMaterialNames[(int)materialIndex]
                     : "NoMaterial";
@@ -461,10 +456,10 @@ namespace AldeZa.Services
                         // collapse into one primitive group.
                         List<string> uniqueAggregated = aggregatedMeshesPerParentNode.Distinct().ToList();
                         // If the parent has no usable name, the first child's name becomes the
-                        // key. Because of the indexer, a later parent that maps to the same key
-                        // replaces the earlier entry instead of merging with it.
+                        // key. A later parent that maps to the same key merges into the earlier
+                        // entry, as parents with the same name do on the Assimp path.
                         string key = !string.IsNullOrEmpty(parentName) ? $"O: {parentName}" : $"O: {SanitizeNodeName(deserializedNodes[childIndices[0]]?.Name ?? "Unnamed")}";
-                        _uniqueList[key] = uniqueAggregated;
+                        _uniqueList[key] = _uniqueList.TryGetValue(key, out var earlier) ? [.. earlier.Union(uniqueAggregated)] : uniqueAggregated;
                     }
                 }
             }
@@ -675,14 +670,14 @@ namespace AldeZa.Services
                             {
                                 string matName = _meshMaterialNames[meshIndex];
                                 // A material name already listed for this child is not appended
-                                // again. This check compares against the text built so far.
-                                if (!matList.Contains(matName))
+                                // again. This check compares whole entries of the text built so far.
+                                if (!matList.Contains($"M: {matName},"))
                                     matList += $"M: {matName},";
                             }
                             else
                             {
                                 string matName = $"Material_{meshIndex}";
-                                if (!matList.Contains(matName))
+                                if (!matList.Contains($"M: {matName},"))
                                     matList += $"M: {matName},";
                             }
                         }
