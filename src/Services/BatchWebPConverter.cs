@@ -46,7 +46,7 @@ namespace AldeZa.Services
                 // Convert to WebP using SkiaSharp
                 using var outputStream = new FileStream(destinationPath, FileMode.Create, FileAccess.Write);
                 
-                await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     // Calculate resize if needed
                     var resizeWidth = width ?? 0;
@@ -59,9 +59,9 @@ namespace AldeZa.Services
                         new SkiaSharp.SKSizeI(resizeWidth > 0 ? resizeWidth : bmp.Width, 
                                               resizeHeight > 0 ? resizeHeight : bmp.Height),
                         SkiaSharp.SKFilterQuality.High);
-                    // Returning here still leads to true below, even though nothing was written.
+                    // Nothing is written when the resize fails, which counts as a failed conversion.
                     if (resizedBitmap == null)
-                        return;
+                        return false;
 
                     using var skImage = SkiaSharp.SKImage.FromBitmap(resizedBitmap);
 
@@ -70,9 +70,8 @@ namespace AldeZa.Services
                     {
                         encoder.SaveTo(outputStream);
                     }
+                    return true;
                 });
-
-                return true;
             }
             catch (Exception ex)
             {

@@ -105,6 +105,7 @@ public class LightsCreator : ILightsCreator
         main.Clear();
         jsm.Clear();
         rectCount = 0;
+        addBtnToFront = $@"<!--START_TRANSFORM_EDIT-->{System.Environment.NewLine}<!--END_TRANSFORM_EDIT-->";
 
         StringBuilder sb = new();
         sb.AppendLine("/*! START_LIGHTS */");
@@ -179,9 +180,9 @@ public class LightsCreator : ILightsCreator
                             sb.AppendLine(SetLightTarget(tmpLight.Type, tmpDir.Target));
                             sb.AppendLine(SetLightHelper(tmpLight.Type, cleanLightName));
                             sb.AppendLine();
-                            // Once any directional or spot light has LookAt set, the target button
-                            // markup stays in this field for later AddGizmoControl calls. Nothing
-                            // in this class resets it to the empty marker pair.
+                            // When a directional or spot light has LookAt set, the target button
+                            // markup is kept in this field for AddGizmoControl; each CreateLights
+                            // pass starts again from the empty marker pair.
                             if (tmpDir.Target.LookAt) { addBtnToFront = @"<!--START_TRANSFORM_EDIT--><div><button class=""button"" id=""useLightTarget"">Manipulate This Light Target</button></div><!--END_TRANSFORM_EDIT-->"; }
                         }
 
