@@ -117,9 +117,23 @@ public class CameraLightsTests
                 await AssertModulesParse(project, "js/App/camera.js", "js/MainApp.js");
             }
             Assert.DoesNotContain("this.effect.", Read(project, "js/MainApp.js"));
+
+            // A custom frustum is the size high and the size times the aspect wide.
+            type.SelectedIndex = 2;
+            view.FindControl<CheckBox>("camUseCustomFrustum")!.IsChecked = true;
+            view.FindControl<NumericUpDown>("camOrtoCustomFrustum")!.Value = 10;
+            await Press(Named(view, "updateSceneCamera"));
+            Assert.Contains("new OrthographicCamera( 10 * camAspect / - 2, 10 * camAspect / 2, 10 / 2, 10 / - 2,", Read(project, "js/App/camera.js"));
+            view.FindControl<CheckBox>("camUseAspect")!.IsChecked = true;
+            view.FindControl<NumericUpDown>("camCustomAspect")!.Value = 2;
+            await Press(Named(view, "updateSceneCamera"));
+            Assert.Contains("new OrthographicCamera( -10, 10, 5, -5,", Read(project, "js/App/camera.js"));
+            await AssertModulesParse(project, "js/App/camera.js");
         }
         finally
         {
+            var camera = Get<CameraViewModel>().CurrentCameraConfig;
+            (camera.CamType, camera.CamUseCustomFrustum, camera.CamOrtoCustomFrustum, camera.CamUseAspect, camera.CamCustomAspect) = (1, false, 1, false, 1);
             await Close(window);
         }
     }
@@ -199,6 +213,11 @@ public class CameraLightsTests
             Assert.Contains("value=\"Top\" onClick=\"app.moveCamera([0,2,5],[0,1,0]);\"", html);
             Assert.Contains("data-moveCamera=\"true\" onClick=\"app.moveCamera([3,2,1],[0,0,0]);\"", html);
             await AssertModulesParse(project, "js/App/sprites.js", "js/App/TweenClass.js", "js/App/Raycaster.js", "js/MainApp.js");
+
+            // In the page, "Top" from "Front" turns the camera to Top's target too, though only its y differs.
+            await Page(window, "String(!!window.app?.tweenClass)", v => v == "true");
+            await web.InvokeScript("app.controls.target.set(0, 0, 0); app.camera.position.set(3, 2, 1); app.moveCamera([0,2,5],[0,1,0])");
+            await Page(window, "app.controls.target.toArray().map(Math.round).join()", v => v == "0,1,0");
 
             // One loaded image for all sprites: copied into images/, a replaced or removed one deleted.
             view.FindControl<CheckBox>("spriteAutoGenImages")!.IsChecked = false;

@@ -100,6 +100,20 @@ public class ModelTests
             Assert.Subset(stats.ToHashSet(), new HashSet<string> { "Primitives: 2", "Vertices: 4", "Triangles: 2", "Textures: 1", "Materials: 2", "Wood", "Steel" });
             Assert.Equal(obj, view.FindControl<TextBox>("loadedObjPath")!.Text);
             await Until(() => reloads == 2);
+
+            // Two parents of one name keep both their children; a mesh without a material is
+            // listed as "NoMaterial"; "Material_1" is listed after "Material_10".
+            var gltf = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(WriteGltf(dir, "chairs.gltf")));
+            gltf["scenes"] = Newtonsoft.Json.Linq.JArray.Parse("""[{"nodes":[0,2]}]""");
+            gltf["nodes"] = Newtonsoft.Json.Linq.JArray.Parse("""[{"name":"Chair","children":[1]},{"name":"Leg","mesh":0},{"name":"Chair","children":[3]},{"name":"Seat","mesh":1}]""");
+            ((Newtonsoft.Json.Linq.JArray)gltf["meshes"]!).Add(Newtonsoft.Json.Linq.JObject.Parse("""{"name":"SeatMesh","primitives":[{"attributes":{"POSITION":0}}]}"""));
+            File.WriteAllText(Path.Combine(dir, "chairs.gltf"), gltf.ToString());
+            await Load(view, Path.Combine(dir, "chairs.gltf"));
+            Assert.Equal(["chairs", "O: Chair", "P: Leg", "M: Red", "P: Seat", "M: NoMaterial"], Texts(view.FindControl<TreeView>("SceneTree")!));
+            File.WriteAllText(Path.Combine(dir, "mats.mtl"), "newmtl Material_10\nKd 1 1 1\nnewmtl Material_1\nKd 0.5 0.5 0.5\n");
+            File.WriteAllText(Path.Combine(dir, "mats.obj"), "mtllib mats.mtl\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\no Seat\nusemtl Material_10\nf 1 2 3\nusemtl Material_1\nf 1 3 4\n");
+            await Load(view, Path.Combine(dir, "mats.obj"));
+            Assert.Equal(["mats", "O: mats.obj", "P: Seat", "M: Material_10", "M: Material_1"], Texts(view.FindControl<TreeView>("SceneTree")!));
         }
         finally
         {
@@ -385,6 +399,13 @@ public class ModelTests
             // A new model releases the old one's tracked files, its .mtl too.
             await Load(view, WriteGltf(dir));
             Assert.DoesNotContain(AssetTracker.GetAllAssets(), a => a.OriginalPath == Path.Combine(dir, "box.mtl") || a.OriginalPath == obj);
+
+            // A model whose name has a quote makes its USDZ too.
+            await Load(view, WriteObj(dir, "chair's.obj"));
+            _ = Click(view, "loadObjectToScene");
+            await Until(() => Vm.UploadModelCommand.IsRunning);
+            await Until(() => !Vm.UploadModelCommand.IsRunning, 120);
+            Assert.Equal("PK", File.ReadAllText(Path.Combine(model, "chair's.usdz"))[..2]);
         }
         finally
         {
