@@ -106,8 +106,9 @@ namespace AldeZa.ViewModels
 
       try
       {
-        // Delete old file using same key only
-        if (!string.IsNullOrEmpty(oldPath) && File.Exists(oldPath)
+        // Delete old file using same key only; an edited light's file goes when it is stored, as
+        // Cancel puts the light back with it
+        if (IsNew && !string.IsNullOrEmpty(oldPath) && File.Exists(oldPath)
             && !EnvMapHelper.IsFileInUse(oldPath, cacheKey))
         {
           _projectCreator.FileDelete(oldPath, ProjectCreator.FoldersToCopy[4]);
@@ -117,10 +118,12 @@ namespace AldeZa.ViewModels
         SpotLight.SpotImgPath.Path = sourcePath;
         EnvMapHelper.RegisterSpotMap(cacheKey, sourcePath);
         // HDR and EXR files get a generated 200x150 preview instead of being decoded directly as a
-        // Bitmap.
+        // Bitmap. The preview it replaces is disposed.
+        var shown = SpotMapImg;
         SpotMapImg = ext is "hdri" or "hdr" or "exr"
           ? PreviewImageHelper.CreatePrevImgHdrExr(ext, 200, 150)
           : new Bitmap(sourcePath);
+        shown?.Dispose();
       }
       catch (Exception ex)
       {
@@ -136,15 +139,16 @@ namespace AldeZa.ViewModels
       var oldPath = SpotLight?.SpotImgPath.Path;
       if (oldPath != null && !string.IsNullOrEmpty(oldPath))
       {
-        // Delete file only if not in use by another light
+        // Delete file only if not in use by another light (an edited light's, when it is stored)
         var cacheKey = "spotLightMap_" + CurrentLight!.Id.ToString()[..6];
-        if (!EnvMapHelper.IsFileInUse(oldPath, cacheKey))
+        if (IsNew && !EnvMapHelper.IsFileInUse(oldPath, cacheKey))
         {
           _projectCreator.FileDelete(oldPath, ProjectCreator.FoldersToCopy[4]);
         }
 
         SpotLight!.SpotImgPath.Path = string.Empty;
         EnvMapHelper.UnregisterSpotMap(cacheKey);
+        SpotMapImg?.Dispose();
         SpotMapImg = null;
       }
     }
@@ -276,7 +280,14 @@ namespace AldeZa.ViewModels
         NotificationService.Status.Message = $"Light {CurrentLight.Name} added.";
       }
       else
+      {
+        // The map the light had before this edit goes once another one is stored in its place.
+        var oldMap = (OrigLightBackup as SpotLight)?.SpotImgPath.Path;
+        if (!string.IsNullOrEmpty(oldMap) && oldMap != SpotLight?.SpotImgPath.Path
+            && !EnvMapHelper.IsFileInUse(oldMap, "spotLightMap_" + CurrentLight.Id.ToString()[..6]))
+          _projectCreator.FileDelete(oldMap, ProjectCreator.FoldersToCopy[4]);
         NotificationService.Status.Message = $"Light {CurrentLight.Name} saved.";
+      }
       _closeReason = CloseReason.Save;
       HostWindow?.Close();
     }

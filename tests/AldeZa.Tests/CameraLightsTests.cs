@@ -309,9 +309,14 @@ public class CameraLightsTests
             editor = (LightsControl)editorVm.HostWindow!;
             editor.FindControl<NumericUpDown>("spotIntensity")!.Value = 9;
             Assert.Equal(9, spot.SpotIntensity);
+            Picker.Next.Enqueue([Image("other.png")]);
+            await Press(Named(editor, "Load Light Image"));
             await Press(Named(editor, "Cancel"));
             Assert.Equal(3, ((SpotLight)lights[0]).SpotIntensity);
             Assert.Equal(spot.Id, lights[0].Id);
+            // Its map stays, in the project too, where lights.js loads it.
+            Assert.Equal(map, ((SpotLight)lights[0]).SpotImgPath.Path);
+            Assert.True(File.Exists(Path.Combine(project.FullPath, "assets", "other", "mask.png")));
 
             // A new light offers no gizmo (it is not in lights.js yet); Cancel adds nothing.
             editor = await Add("Point Light");
