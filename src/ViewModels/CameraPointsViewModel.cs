@@ -211,9 +211,9 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
     }
 
     /// <summary>
-    /// Records one undo entry per burst of edits: each change restarts a 400 ms timer, and only
-    /// when it fires is the (pending old value, latest new value) pair pushed. With a slider
-    /// dragged from 1 to 5 in steps, the history gets a single entry 1 -&gt; 5.
+    /// Records one undo entry per burst of edits of one property: each change restarts a 400 ms
+    /// timer, and only when it fires is the (pending old value, latest new value) pair pushed.
+    /// With a slider dragged from 1 to 5 in steps, the history gets a single entry 1 -&gt; 5.
     /// </summary>
     private async void AddToHistoryWhenChanged(object? sender, PropertyChangedEventArgs e)
     {
@@ -225,10 +225,18 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         if (prop == null) return;
         var newValue = prop.GetValue(target);
 
-        // If the value ends up back at the captured old value, nothing new is scheduled. A timer
-        // already running still fires with its earlier new value.
+        // A property other than the pending one had its entry recorded already, when the pending
+        // one began to change.
+        if (e.PropertyName != _pendingProperty) return;
+
+        // If the value ends up back at the captured old value, the burst ends and nothing is
+        // recorded.
         if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
         {
+            _debounceTimer?.Stop();
+            _isDragging       = false;
+            _pendingOldValue  = null;
+            _pendingProperty  = null;
             return;
         }
 
@@ -241,6 +249,7 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
             PushPropertyChange(e.PropertyName, _pendingOldValue, newValue);
             _isDragging       = false;
             _pendingOldValue  = null;
+            _pendingProperty  = null;
             _debounceTimer!.Stop();
         };
         _debounceTimer.Start();
@@ -248,24 +257,33 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
 
     /// <summary>
     /// Captures the value before an edit. While _isDragging is set, later PropertyChanging events
-    /// are ignored, so the old value stays the one from before the burst started. The debounce tick
-    /// clears the flag.
+    /// of the same property are ignored, so the old value stays the one from before the burst
+    /// started; another property's first records the pending entry. The debounce tick clears the
+    /// flag.
     /// </summary>
     private void Current_PropertyChanging(object? sender, PropertyChangingEventArgs e)
     {
         if (_suppressHistory) return;
-        if (_isDragging) return;
+        if (_isDragging && e.PropertyName == _pendingProperty) return;
         if (sender is CamPointConfig cfg)
         {
             var (target, prop) = ResolvePropertyPath(cfg, e.PropertyName);
             if (prop == null) return;
+            if (_isDragging)
+            {
+                _debounceTimer?.Stop();
+                var (pendingTarget, pendingProp) = ResolvePropertyPath(cfg, _pendingProperty!);
+                PushPropertyChange(_pendingProperty!, _pendingOldValue!, pendingProp?.GetValue(pendingTarget)!);
+            }
             _pendingOldValue = prop.GetValue(target);
+            _pendingProperty = e.PropertyName;
             _isDragging = true;
         }
     }
 
     private bool        _isDragging;
     private object?     _pendingOldValue;
+    private string?     _pendingProperty;
     private bool        _suppressHistory;
     private DispatcherTimer? _debounceTimer;
 
@@ -280,6 +298,7 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
 
         var change = new PropertyChange(propertyName, oldValue, newValue);
         _history.AddItem(change);
+        UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
     }
 
     private void OnUndo(object? sender, UndoRedoEventArgs e)
@@ -319,6 +338,7 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         finally
         {
             _suppressHistory = false;
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
     }
 
@@ -335,9 +355,9 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
             return;
 
         var list = await RequestCamIOData.Invoke();
-        // The camera data must contain "Pos:". Otherwise it is treated as no camera position
-        // having been set.
-        if (string.IsNullOrEmpty(list) || !list.Contains("Pos:"))
+        // The camera data must contain "Pos:" and three parts. Otherwise it is treated as no camera
+        // position having been set.
+        if (string.IsNullOrEmpty(list) || !list.Contains("Pos:") || list.Split("@@", StringSplitOptions.RemoveEmptyEntries).Length < 3)
         {
             await DialogHelper.ShowMessage("Data list is empty! Make sure you set your camera position.",
                                            "No Data");
@@ -345,8 +365,7 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         }
 
         list = list.Replace("\"", "");
-        // The data is expected as position@@rotation@@target, with quotes already stripped. Fewer
-        // than three non-empty parts throws an index error.
+        // The data is expected as position@@rotation@@target, with quotes already stripped.
         var parts = list.Split(new[] { "@@" }, StringSplitOptions.RemoveEmptyEntries);
         var config = _appState.CurrentCamPoiConfig;
         if (config == null)
@@ -369,10 +388,22 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
     private async Task UpdateCameraPoints()
     {
         _appState.IsBusy = true;
-        // The reload is requested only once the update has written the files.
-        await _camPoiCreator.UpdateCameraPointsAsync();
-        RequestReload?.Invoke();
-        _appState.IsBusy = false;
+        try
+        {
+            // The reload is requested only once the update has written the files.
+            await _camPoiCreator.UpdateCameraPointsAsync();
+            RequestReload?.Invoke();
+        }
+        catch (Exception ex)
+        {
+            await DialogHelper.ShowMessage(
+                $"Cannot update the camera views. Original error: {ex.Message}",
+                "Error Updating Camera Views");
+        }
+        finally
+        {
+            _appState.IsBusy = false;
+        }
     }
 
     [RelayCommand]

@@ -46,6 +46,7 @@ namespace AldeZa.ViewModels
         private DispatcherTimer _debounceTimer;
         private bool _isDragging;
         private object _pendingOldValue;
+        private string _pendingProperty;
         private bool _suppressHistory;
         
         public event Action RequestReload;
@@ -61,7 +62,7 @@ namespace AldeZa.ViewModels
             _projectCreator = projectCreator;
 
             // The CanExecute delegates are only evaluated when the commands are asked to re-query,
-            // so button state may lag behind the history.
+            // which each change of the history does.
             UndoCommand = new RelayCommand(() => { _history.Undo(); }, _history.CanUndo);
             RedoCommand = new RelayCommand(() => { _history.Redo(); }, _history.CanRedo);
             _history.UndoHappened += OnUndo;
@@ -141,15 +142,23 @@ namespace AldeZa.ViewModels
 
             object newValue = prop.GetValue(cfg);
             
+            // A property other than the pending one had its entry recorded already, when the
+            // pending one began to change.
+            if (e.PropertyName != _pendingProperty) return;
+
             // A pending old value equal to the new one means the property came back to where it
-            // started within the window, so nothing is recorded.
+            // started within the window: the burst ends and nothing is recorded.
             if (_pendingOldValue != null
                 && Equals(_pendingOldValue, newValue))
             {
+                _debounceTimer?.Stop();
+                _isDragging = false;
+                _pendingOldValue = null;
+                _pendingProperty = null;
                 return;
             }
-            // Each change restarts the 400 ms window, so a run of rapid changes such as a slider
-            // drag becomes one history entry when the timer finally fires.
+            // Each change restarts the 400 ms window, so a run of rapid changes of one property such
+            // as a slider drag becomes one history entry when the timer finally fires.
             _debounceTimer?.Stop();
             _debounceTimer = new DispatcherTimer
             {
@@ -169,6 +178,7 @@ namespace AldeZa.ViewModels
                 // for the next entry.
                 _isDragging = false;
                 _pendingOldValue = null;
+                _pendingProperty = null;
                 _debounceTimer.Stop();
             };
 
@@ -183,7 +193,7 @@ namespace AldeZa.ViewModels
             
             // Only the first change of a burst records the old value, so the undo entry goes back
             // to the state before the whole burst.
-            if (_isDragging)
+            if (_isDragging && e.PropertyName == _pendingProperty)
                 return;
             
             if (sender is CameraConfig cfg)
@@ -191,8 +201,16 @@ namespace AldeZa.ViewModels
                 var prop = cfg.GetType().GetProperty(e.PropertyName);
                 if (prop == null) return;
 
+                // A change of another property ends the pending burst: its entry is recorded first.
+                if (_isDragging)
+                {
+                    _debounceTimer?.Stop();
+                    PushPropertyChange(_pendingProperty, _pendingOldValue, cfg.GetType().GetProperty(_pendingProperty)!.GetValue(cfg));
+                }
+
                 object oldValue = prop.GetValue(cfg);
                 _pendingOldValue = oldValue;
+                _pendingProperty = e.PropertyName;
                 _isDragging = true;
             }
         }
@@ -206,6 +224,7 @@ namespace AldeZa.ViewModels
 
             var change = new PropertyChange(propertyName, oldValue, newValue);
             _history.AddItem(change);
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
 
         private void OnUndo(object sender, UndoRedoEventArgs e)
@@ -241,19 +260,28 @@ namespace AldeZa.ViewModels
             finally
             {
                 _suppressHistory = false;
+                UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
             }
         }
         
         [RelayCommand]
         private async Task UpdateSceneCamera()
         {
-            // The busy flag stays set if the update throws, because it is cleared only after a
-            // normal finish.
+            // The busy flag is cleared however the update ends; a failed update is reported.
             _appState.IsBusy = true;
-            
-            await _cameraCreator.UpdateSceneCameraAsync();
-            RequestReload?.Invoke();
-            _appState.IsBusy = false;
+            try
+            {
+                await _cameraCreator.UpdateSceneCameraAsync();
+                RequestReload?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                await Helpers.DialogHelper.ShowMessage("Cannot update the scene camera. Original error: " + ex.Message, "Camera not updated");
+            }
+            finally
+            {
+                _appState.IsBusy = false;
+            }
         }
 
         [RelayCommand]
@@ -270,9 +298,9 @@ namespace AldeZa.ViewModels
             
             string camValuesString = await RequestCamIOData.Invoke();
 
-            // The browser reply must contain a "Pos:" section; anything else is reported as no
-            // data rather than parsed.
-            if (string.IsNullOrEmpty(camValuesString) || !camValuesString.Contains("Pos:"))
+            // The browser reply must contain a "Pos:" section and three sections in all; anything
+            // else is reported as no data rather than parsed.
+            if (string.IsNullOrEmpty(camValuesString) || !camValuesString.Contains("Pos:") || camValuesString.Split("@@").Length < 3)
             {
                 await Helpers.DialogHelper.ShowMessage(
                     "Data list is empty! Make sure you set your camera position.", "No Data");

@@ -467,4 +467,68 @@ public class CameraLightsTests
             (camera.RequestCamIOData, views.RequestCamIOData) = (cameraData, viewsData);
         }
     }
+
+    [AvaloniaFact]
+    public async Task CameraAndCameraViews_ValuesChangedTogetherUndoneOneByOne_ShortDataAndAMissingSpriteImageReported()
+    {
+        NewProject("Together");
+        var state = Get<AppState>();
+        var (camera, views) = (Get<CameraViewModel>(), Get<CameraPointsViewModel>());
+        var (cameraData, viewsData) = (camera.RequestCamIOData, views.RequestCamIOData);
+        var config = camera.CurrentCameraConfig;
+        var (meta, image) = (views.CurrentCamPoiConfig.TweenMeta, views.CurrentCamPoiConfig.TweenImage);
+        var (autoImages, spritePath) = (image.SpriteAutoGenImages, image.TweenBckgPath);
+        double[] Axes() => [config.CamPosX, config.CamPosY, config.CamPosZ, config.CamTargetPosX, config.CamTargetPosY, config.CamTargetPosZ];
+        static async Task Settle() { for (int i = 0; i < 25; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(20); } }
+        try
+        {
+            // The six axes from the preview are six entries of the camera's history.
+            var before = Axes();
+            var after = before.Select(v => v + 1).ToArray();
+            camera.RequestCamIOData = () => Task.FromResult(FormattableString.Invariant($"Pos:{after[0]},{after[1]},{after[2]}@@Rot:0,0,0@@Targ:{after[3]},{after[4]},{after[5]}"));
+            await camera.CamDataFromBrowserCommand.ExecuteAsync(null);
+            Assert.Equal(after, Axes());
+            await Settle();
+            for (int i = 0; i < 6; i++) camera.UndoCommand.Execute(null);
+            Assert.Equal(before, Axes());
+            for (int i = 0; i < 6; i++) camera.RedoCommand.Execute(null);
+            Assert.Equal(after, Axes());
+
+            // Two settings of the camera views changed together: two entries.
+            var (duration, size) = (meta.TweenDuration, meta.TweenSpriteSize);
+            meta.TweenDuration = duration + 500;
+            meta.TweenSpriteSize = size + 0.5;
+            await Settle();
+            views.UndoCommand.Execute(null);
+            Assert.Equal((duration + 500, size), (meta.TweenDuration, meta.TweenSpriteSize));
+            views.UndoCommand.Execute(null);
+            Assert.Equal((duration, size), (meta.TweenDuration, meta.TweenSpriteSize));
+
+            // Data without its three parts (position, rotation, target) is refused as no data.
+            camera.RequestCamIOData = () => Task.FromResult("Pos:1,2,3@@Targ:0,0,0");
+            views.RequestCamIOData = () => Task.FromResult<string?>("Pos:1,2,3@@Targ:0,0,0");
+            var count = views.CurrentCamPoiConfig.AllTweens.Count;
+            Assert.StartsWith("Data list is empty", (await Answering(() => camera.CamDataFromBrowserCommand.ExecuteAsync(null), "Ok")).Single());
+            Assert.StartsWith("Data list is empty", (await Answering(() => views.FillProjectDataCommand.ExecuteAsync(null), "Ok")).Single());
+            Assert.Equal(after, Axes());
+            Assert.Equal(count, views.CurrentCamPoiConfig.AllTweens.Count);
+
+            // A sprite image moved away after it was picked: the update says so and ends busy.
+            var sprite = Image("gone.png");
+            views.CurrentCamPoiConfig.AllTweens.Add(new CameraPoint { Name = "Front", TweenIoData = { Position = "Pos:1,2,3", Target = "Targ:0,0,0" } });
+            (image.SpriteAutoGenImages, image.TweenBckgPath) = (false, sprite);
+            File.Delete(sprite);
+            Assert.StartsWith("Cannot update the camera views.", (await Answering(() => views.UpdateCameraPointsCommand.ExecuteAsync(null), "Ok")).Single());
+            Assert.False(state.IsBusy);
+        }
+        finally
+        {
+            (camera.RequestCamIOData, views.RequestCamIOData) = (cameraData, viewsData);
+            (image.SpriteAutoGenImages, image.TweenBckgPath) = (autoImages, spritePath);
+            views.CurrentCamPoiConfig.AllTweens.Clear();
+            state.CurrentProjectConfig.MenuItems.Remove("Camera Views");
+            state.AllMainAppImports.Remove("Sprites");
+            state.AllMainAppImports.Remove("Tweens");
+        }
+    }
 }
