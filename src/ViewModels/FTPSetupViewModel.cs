@@ -42,6 +42,7 @@ namespace AldeZa.ViewModels
         private DispatcherTimer? _debounceTimer;
         private bool _isDragging = false;
         private object? _pendingOldValue = null;
+        private string? _pendingProperty = null;
         private bool _suppressHistory = false;
         [ObservableProperty]
         private bool isUploadVisible = true;
@@ -134,8 +135,20 @@ namespace AldeZa.ViewModels
 
             var newValue = prop.GetValue(config);
 
-            if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
+            // A property other than the pending one had its entry recorded already, when the
+            // pending one began to change.
+            if (e.PropertyName != _pendingProperty)
                 return;
+
+            // Back at the value before the burst: the burst ends, nothing is recorded.
+            if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
+            {
+                _debounceTimer?.Stop();
+                _isDragging = false;
+                _pendingOldValue = null;
+                _pendingProperty = null;
+                return;
+            }
 
             _debounceTimer?.Stop();
 
@@ -150,6 +163,7 @@ namespace AldeZa.ViewModels
 
                 _isDragging = false;
                 _pendingOldValue = null;
+                _pendingProperty = null;
                 _debounceTimer.Stop();
             };
 
@@ -159,7 +173,8 @@ namespace AldeZa.ViewModels
         {
             if (_suppressHistory)
                 return;
-            if (_isDragging)
+            // Later changes of the pending property keep its first old value.
+            if (_isDragging && e.PropertyName == _pendingProperty)
                 return;
             if (sender is MyFtpConfig ftp)
             {
@@ -169,7 +184,15 @@ namespace AldeZa.ViewModels
                     return;
                 var currentValue = prop.GetValue(ftp);
 
+                // A change of another property ends the pending burst: its entry is recorded first.
+                if (_isDragging)
+                {
+                    _debounceTimer?.Stop();
+                    PushPropertyChange(_pendingProperty!, _pendingOldValue, ftp.GetType().GetProperty(_pendingProperty!)!.GetValue(ftp));
+                }
+
                 _pendingOldValue = currentValue;
+                _pendingProperty = e.PropertyName;
                 _isDragging = true;
             }
         }
@@ -180,6 +203,7 @@ namespace AldeZa.ViewModels
 
             var change = new PropertyChange(propertyName, oldValue, newValue);
             _history.AddItem(change);
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
         private void OnUndo(object? sender, UndoRedoEventArgs e)
         {
@@ -213,6 +237,7 @@ namespace AldeZa.ViewModels
             finally
             {
                 _suppressHistory = false;
+                UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
             }
         }
         [RelayCommand]
@@ -467,10 +492,11 @@ namespace AldeZa.ViewModels
 
             if (!string.IsNullOrEmpty(CurrentFtpConfig.FtpHost) && !string.IsNullOrEmpty(CurrentFtpConfig.FtpRemoteFolder))
             {
+                // The scheme and an "ftp." subdomain in front are dropped; the rest of the host stays.
                 var aux1 = CurrentFtpConfig.FtpHost.ToLowerInvariant()
-                    .Replace("ftp://", "")
-                    .Replace("ftp.", "")
-                    .Replace("ftp", "");
+                    .Replace("ftp://", "");
+                if (aux1.StartsWith("ftp."))
+                    aux1 = aux1["ftp.".Length..];
                 var aux2 = CurrentFtpConfig.FtpRemoteFolder.Replace("public_html/", "");
 
                 var htmlCode = "" +

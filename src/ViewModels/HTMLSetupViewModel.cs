@@ -86,6 +86,7 @@ namespace AldeZa.ViewModels
 		private DispatcherTimer? _debounceTimer;
 		private bool _isDragging = false;
 		private object? _pendingOldValue;
+		private string? _pendingProperty;
 		public IRelayCommand UndoCommand { get; }
 		public IRelayCommand RedoCommand { get; }
 		private bool _suppressHistory;
@@ -181,7 +182,7 @@ namespace AldeZa.ViewModels
 		}
 		/// <summary>
 		/// Debounces history recording. Each change restarts a 400 ms timer, so a burst of changes
-		/// such as a slider drag becomes one undo entry. That entry runs from the old value
+		/// of one property such as a slider drag becomes one undo entry. That entry runs from the old value
 		/// captured at the start of the burst to the last new value.
 		/// </summary>
 		private async void AddToHistoryWhenChanged(object sender, PropertyChangedEventArgs e)
@@ -199,9 +200,21 @@ namespace AldeZa.ViewModels
 
 			var newValue = prop.GetValue(target);
 
+			// A property other than the pending one had its entry recorded already, when the
+			// pending one began to change.
+			if (e.PropertyName != _pendingProperty)
+				return;
+
 			// If dragging, the last PropertyChanging recorded _pendingOldValue, compare:
 			if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
-				return; // Same value, nothing to record
+			{
+				// Same value: the burst ends, nothing to record
+				_debounceTimer?.Stop();
+				_isDragging = false;
+				_pendingOldValue = null;
+				_pendingProperty = null;
+				return;
+			}
 
 			_debounceTimer?.Stop();
 			_debounceTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(400) };
@@ -212,13 +225,15 @@ namespace AldeZa.ViewModels
 				PushPropertyChange(e.PropertyName, _pendingOldValue, newValue);
 				_isDragging = false;
 				_pendingOldValue = null;
+				_pendingProperty = null;
 				_debounceTimer.Stop();
 			};
 			_debounceTimer.Start();
 		}
 		/// <summary>
 		/// Captures the old value only once per burst. _isDragging stays true until the debounce
-		/// tick clears it, so later changes in the same burst keep the first old value.
+		/// tick clears it, so later changes of the same property in the burst keep the first old
+		/// value; a change of another property records the pending entry first.
 		/// </summary>
 		private void Current_PropertyChanging(object? sender, PropertyChangingEventArgs e)
 		{
@@ -226,7 +241,7 @@ namespace AldeZa.ViewModels
 			if (_suppressHistory)
 				return;
 
-			if (_isDragging)
+			if (_isDragging && e.PropertyName == _pendingProperty)
 				return; // already in a drag, skip
 
 			if (sender is HtmlConfig vm)
@@ -235,7 +250,15 @@ namespace AldeZa.ViewModels
 				if (prop == null)
 					return;
 
+				if (_isDragging)
+				{
+					_debounceTimer?.Stop();
+					var (pendingTarget, pendingProp) = ResolvePropertyPath(vm, _pendingProperty!);
+					PushPropertyChange(_pendingProperty!, _pendingOldValue, pendingProp?.GetValue(pendingTarget));
+				}
+
 				_pendingOldValue = prop.GetValue(target);
+				_pendingProperty = e.PropertyName;
 				_isDragging = true;
 			}
 		}
@@ -248,6 +271,7 @@ namespace AldeZa.ViewModels
 
 			var change = new PropertyChange(propertyName, oldValue, newValue);
 			_history.AddItem(change);
+			UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
 		}
 		private void OnUndo(object? sender, UndoRedoEventArgs e)
 		{
@@ -284,6 +308,7 @@ namespace AldeZa.ViewModels
 			finally
 			{
 				_suppressHistory = false;
+				UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
 			}
 		}
 		void ProjLogo_PropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -582,10 +607,19 @@ namespace AldeZa.ViewModels
 				await DialogHelper.ShowMessage("Please create project first.", "Project not created!");
 				return;
 			}
-			await _htmlCreator.UpdateMainHtmlSetup();
-			RequestReload?.Invoke();
-
-			_appState.IsBusy = false;
+			try
+			{
+				await _htmlCreator.UpdateMainHtmlSetup();
+				RequestReload?.Invoke();
+			}
+			catch (Exception ex)
+			{
+				await DialogHelper.ShowMessage($"Cannot update the page. Original error: {ex.Message}", "Error Updating Page");
+			}
+			finally
+			{
+				_appState.IsBusy = false;
+			}
 		}
 		/// <summary>
 		/// Replaces whole sub-objects with fresh copies converted from the preset, not field by

@@ -31,6 +31,7 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
     private DispatcherTimer? _debounceTimer;
     private bool _isDragging;
     private object? _pendingOldValue;
+    private string? _pendingProperty;
     private bool _suppressHistory;
 
     // Server
@@ -139,8 +140,8 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
             await _objectCreator.EnsureUsdExporterPresence();
 
             // Without a listener there is nothing to reload, and the method returns before the
-            // EnvMap and history steps below. A path change with no listener is therefore not
-            // recorded in history.
+            // EnvMap and history steps below. A path change with no listener is therefore recorded
+            // in history only when another property's change follows it.
             if (RequestReload == null) return;
             RequestReload();
         }
@@ -207,9 +208,20 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
 
         var newValue = prop.GetValue(target);
 
-        // Skip if value hasn't changed
-        if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
+        // A property other than the pending one had its entry recorded already, when the pending
+        // one began to change.
+        if (e.PropertyName != _pendingProperty)
             return;
+
+        // Back at the value before the burst: the burst ends, nothing is recorded.
+        if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
+        {
+            _debounceTimer?.Stop();
+            _isDragging = false;
+            _pendingOldValue = null;
+            _pendingProperty = null;
+            return;
+        }
 
         // Each change inside 400 ms replaces the timer, so a slider drag becomes one history entry
         // that pairs the value before the drag with the last value reached.
@@ -223,6 +235,7 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
             PushPropertyChange(e.PropertyName, _pendingOldValue, newValue);
             _isDragging = false;
             _pendingOldValue = null;
+            _pendingProperty = null;
             _debounceTimer.Stop();
         };
         _debounceTimer.Start();
@@ -232,16 +245,25 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
     {
         if (_suppressHistory) return;
 
-        // While a change is pending, later PropertyChanging events keep the first old value; the
-        // timer tick clears _isDragging so the next edit captures a fresh one.
-        if (_isDragging) return;
+        // While a change is pending, later PropertyChanging events of the same property keep the
+        // first old value; the timer tick clears _isDragging so the next edit captures a fresh one.
+        if (_isDragging && e.PropertyName == _pendingProperty) return;
 
         if (sender is ModelConfig model)
         {
             var (target, prop) = ResolvePropertyPath(model, e.PropertyName);
             if (prop == null) return;
 
+            // Another property's change ends the pending burst: its entry is recorded first.
+            if (_isDragging)
+            {
+                _debounceTimer?.Stop();
+                var (pendingTarget, pendingProp) = ResolvePropertyPath(model, _pendingProperty!);
+                PushPropertyChange(_pendingProperty!, _pendingOldValue, pendingProp?.GetValue(pendingTarget));
+            }
+
             _pendingOldValue = prop.GetValue(target);
+            _pendingProperty = e.PropertyName;
             _isDragging = true;
         }
     }

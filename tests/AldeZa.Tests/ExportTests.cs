@@ -275,4 +275,43 @@ public class ExportTests
             await Close(window);
         }
     }
+
+    private static T OnTab<T>(Window window, string header) where T : Control
+    {
+        var tabs = window.GetVisualDescendants().OfType<TabControl>().Single();
+        tabs.SelectedItem = tabs.Items.OfType<TabItem>().Single(t => (string)t.Header! == header);
+        Dispatcher.UIThread.RunJobs();
+        return (T)((TabItem)tabs.SelectedItem).Content!;
+    }
+
+    [AvaloniaFact]
+    public async Task Ftp_TwoFieldsEditedTogether_UndoneOneByOne_UndoAndRedoButtonsFollowTheHistory()
+    {
+        var window = OpenMain();
+        var ftp = Get<FTPSetupViewModel>().CurrentFtpConfig;
+        var (host, port) = (ftp.FtpHost, ftp.FtpPort);
+        try
+        {
+            var view = OnTab<UserControls.FtpSetup>(window, "FTP");
+            Button Named(string content) => view.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == content);
+            view.FindControl<TextBox>("FtpHost")!.Text = "ftp.example.com";
+            view.FindControl<NumericUpDown>("FtpPort")!.Value = port + 21;
+            for (int i = 0; i < 25; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(20); }
+            Assert.False(Named("Redo").IsEffectivelyEnabled);
+            await Click(Named("Undo"));
+            Assert.Equal(("ftp.example.com", port), (ftp.FtpHost, ftp.FtpPort));
+            Assert.True(Named("Redo").IsEffectivelyEnabled);
+            await Click(Named("Undo"));
+            Assert.Equal((host, port), (ftp.FtpHost, ftp.FtpPort));
+            await Click(Named("Redo"));
+            await Click(Named("Redo"));
+            Assert.Equal(("ftp.example.com", port + 21), (ftp.FtpHost, ftp.FtpPort));
+            Assert.False(Named("Redo").IsEffectivelyEnabled);
+        }
+        finally
+        {
+            (ftp.FtpHost, ftp.FtpPort) = (host, port);
+            await Close(window);
+        }
+    }
 }

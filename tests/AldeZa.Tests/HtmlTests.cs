@@ -308,6 +308,17 @@ public class HtmlTests
         Get<AppState>().CopyFrom(ProjectPersistence.LoadProject(file));
         await Settle();
         await UndoRedo("#654321");
+
+        // Two settings changed together are two entries, each undone with its own value.
+        var buttons = vm.CurrentHtml.Buttons;
+        var (colour, size) = (buttons.BtnNormalBckgColor, buttons.BtnBorderSize);
+        buttons.BtnNormalBckgColor = Color.Parse("#0A0B0C");
+        buttons.BtnBorderSize = size + 2;
+        await Settle();
+        main.UndoCommand.Execute(null);
+        Assert.Equal((Color.Parse("#0A0B0C"), size), (buttons.BtnNormalBckgColor, buttons.BtnBorderSize));
+        main.UndoCommand.Execute(null);
+        Assert.Equal((colour, size), (buttons.BtnNormalBckgColor, buttons.BtnBorderSize));
         await Close(window);
     }
 }

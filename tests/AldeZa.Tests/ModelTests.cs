@@ -100,6 +100,17 @@ public class ModelTests
             Assert.Subset(stats.ToHashSet(), new HashSet<string> { "Primitives: 2", "Vertices: 4", "Triangles: 2", "Textures: 1", "Materials: 2", "Wood", "Steel" });
             Assert.Equal(obj, view.FindControl<TextBox>("loadedObjPath")!.Text);
             await Until(() => reloads == 2);
+
+            // The load changed the path and the extension: two entries, each undone with its own value.
+            var gltf = Path.Combine(dir, "tri.gltf");
+            await Settle();
+            await Click(view, "undoModel");
+            Assert.Equal((obj, "gltf"), (Vm.CurrentModel.Path, Vm.CurrentModel.Ext));
+            await Click(view, "undoModel");
+            Assert.Equal((gltf, "gltf"), (Vm.CurrentModel.Path, Vm.CurrentModel.Ext));
+            await Click(view, "redoModel");
+            await Click(view, "redoModel");
+            Assert.Equal((obj, "obj"), (Vm.CurrentModel.Path, Vm.CurrentModel.Ext));
         }
         finally
         {
@@ -178,16 +189,20 @@ public class ModelTests
             Assert.Contains("'assets/other/envB.png'", js);
             Assert.Contains("const upAxis = 'X';\nconst addMissingUv = false;\nconst uvType = 3;\nconst uvAxis = 'All';\nconst raycastLimited = false;", js.ReplaceLineEndings("\n"));
 
-            // Undo: the env map goes back to A and its preview is drawn again; then the plane width.
+            // Undo: the env map goes back to A and its preview is drawn again; then the extension A
+            // brought (its path from none is not recorded); then the plane width.
             var imageB = Vm.EnvMapImage;
             await Click(view, "undoModel");
             Assert.Equal(envA, Vm.CurrentModel.EnvMap.Path);
             Assert.NotSame(imageB, Vm.EnvMapImage);
+            await Click(view, "undoModel");
+            Assert.Equal("", Vm.CurrentModel.EnvMap.Ext);
             Get<MainWindowViewModel>().UndoCommand.Execute(null);
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(10m, view.FindControl<NumericUpDown>("planeWidth")!.Value);
             await Click(view, "redoModel");
             Assert.Equal(40, Vm.CurrentModel.GroundPlane.Width);
+            await Click(view, "redoModel");
             await Click(view, "redoModel");
             Assert.Equal(envB, Vm.CurrentModel.EnvMap.Path);
             Assert.False(view.FindControl<Button>("redoModel")!.IsEffectivelyEnabled);
