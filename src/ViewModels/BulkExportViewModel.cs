@@ -65,6 +65,9 @@ namespace AldeZa.ViewModels
                 // twice to the same config.
                 config.PropertyChanged -= Config_PropertyChanged;
                 config.PropertyChanged += Config_PropertyChanged;
+                // The loaded project's node-server flag and export folder are taken up as a change
+                // of the flag would be.
+                Config_PropertyChanged(config, new PropertyChangedEventArgs(nameof(ProjectConfig.UseNodeServer)));
             }
         }
 
@@ -184,10 +187,21 @@ namespace AldeZa.ViewModels
                 return;
             }
 
-            // The busy flag marks the whole export. It is cleared once ExportAll completes.
+            // The busy flag marks the whole export. It is cleared once ExportAll ends, also when it
+            // fails.
             _appState.IsBusy = true;
-            await _bulkExportService.ExportAll();
-            _appState.IsBusy = false;
+            try
+            {
+                await _bulkExportService.ExportAll();
+            }
+            catch (Exception ex)
+            {
+                await DialogHelper.ShowMessage("Bulk export failed. Original error: " + ex.Message, "Bulk export failed");
+            }
+            finally
+            {
+                _appState.IsBusy = false;
+            }
         }
     }
 }

@@ -314,14 +314,23 @@ namespace AldeZa.ViewModels
         [RelayCommand]
         private async Task UpdateSceneLights()
         {
-            // No try/finally surrounds the await, so if UpdateSceneLightsAsync throws, IsBusy
-            // stays true and RequestReload is not raised.
+            // IsBusy is cleared however the update ends; a failed update is reported.
             _appState.IsBusy = true;
-            await _lightsCreator.UpdateSceneLightsAsync();
-            // Reload is raised only after the lighting script has been regenerated, so listeners
-            // see the updated file.
-            RequestReload?.Invoke();
-            _appState.IsBusy = false;
+            try
+            {
+                await _lightsCreator.UpdateSceneLightsAsync();
+                // Reload is raised only after the lighting script has been regenerated, so listeners
+                // see the updated file.
+                RequestReload?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                await DialogHelper.ShowMessage("Cannot update the scene lights. Original error: " + ex.Message, "Lights not updated");
+            }
+            finally
+            {
+                _appState.IsBusy = false;
+            }
         }
         
 

@@ -314,4 +314,41 @@ public class ExportTests
             await Close(window);
         }
     }
+
+    [AvaloniaFact]
+    public async Task Bulk_ALoadedProjectSetsTheFolderAndBrowse_AFailedExportIsReportedAndEndsBusy()
+    {
+        var window = OpenMain();
+        var state = FreshState();
+        var project = NewProject("BulkLoad");
+        var vm = Get<BulkExportViewModel>();
+        var (root, src) = (TempDir(), TempDir());
+        var file = Path.Combine(project.FullPath, "BulkLoad.3proj");
+        try
+        {
+            var view = OnTab<UserControls.BulkExport>(window, "Bulk Export");
+            // A project saved without the Node server, in another root folder: its root is the export folder.
+            var own = state.CurrentProjectConfig;
+            state.CurrentProjectConfig = new ProjectConfig { UseNodeServer = false, ProjectRootFolder = root };
+            ProjectPersistence.SaveProject(state, file);
+            state.CurrentProjectConfig = own;
+            await Get<ProjectSetupViewModel>().LoadProjectInternalAsync(file);
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(root, view.FindControl<TextBox>("BulkExportFolder")!.Text);
+            Assert.False(view.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Browse").IsEffectivelyEnabled);
+
+            // The folder holds a file named as the model's project would be.
+            File.WriteAllText(Path.Combine(root, "tri"), "");
+            vm.BulkRemoveAllCommand.Execute(null);
+            Picker.Next.Enqueue([WriteGltf(src)]);
+            await vm.BulkLoadCommand.ExecuteAsync(null);
+            Assert.StartsWith("Bulk export failed.", (await Answering(() => vm.BulkExportAllCommand.ExecuteAsync(null), "Ok")).Single());
+            Assert.False(state.IsBusy);
+        }
+        finally
+        {
+            vm.BulkRemoveAllCommand.Execute(null);
+            await Close(window);
+        }
+    }
 }
