@@ -275,4 +275,80 @@ public class ExportTests
             await Close(window);
         }
     }
+
+    private static T OnTab<T>(Window window, string header) where T : Control
+    {
+        var tabs = window.GetVisualDescendants().OfType<TabControl>().Single();
+        tabs.SelectedItem = tabs.Items.OfType<TabItem>().Single(t => (string)t.Header! == header);
+        Dispatcher.UIThread.RunJobs();
+        return (T)((TabItem)tabs.SelectedItem).Content!;
+    }
+
+    [AvaloniaFact]
+    public async Task Ftp_TwoFieldsEditedTogether_UndoneOneByOne_UndoAndRedoButtonsFollowTheHistory()
+    {
+        var window = OpenMain();
+        var ftp = Get<FTPSetupViewModel>().CurrentFtpConfig;
+        var (host, port) = (ftp.FtpHost, ftp.FtpPort);
+        try
+        {
+            var view = OnTab<UserControls.FtpSetup>(window, "FTP");
+            Button Named(string content) => view.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == content);
+            view.FindControl<TextBox>("FtpHost")!.Text = "ftp.example.com";
+            view.FindControl<NumericUpDown>("FtpPort")!.Value = port + 21;
+            for (int i = 0; i < 25; i++) { Dispatcher.UIThread.RunJobs(); await Task.Delay(20); }
+            Assert.False(Named("Redo").IsEffectivelyEnabled);
+            await Click(Named("Undo"));
+            Assert.Equal(("ftp.example.com", port), (ftp.FtpHost, ftp.FtpPort));
+            Assert.True(Named("Redo").IsEffectivelyEnabled);
+            await Click(Named("Undo"));
+            Assert.Equal((host, port), (ftp.FtpHost, ftp.FtpPort));
+            await Click(Named("Redo"));
+            await Click(Named("Redo"));
+            Assert.Equal(("ftp.example.com", port + 21), (ftp.FtpHost, ftp.FtpPort));
+            Assert.False(Named("Redo").IsEffectivelyEnabled);
+        }
+        finally
+        {
+            (ftp.FtpHost, ftp.FtpPort) = (host, port);
+            await Close(window);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Bulk_ALoadedProjectSetsTheFolderAndBrowse_AFailedExportIsReportedAndEndsBusy()
+    {
+        var window = OpenMain();
+        var state = FreshState();
+        var project = NewProject("BulkLoad");
+        var vm = Get<BulkExportViewModel>();
+        var (root, src) = (TempDir(), TempDir());
+        var file = Path.Combine(project.FullPath, "BulkLoad.3proj");
+        try
+        {
+            var view = OnTab<UserControls.BulkExport>(window, "Bulk Export");
+            // A project saved without the Node server, in another root folder: its root is the export folder.
+            var own = state.CurrentProjectConfig;
+            state.CurrentProjectConfig = new ProjectConfig { UseNodeServer = false, ProjectRootFolder = root };
+            ProjectPersistence.SaveProject(state, file);
+            state.CurrentProjectConfig = own;
+            await Get<ProjectSetupViewModel>().LoadProjectInternalAsync(file);
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal(root, view.FindControl<TextBox>("BulkExportFolder")!.Text);
+            Assert.False(view.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Browse").IsEffectivelyEnabled);
+
+            // The folder holds a file named as the model's project would be.
+            File.WriteAllText(Path.Combine(root, "tri"), "");
+            vm.BulkRemoveAllCommand.Execute(null);
+            Picker.Next.Enqueue([WriteGltf(src)]);
+            await vm.BulkLoadCommand.ExecuteAsync(null);
+            Assert.StartsWith("Bulk export failed.", (await Answering(() => vm.BulkExportAllCommand.ExecuteAsync(null), "Ok")).Single());
+            Assert.False(state.IsBusy);
+        }
+        finally
+        {
+            vm.BulkRemoveAllCommand.Execute(null);
+            await Close(window);
+        }
+    }
 }

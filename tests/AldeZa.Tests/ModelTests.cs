@@ -101,13 +101,24 @@ public class ModelTests
             Assert.Equal(obj, view.FindControl<TextBox>("loadedObjPath")!.Text);
             await Until(() => reloads == 2);
 
+            // The load changed the path and the extension: two entries, each undone with its own value.
+            var gltf = Path.Combine(dir, "tri.gltf");
+            await Settle();
+            await Click(view, "undoModel");
+            Assert.Equal((obj, "gltf"), (Vm.CurrentModel.Path, Vm.CurrentModel.Ext));
+            await Click(view, "undoModel");
+            Assert.Equal((gltf, "gltf"), (Vm.CurrentModel.Path, Vm.CurrentModel.Ext));
+            await Click(view, "redoModel");
+            await Click(view, "redoModel");
+            Assert.Equal((obj, "obj"), (Vm.CurrentModel.Path, Vm.CurrentModel.Ext));
+
             // Two parents of one name keep both their children; a mesh without a material is
             // listed as "NoMaterial"; "Material_1" is listed after "Material_10".
-            var gltf = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(WriteGltf(dir, "chairs.gltf")));
-            gltf["scenes"] = Newtonsoft.Json.Linq.JArray.Parse("""[{"nodes":[0,2]}]""");
-            gltf["nodes"] = Newtonsoft.Json.Linq.JArray.Parse("""[{"name":"Chair","children":[1]},{"name":"Leg","mesh":0},{"name":"Chair","children":[3]},{"name":"Seat","mesh":1}]""");
-            ((Newtonsoft.Json.Linq.JArray)gltf["meshes"]!).Add(Newtonsoft.Json.Linq.JObject.Parse("""{"name":"SeatMesh","primitives":[{"attributes":{"POSITION":0}}]}"""));
-            File.WriteAllText(Path.Combine(dir, "chairs.gltf"), gltf.ToString());
+            var chairs = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(WriteGltf(dir, "chairs.gltf")));
+            chairs["scenes"] = Newtonsoft.Json.Linq.JArray.Parse("""[{"nodes":[0,2]}]""");
+            chairs["nodes"] = Newtonsoft.Json.Linq.JArray.Parse("""[{"name":"Chair","children":[1]},{"name":"Leg","mesh":0},{"name":"Chair","children":[3]},{"name":"Seat","mesh":1}]""");
+            ((Newtonsoft.Json.Linq.JArray)chairs["meshes"]!).Add(Newtonsoft.Json.Linq.JObject.Parse("""{"name":"SeatMesh","primitives":[{"attributes":{"POSITION":0}}]}"""));
+            File.WriteAllText(Path.Combine(dir, "chairs.gltf"), chairs.ToString());
             await Load(view, Path.Combine(dir, "chairs.gltf"));
             Assert.Equal(["chairs", "O: Chair", "P: Leg", "M: Red", "P: Seat", "M: NoMaterial"], Texts(view.FindControl<TreeView>("SceneTree")!));
             File.WriteAllText(Path.Combine(dir, "mats.mtl"), "newmtl Material_10\nKd 1 1 1\nnewmtl Material_1\nKd 0.5 0.5 0.5\n");
@@ -192,16 +203,20 @@ public class ModelTests
             Assert.Contains("'assets/other/envB.png'", js);
             Assert.Contains("const upAxis = 'X';\nconst addMissingUv = false;\nconst uvType = 3;\nconst uvAxis = 'All';\nconst raycastLimited = false;", js.ReplaceLineEndings("\n"));
 
-            // Undo: the env map goes back to A and its preview is drawn again; then the plane width.
+            // Undo: the env map goes back to A and its preview is drawn again; then the extension A
+            // brought (its path from none is not recorded); then the plane width.
             var imageB = Vm.EnvMapImage;
             await Click(view, "undoModel");
             Assert.Equal(envA, Vm.CurrentModel.EnvMap.Path);
             Assert.NotSame(imageB, Vm.EnvMapImage);
+            await Click(view, "undoModel");
+            Assert.Equal("", Vm.CurrentModel.EnvMap.Ext);
             Get<MainWindowViewModel>().UndoCommand.Execute(null);
             Dispatcher.UIThread.RunJobs();
             Assert.Equal(10m, view.FindControl<NumericUpDown>("planeWidth")!.Value);
             await Click(view, "redoModel");
             Assert.Equal(40, Vm.CurrentModel.GroundPlane.Width);
+            await Click(view, "redoModel");
             await Click(view, "redoModel");
             Assert.Equal(envB, Vm.CurrentModel.EnvMap.Path);
             Assert.False(view.FindControl<Button>("redoModel")!.IsEffectivelyEnabled);
