@@ -263,9 +263,20 @@ public partial class UserSettingsConfigViewModel : ViewModelBase
         using var reader = new System.IO.StreamReader(stream);
         string data = await reader.ReadToEndAsync();
 
-        // A file whose JSON does not match throws JsonException, which is not caught here; the
-        // JSON literal null gives null and leaves the settings untouched.
-        var loadedData = JsonSerializer.Deserialize<RestFtpDto>(data);
+        // A file whose JSON does not match is reported and changes nothing; the JSON literal null
+        // gives null and leaves the settings untouched too.
+        RestFtpDto? loadedData;
+        try
+        {
+            loadedData = JsonSerializer.Deserialize<RestFtpDto>(data);
+        }
+        catch (JsonException ex)
+        {
+            await DialogHelper.ShowMessage(
+                $"Cannot read config data. Original error: {ex.Message}",
+                "Error Loading Config Data");
+            return;
+        }
         if (loadedData == null)
             return;
 

@@ -141,4 +141,19 @@ public class MainWindowTests
         Assert.Matches("Unsupported OS for updates|Download failed", texts.Single());
         await Close(window);
     }
+
+    [AvaloniaFact]
+    public async Task SettingsWindow_ImportOfAFileThatIsNoConfig_IsToldAndChangesNothing()
+    {
+        var window = OpenMain();
+        var vm = new UserSettingsConfigViewModel(Get<AppState>());
+        var file = Path.Combine(TempDir(), "notes.json");
+        File.WriteAllText(file, "Shop notes, not a config");
+        var url = SettingsManager.Instance.GetRestData().WPUrl;
+        Picker.Next.Enqueue([file]);
+        var texts = await Answering(() => vm.ImportRestFtpCommand.ExecuteAsync(null), "Ok");
+        Assert.StartsWith("Cannot read config data.", texts.Single());
+        Assert.Equal(url, SettingsManager.Instance.GetRestData().WPUrl);
+        await Close(window);
+    }
 }
