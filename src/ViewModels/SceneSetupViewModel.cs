@@ -33,6 +33,7 @@ namespace AldeZa.ViewModels
         private DispatcherTimer? _debounceTimer;
         private bool _isDragging;
         private object? _pendingOldValue;
+        private string? _pendingProperty;
 
         // ── Prevents history recording during undo/redo replay ────────────────
         private bool _suppressHistory;
@@ -199,11 +200,15 @@ namespace AldeZa.ViewModels
             if (target == null || prop == null) return;
 
             var newValue = prop.GetValue(target);
-            // If the value has come back to where the run started, no timer is restarted, so a
-            // round trip leaves no entry. The pending timer from earlier steps still fires, and
-            // PushPropertyChange then records old and new values that are equal.
+            // If the value has come back to where the run started, the run ends here and its
+            // pending timer is stopped, so a round trip leaves no entry.
             if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
+            {
+                _debounceTimer?.Stop();
+                _isDragging = false;
+                _pendingOldValue = null;
                 return; // no actual change
+            }
 
             _debounceTimer?.Stop();
             // Each change restarts a 400 ms timer, so a run of edits such as a slider drag becomes
@@ -227,16 +232,26 @@ namespace AldeZa.ViewModels
         private void Current_PropertyChanging(object? sender, System.ComponentModel.PropertyChangingEventArgs e)
         {
             if (_suppressHistory) return;
-            // Capture starting value the first time — ignore subsequent ones
-            // while a drag sequence is in progress.
-            if (_isDragging) return;
+            // Capture starting value the first time — ignore subsequent ones of the same
+            // property while a drag sequence is in progress.
+            if (_isDragging && e.PropertyName == _pendingProperty) return;
 
             if (sender is SceneConfig sceneConfig)
             {
+                // Another property while one is pending: the pending change is recorded first.
+                if (_isDragging)
+                {
+                    _debounceTimer?.Stop();
+                    _isDragging = false;
+                    var (pendingTarget, pendingProp) = ResolvePropertyPath(sceneConfig, _pendingProperty!);
+                    PushPropertyChange(_pendingProperty!, _pendingOldValue, pendingProp?.GetValue(pendingTarget));
+                }
+
                 var (target, prop) = ResolvePropertyPath(sceneConfig, e.PropertyName);
                 if (target == null || prop == null) return;
 
                 _pendingOldValue = prop.GetValue(target);
+                _pendingProperty = e.PropertyName;
                 _isDragging = true;
             }
         }
@@ -255,6 +270,7 @@ namespace AldeZa.ViewModels
             // Capture old + new and push — one entry per real user change.
             var change = new PropertyChange(propertyName, oldValue, newValue);
             _history.AddItem(change);
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
 
         private void OnUndo(object? sender, UndoRedoEventArgs e)
@@ -287,7 +303,11 @@ namespace AldeZa.ViewModels
                 if (isUndo) _history.AddRedoItem(change);
                 else _history.AddUndoItem(change);
             }
-            finally { _suppressHistory = false; }
+            finally
+            {
+                _suppressHistory = false;
+                UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
+            }
         }
 
         // ── Env map helpers ───────────────────────────────────────────────────
@@ -364,8 +384,8 @@ namespace AldeZa.ViewModels
             if (dialogResult == null || !dialogResult.Any()) return;
 
             var file = dialogResult.First();
-            // This is the path of the image loaded before, which is deleted below. It is read
-            // before the new path is assigned.
+            // This is the path of the image loaded before, whose copy in the project is deleted
+            // below. It is read before the new path is assigned.
             string cachePath = CurrentSceneConfig.EnvMap.SceneImgBckgPath;
             string dialogFilePath = file.TryGetLocalPath();
             string ext = Path.GetExtension(dialogFilePath)?.TrimStart('.').ToLowerInvariant() ?? "";
@@ -375,9 +395,9 @@ namespace AldeZa.ViewModels
 
             try
             {
-                // The previous image is deleted only when no other "sceneEnv" reference still uses
-                // it.
-                if (!string.IsNullOrEmpty(cachePath) && File.Exists(cachePath) &&
+                // The previous image's copy is deleted only when another image is picked and no
+                // other "sceneEnv" reference still uses it.
+                if (!string.IsNullOrEmpty(cachePath) && cachePath != dialogFilePath && File.Exists(cachePath) &&
                     !EnvMapHelper.IsFileInUse(cachePath, "sceneEnv"))
                     _projectCreator.FileDelete(cachePath, ProjectCreator.FoldersToCopy[4]);
 
@@ -420,12 +440,23 @@ namespace AldeZa.ViewModels
         [RelayCommand]
         private async Task UpdateScene()
         {
-            // If UpdateSceneAsync throws, IsBusy stays true, because nothing here resets it on
-            // failure.
+            // IsBusy is reset however the update ends; a failure is reported.
             _appState.IsBusy = true;
-            await _sceneCreator.UpdateSceneAsync();
-            RequestReload?.Invoke();
-            _appState.IsBusy = false;
+            try
+            {
+                await _sceneCreator.UpdateSceneAsync();
+                RequestReload?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                await DialogHelper.ShowMessage(
+                    "Scene update failed. Original error: " + ex.Message,
+                    "Error Updating Scene");
+            }
+            finally
+            {
+                _appState.IsBusy = false;
+            }
         }
 
         [RelayCommand]

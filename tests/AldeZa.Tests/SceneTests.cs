@@ -291,4 +291,52 @@ public class SceneTests
             state.CurrentProjectConfig.UseNodeServer = false;
         }
     }
+
+    [AvaloniaFact]
+    public async Task SceneTab_TwoSettingsChangedTogetherUndoneEach_SameImagePickedAgainStaysCopied_ImageGoneIsTold()
+    {
+        var project = NewProject("SceneUndo");
+        var vm = Get<SceneSetupViewModel>();
+        var tab = SceneTab();
+        var (aa, turbidity, background) = (tab.FindControl<CheckBox>("webglAA")!, tab.FindControl<NumericUpDown>("turbidity")!, tab.FindControl<ComboBox>("sceneUseBckg")!);
+        var (aaWas, turbidityWas, backgroundWas) = (aa.IsChecked, turbidity.Value, background.SelectedIndex);
+        try
+        {
+            await Task.Delay(1000);
+            // Two settings within the 400 ms of one history entry: each is undone to its own value.
+            aa.IsChecked = !aaWas;
+            turbidity.Value = turbidityWas + 1;
+            await Task.Delay(1000);
+            vm.UndoCommand.Execute(null);
+            Assert.Equal(turbidityWas, turbidity.Value);
+            Assert.Equal(!aaWas, aa.IsChecked);
+            vm.UndoCommand.Execute(null);
+            Assert.Equal(aaWas, aa.IsChecked);
+
+            // The image in use picked again: the project's copy the page loads stays.
+            var image = Png(TempDir(), "sky.png");
+            background.SelectedIndex = (int)BckgType.ScreenMap;
+            Picker.Next.Enqueue([image]);
+            await Click(tab.FindControl<Button>("loadEnvMap")!);
+            await Click(tab.FindControl<Button>("updateScene")!);
+            var copy = Path.Combine(project.FullPath, "assets/other/sky.png");
+            Assert.True(File.Exists(copy));
+            Picker.Next.Enqueue([image]);
+            await Click(tab.FindControl<Button>("loadEnvMap")!);
+            Assert.True(File.Exists(copy));
+            Assert.NotNull(vm.EnvMapImage);
+
+            // The image gone from its folder: Update Scene says so and leaves the program not busy.
+            File.Delete(image);
+            var texts = await Answering(() => Click(tab.FindControl<Button>("updateScene")!), "Ok");
+            Assert.StartsWith("Scene update failed.", texts.Single());
+            Assert.False(Get<AppState>().IsBusy);
+        }
+        finally
+        {
+            await Click(tab.FindControl<Button>("removeEnvMap")!);
+            (aa.IsChecked, turbidity.Value, background.SelectedIndex) = (aaWas, turbidityWas, backgroundWas);
+            ((Window)tab.Parent!).Close();
+        }
+    }
 }
