@@ -127,9 +127,9 @@ namespace AldeZa.ViewModels
             // RestData unchanged.
             if (SavedRestConfigs != null && SavedRestConfigs.TryGetValue(value, out var data))
             {
-                // The stored RestData instance is assigned by reference, so later edits to the
-                // form also change the saved profile in memory.
-                CurrentWooConfig.RestData = data;
+                // A copy of the stored RestData is assigned, so later edits to the form leave the
+                // saved profile as it is.
+                CurrentWooConfig.RestData = DeepCopyHelper.Clone(data);
             }
         }
 
@@ -174,9 +174,8 @@ namespace AldeZa.ViewModels
             if (!SavedProfiles.Contains(name))
                 SavedProfiles.Add(name);
 
-            // The live RestData reference is stored rather than a copy, so the saved entry keeps
-            // following later form edits until the next load.
-            SavedRestConfigs[name] = CurrentWooConfig.RestData;
+            // A copy is stored, so later form edits do not change the saved entry.
+            SavedRestConfigs[name] = DeepCopyHelper.Clone(CurrentWooConfig.RestData);
 
             RestDataStorageService.Save(SavedRestConfigs);
 
@@ -204,28 +203,35 @@ namespace AldeZa.ViewModels
         {
             _appState.IsBusy = true;
             IsConnecting = true;
-            // There is no try/finally here, so if ConnectAndPopulate throws, IsBusy and
-            // IsConnecting stay true.
-            var (products, categories, attributes, tags) = await _productExportService.ConnectAndPopulate();
+            try
+            {
+                var (products, categories, attributes, tags) = await _productExportService.ConnectAndPopulate();
 
-            AllSiteProducts.Clear();
-            foreach (var p in products)
-                AllSiteProducts.Add(p);
+                AllSiteProducts.Clear();
+                foreach (var p in products)
+                    AllSiteProducts.Add(p);
 
-            AllSiteCategories.Clear();
-            foreach (var c in categories)
-                AllSiteCategories.Add(c);
+                AllSiteCategories.Clear();
+                foreach (var c in categories)
+                    AllSiteCategories.Add(c);
 
-            AllSiteAtributes.Clear();
-            foreach (var t in attributes)
-                AllSiteAtributes.Add(t);
+                AllSiteAtributes.Clear();
+                foreach (var t in attributes)
+                    AllSiteAtributes.Add(t);
 
-            AllSiteTags.Clear();
-            foreach (var t in tags)
-                AllSiteTags.Add(t);
-
-            IsConnecting = false;
-            _appState.IsBusy = false;
+                AllSiteTags.Clear();
+                foreach (var t in tags)
+                    AllSiteTags.Add(t);
+            }
+            catch (Exception ex)
+            {
+                await DialogHelper.ShowMessage("Connection failed: " + ex.Message, "Error");
+            }
+            finally
+            {
+                IsConnecting = false;
+                _appState.IsBusy = false;
+            }
         }
         [RelayCommand]
         private void CancelRestConnection()
@@ -321,12 +327,22 @@ namespace AldeZa.ViewModels
         private async Task RemoveAllUploadedAttr()
         {
             _appState.IsBusy = true;
-            await _productExportService.RemoveUploadedAttributes();
-            AllSiteAtributes.Clear();
+            try
+            {
+                await _productExportService.RemoveUploadedAttributes();
+                AllSiteAtributes.Clear();
 
-            var attrs = await _productExportService.GetAllAttributesFromSite();
-            foreach (var a in attrs) AllSiteAtributes.Add(a);
-            _appState.IsBusy = false;
+                var attrs = await _productExportService.GetAllAttributesFromSite();
+                foreach (var a in attrs) AllSiteAtributes.Add(a);
+            }
+            catch (Exception ex)
+            {
+                await DialogHelper.ShowMessage("Removing the attributes failed: " + ex.Message, "Error");
+            }
+            finally
+            {
+                _appState.IsBusy = false;
+            }
         }
         [RelayCommand]
         private async Task GenerateAllVariations()
@@ -339,9 +355,8 @@ namespace AldeZa.ViewModels
             if (CurrentWooConfig.Product.Variations.Count > 0)
             {
                 var result = await DialogHelper.ShowConfirmation("Do you want to generate new variations?", "Product Variation list is not empty", ButtonEnum.YesNo);
-                // Only an explicit No cancels. Closing the dialog in any other way still
-                // regenerates the variations.
-                if (result == ButtonResult.No) return;
+                // Only Yes regenerates; No or a dialog closed otherwise keeps the variations.
+                if (result != ButtonResult.Yes) return;
             }
 
             var variations = await _productExportService.GenerateAllVariations();
@@ -419,8 +434,8 @@ namespace AldeZa.ViewModels
         [RelayCommand]
         private async Task BulkEditAllVariations()
         {
-            // "Bulk" mode gets a blank variation to edit; "Single" mode edits the passed variation
-            // in place.
+            // "Bulk" mode gets a blank variation to edit; "Single" mode edits a copy of the passed
+            // variation, which takes its place on Save.
             var vm = new ProductVariationsViewModel(_appState, "Bulk", new WooProductVariation());
             var window = new ProductVariations { DataContext = vm };
             vm.HostWindow = window;
@@ -445,11 +460,21 @@ namespace AldeZa.ViewModels
         private async Task RemoveUploadedData()
         {
             _appState.IsBusy = true;
-            await _productExportService.RemoveUploadedThings();
-            AllSiteAtributes.Clear();
-            var attrs = await _productExportService.GetAllAttributesFromSite();
-            foreach (var a in attrs) AllSiteAtributes.Add(a);
-            _appState.IsBusy = false;
+            try
+            {
+                await _productExportService.RemoveUploadedThings();
+                AllSiteAtributes.Clear();
+                var attrs = await _productExportService.GetAllAttributesFromSite();
+                foreach (var a in attrs) AllSiteAtributes.Add(a);
+            }
+            catch (Exception ex)
+            {
+                await DialogHelper.ShowMessage("Removing the uploaded data failed: " + ex.Message, "Error");
+            }
+            finally
+            {
+                _appState.IsBusy = false;
+            }
         }
 
         // ─── Reset ────────────────────────────────────────────────────

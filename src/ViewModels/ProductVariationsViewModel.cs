@@ -15,6 +15,7 @@ namespace AldeZa.ViewModels
     public partial class ProductVariationsViewModel : ViewModelBase
     {
         private readonly AppState _appState;
+        private readonly WooProductVariation? _edited;
         private Window? _hostWindow;
         public string Title { get; }
         public static bool AreTooltipsEnabled => SettingsManager.CurrentSettings.UserSettings.AreTooltipsEnabled;
@@ -41,10 +42,11 @@ namespace AldeZa.ViewModels
             _appState = appState;
             EditMode = mode;
             // Single mode with a null variation leaves CurrentVariation null, so Save returns
-            // without acting.
+            // without acting. Otherwise a copy is edited, so the variation changes only on Save.
             if (mode == "Single" && variation != null)
             {
-                CurrentVariation = variation;
+                _edited = variation;
+                CurrentVariation = DeepCopyHelper.Clone(variation);
             }else if (mode == "Bulk")
             {
                 // Bulk starts from a blank template with prices at zero. Stock status is seeded
@@ -111,7 +113,8 @@ namespace AldeZa.ViewModels
         [RelayCommand]
         private async Task ClearDownloadFile()
         {
-            CurrentVariation.DownloadFilePath = string.Empty;
+            if (CurrentVariation != null)
+                CurrentVariation.DownloadFilePath = string.Empty;
         }
 
         [RelayCommand]
@@ -133,13 +136,12 @@ namespace AldeZa.ViewModels
             if (EditMode == "Single")
             {
                 var variations = _appState.CurrentWooConfig.Product.Variations;
-                int index = variations.IndexOf(CurrentVariation);
+                int index = variations.IndexOf(_edited!);
 
                 if (index >= 0)
                 {
-                    // Writes the edited object back into its own slot. Because Single mode edits
-                    // the variation instance passed in, edits are already live before this point,
-                    // and closing without saving does not undo them.
+                    // The edited copy takes the variation's place. Until then the variation is
+                    // untouched, so closing without saving drops the edits.
                     variations[index] = CurrentVariation;
                 }
 
@@ -150,7 +152,7 @@ namespace AldeZa.ViewModels
                 // Bulk mode overwrites these fields on every variation, including blanks left in
                 // the form. SKU and name are never copied, so each variation keeps its own
                 // identity.
-                foreach (var variation in _appState.CurrentWooConfig.Product.Variations)
+                foreach (var variation in _appState.CurrentWooConfig.Product.Variations ?? [])
                 {
                     variation.StockStatus = CurrentVariation.StockStatus;
                     variation.IsEnabled = CurrentVariation.IsEnabled;

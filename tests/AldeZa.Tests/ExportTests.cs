@@ -275,4 +275,78 @@ public class ExportTests
             await Close(window);
         }
     }
+
+    [AvaloniaFact]
+    public async Task Woo_SavedProfilesKeepTheirCredentials_UnsavedVariationEditsAreDropped_ClosedQuestionKeepsVariations()
+    {
+        var textures = FreshState().CurrentModelState.AllTextures;
+        NewProject("WooForm");
+        var host = Host();
+        var opening = Get<WooExportTabViewModel>().OpenWooExportCommand.ExecuteAsync(null);
+        var window = await Opened<ProductExport>(host);
+        var vm = (ProductExportViewModel)window.DataContext!;
+        try
+        {
+            // A profile saved, then the form filled for another one: the first keeps its own credentials.
+            foreach (var (field, value) in new[] { ("WPUrl", "http://shop-a"), ("WPUserName", "a"), ("WPPassword", "a"), ("WCSecretKey", "ck_a"), ("WCSecret", "cs_a") })
+                window.FindControl<TextBox>(field)!.Text = value;
+            vm.CurrentWooConfig.RestPreset.PresetName = "Shop A";
+            await vm.SaveProfileCommand.ExecuteAsync(null);
+            window.FindControl<TextBox>("WPUrl")!.Text = "http://shop-b";
+            vm.CurrentWooConfig.RestPreset.PresetName = "Shop B";
+            await vm.SaveProfileCommand.ExecuteAsync(null);
+            vm.SelectedRestProfile = "Shop A";
+            window.FindControl<TextBox>("WCSecretKey")!.Text = "ck_c";
+            vm.CurrentWooConfig.RestPreset.PresetName = "Shop C";
+            await vm.SaveProfileCommand.ExecuteAsync(null);
+            var saved = RestDataStorageService.Load();
+            Assert.Equal(("http://shop-a", "ck_a"), (saved["Shop A"].WPUrl, saved["Shop A"].WCSecretKey));
+            Assert.Equal(("http://shop-b", "ck_a"), (saved["Shop B"].WPUrl, saved["Shop B"].WCSecretKey));
+            Assert.Equal(("http://shop-a", "ck_c"), (saved["Shop C"].WPUrl, saved["Shop C"].WCSecretKey));
+
+            vm.AllTextures.Clear();
+            vm.AllTextures.Add(new AssignedTexture { Name = "Color", Features = { NiceName = "Color" },
+                Textures = new(new[] { "Red", "Blue" }.Select(i => new TextureItem { JustImageName = i, Path = i + ".png" })) });
+            vm.ResetExportFormCommand.Execute(null);
+            await vm.GenerateAllVariationsCommand.ExecuteAsync(null);
+            var variations = vm.CurrentWooConfig.Product.Variations;
+
+            // An edit closed without saving, or refused for its sale price, leaves the variation as it was.
+            async Task<ProductVariationsViewModel> Edit(int index)
+            {
+                _ = vm.EditVariationCommand.ExecuteAsync(variations[index]);
+                return (ProductVariationsViewModel)(await Opened<ProductVariations>(window)).DataContext!;
+            }
+            var edit = await Edit(0);
+            edit.CurrentVariation!.RegularPrice = 20;
+            edit.CloseVarWindowCommand.Execute(null);
+            Assert.Equal(0, variations[0].RegularPrice);
+            edit = await Edit(0);
+            (edit.CurrentVariation!.RegularPrice, edit.CurrentVariation.SalePrice) = (5, 8);
+            Assert.Equal("Sale price must be smaller than regular price.",
+                (await Answering(async () => { edit.SaveVariationCommand.Execute(null); await Task.Delay(300); }, "Ok")).Single());
+            edit.CloseVarWindowCommand.Execute(null);
+            Assert.Equal((0, 0), (variations[0].RegularPrice, variations[0].SalePrice));
+            edit = await Edit(0);
+            edit.CurrentVariation!.RegularPrice = 20;
+            edit.SaveVariationCommand.Execute(null);
+            Assert.Equal(20, variations[0].RegularPrice);
+
+            // The question whether to generate them anew closed without an answer: the variations stay.
+            var generating = vm.GenerateAllVariationsCommand.ExecuteAsync(null);
+            MsBox.Avalonia.MessageBoxWindow? box = null;
+            await Until(() => (box = host.OwnedWindows.OfType<MsBox.Avalonia.MessageBoxWindow>().FirstOrDefault()) != null);
+            box!.Close();
+            await generating;
+            Assert.Equal(20, variations[0].RegularPrice);
+        }
+        finally
+        {
+            foreach (var name in new[] { "Shop A", "Shop B", "Shop C" })
+                vm.DeleteProfileCommand.Execute(name);
+            textures.Clear();
+            vm.CloseWindowCommand.Execute(null);
+            await opening;
+        }
+    }
 }
