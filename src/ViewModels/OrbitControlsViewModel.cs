@@ -123,6 +123,7 @@ namespace AldeZa.ViewModels
         private DispatcherTimer _debounceTimer;
         private bool _isDragging;
         private object _pendingOldValue;
+        private string _pendingProperty;
         private async void AddToHistoryWhenChanged(object sender,
             System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -134,10 +135,15 @@ namespace AldeZa.ViewModels
             if (prop == null) return;
 
             var newValue = prop.GetValue(parent);
-            // If the value has come back to where the burst started, nothing is recorded. The
-            // timer from an earlier event in the burst can still be pending.
+            // If the value has come back to where the burst started, the burst ends here and its
+            // pending timer is stopped, so nothing is recorded.
             if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
+            {
+                _debounceTimer?.Stop();
+                _isDragging = false;
+                _pendingOldValue = null;
                 return;
+            }
 
             // Each change restarts a 400 ms timer, so a burst of edits becomes one history entry
             // holding the value from before the burst and the last new value.
@@ -165,18 +171,27 @@ namespace AldeZa.ViewModels
         private void Current_PropertyChanging(object sender, System.ComponentModel.PropertyChangingEventArgs e)
         {
             if (_suppressHistory) return;
-            if (_isDragging) return;
+            if (_isDragging && e.PropertyName == _pendingProperty) return;
 
             if (sender is Navigation nav)
             {
+                // Another property while one is pending: the pending change is recorded first.
+                if (_isDragging)
+                {
+                    _debounceTimer?.Stop();
+                    _isDragging = false;
+                    var (pendingParent, pendingProp) = ResolvePropertyPath(nav, _pendingProperty);
+                    PushPropertyChange(_pendingProperty, _pendingOldValue, pendingProp?.GetValue(pendingParent));
+                }
 
                 var (parent, prop) = ResolvePropertyPath(nav, e.PropertyName);
                 if (prop == null) return;
 
                 // The old value is captured only on the first PropertyChanging of a burst;
-                // _isDragging blocks later captures until the timer fires, so intermediate values
-                // never reach history.
+                // _isDragging blocks later captures of the same property until the timer fires,
+                // so intermediate values never reach history.
                 _pendingOldValue = prop.GetValue(parent);
+                _pendingProperty = e.PropertyName;
                 _isDragging = true;
             }
         }
@@ -191,6 +206,7 @@ namespace AldeZa.ViewModels
 
             var change = new AldeZa.Helpers.PropertyChange(propertyName, oldValue, newValue);
             _history.AddItem(change);
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
         private void OnUndo(object sender, UndoRedoEventArgs e)
         {
@@ -231,6 +247,7 @@ namespace AldeZa.ViewModels
             finally
             {
                 _suppressHistory = false;
+                UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
             }
         }
         [RelayCommand]
@@ -247,10 +264,11 @@ namespace AldeZa.ViewModels
         private void CurrentNav_PropertyChanged(object sender,
             System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // The visibility flags are stored fields, so this only re-notifies their current
-            // values. It does not recompute them from the navigation.
+            // The choice follows the navigation, as when undo or redo sets it there, and setting
+            // it recomputes the visibility flags, which are then re-notified.
             if (e.PropertyName == nameof(CurrentNav.SelectedControlType))
             {
+                SelectedControlType = CurrentNav.SelectedControlType;
                 OnPropertyChanged(nameof(OrbitVisible));
                 OnPropertyChanged(nameof(TrackBallVisible));
                 OnPropertyChanged(nameof(ArcballVisible));
@@ -269,12 +287,23 @@ namespace AldeZa.ViewModels
         [RelayCommand]
         async Task UpdateControls()
         {
-            // IsBusy is reset only after a successful await. If UpdateControlsAsync throws, it
-            // stays true.
+            // IsBusy is reset however the update ends; a failure is reported.
             _appState.IsBusy = true;
-            await _navCreator.UpdateControlsAsync();
-            RequestReload?.Invoke();
-            _appState.IsBusy = false;
+            try
+            {
+                await _navCreator.UpdateControlsAsync();
+                RequestReload?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                await DialogHelper.ShowMessage(
+                    "Controls update failed. Original error: " + ex.Message,
+                    "Error Updating Controls");
+            }
+            finally
+            {
+                _appState.IsBusy = false;
+            }
         }
         async partial void OnAddDragControlsChanged(bool value)
         {

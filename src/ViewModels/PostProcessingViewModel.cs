@@ -219,7 +219,10 @@ public partial class PostProcessingViewModel : ViewModelBase, IUndoable
         var (parent, prop) = OrbitControlsViewModel.ResolvePropertyPath(CurrentPP, path);
         var newValue = prop.GetValue(parent);
         if (_pendingOldValue != null && newValue != null && !Equals(_pendingOldValue, newValue))
+        {
             _history.AddItem(new PropertyChange(path, _pendingOldValue, newValue));
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
+        }
         _pendingPath = null;
         _pendingOldValue = null;
     }
@@ -244,6 +247,7 @@ public partial class PostProcessingViewModel : ViewModelBase, IUndoable
         finally
         {
             _suppressHistory = false;
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
     }
 }

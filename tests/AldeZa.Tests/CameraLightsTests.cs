@@ -462,4 +462,44 @@ public class CameraLightsTests
             (camera.RequestCamIOData, views.RequestCamIOData) = (cameraData, viewsData);
         }
     }
+
+    [AvaloniaFact]
+    public async Task Navigation_UndoFromTheEditMenu_TwoSettingsChangedTogether_AndTheControlTypeWithItsPanel()
+    {
+        var (window, _) = await OpenMain("NavUndo", false);
+        var view = Tab<OrbitControls>(window, "Navigation");
+        var main = Get<MainWindowViewModel>();
+        var type = view.FindControl<ComboBox>("controlType")!;
+        var (pan, zoom) = (view.FindControl<CheckBox>("orbitEnablePan")!, view.FindControl<NumericUpDown>("orbitZoomSpeed")!);
+        var (panWas, zoomWas) = (pan.IsChecked, zoom.Value);
+        try
+        {
+            type.SelectedItem = "Orbit Controls";
+            await Task.Delay(1000);
+            // Two settings within the 400 ms of one history entry: each is undone to its own value.
+            pan.IsChecked = !panWas;
+            zoom.Value = zoomWas + 1;
+            await Task.Delay(1000);
+            type.SelectedItem = "TrackBall Controls";
+            await Task.Delay(1000);
+
+            // The undone control type shows its panel again.
+            main.UndoCommand.Execute(null);
+            Dispatcher.UIThread.RunJobs();
+            Assert.Equal("Orbit Controls", type.SelectedItem);
+            Assert.True(zoom.IsEffectivelyVisible);
+            Assert.False(view.FindControl<NumericUpDown>("trackballPanSpeed")!.IsEffectivelyVisible);
+            main.UndoCommand.Execute(null);
+            Assert.Equal(zoomWas, zoom.Value);
+            Assert.Equal(!panWas, pan.IsChecked);
+            main.UndoCommand.Execute(null);
+            Assert.Equal(panWas, pan.IsChecked);
+        }
+        finally
+        {
+            (pan.IsChecked, zoom.Value) = (panWas, zoomWas);
+            type.SelectedItem = "Orbit Controls";
+            await Close(window);
+        }
+    }
 }
