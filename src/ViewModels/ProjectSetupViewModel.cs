@@ -127,8 +127,9 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
 
     /// <summary>
     /// Side effects run per property: a CDN/NPM switch rewrites the page, a new server address
-    /// reloads the preview, and toggling the Node server starts or kills it. Every change,
-    /// including ones applied by undo or redo, then reaches the history hook at the end.
+    /// reloads the preview, and toggling the Node server starts or kills it. Every change but a
+    /// refused CDN/NPM switch, including ones applied by undo or redo, then reaches the history
+    /// hook at the end.
     /// </summary>
     private async void CurrentProjConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
@@ -137,6 +138,9 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
             if (string.IsNullOrEmpty(_projectCreator.CurrentProject.FullPath))
             {
                 await DialogHelper.ShowMessage("Please create project first.", "Project not created");
+                // The refused switch ends its history burst, so it leaves no entry behind.
+                _isDragging = false;
+                _pendingOldValue = null;
                 return;
             }
 
@@ -149,6 +153,8 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
                 CurrentProjConfig.PropertyChanged -= CurrentProjConfig_PropertyChanged;
                 CurrentProjConfig.UseCdnOrNpm = "rbFromCdn";
                 CurrentProjConfig.PropertyChanged += CurrentProjConfig_PropertyChanged;
+                _isDragging = false;
+                _pendingOldValue = null;
                 return;
             }
             //If we are running our project from node server, we have this option to use NMP version or this other cdn version.
@@ -166,6 +172,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
             if (CurrentProjConfig.UseNodeServer == false)
             {
                 await NodeServerManager.KillAllNodeJs();
+                WebViewProvider.SetServerAddress(CurrentProjConfig.ServerAddress);
             }
             else
             {
@@ -183,9 +190,10 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
                 }
             }
 
-            // Assigning ServerAddress raises PropertyChanged again and goes through the
-            // ServerAddress branch, which refreshes the preview with the address WebViewProvider
-            // ended up using.
+            // Switched off, the preview goes back to the project's own address. Switched on, the
+            // address WebViewProvider ended up using is assigned to ServerAddress, which raises
+            // PropertyChanged again and goes through the ServerAddress branch, which refreshes
+            // the preview with it.
             CurrentProjConfig.ServerAddress = WebViewProvider.ServerAddress;
             NavigatePreview();
         }
@@ -218,7 +226,12 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
 
         // jeżeli nic naprawdę się nie zmieniło – wychodzimy
         if (_pendingOldValue != null && Equals(_pendingOldValue, newValue))
+        {
+            _debounceTimer?.Stop();
+            _isDragging = false;
+            _pendingOldValue = null;
             return;
+        }
 
         // Jeżeli wartość faktycznie się zmieniła, robimy timer (400 ms)
         _debounceTimer?.Stop();
@@ -237,7 +250,8 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
 
     /// <summary>
     /// Records the value before a change. While a burst is open (_isDragging), later values of the
-    /// same property are ignored so the earliest one is kept; another property starts a new burst.
+    /// same property are ignored so the earliest one is kept; another property records the open
+    /// burst and starts a new one.
     /// </summary>
     private void CurrentProjConfig_PropertyChanging(object sender, PropertyChangingEventArgs e)
     {
@@ -251,6 +265,14 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
 
         if (sender is not ProjectConfig proj)
             return;
+
+        // Another property while one is pending: the pending change is recorded first.
+        if (_isDragging)
+        {
+            _debounceTimer?.Stop();
+            _isDragging = false;
+            PushPropertyChange(_pendingProperty, _pendingOldValue, proj.GetType().GetProperty(_pendingProperty)?.GetValue(proj));
+        }
 
         var prop = proj.GetType().GetProperty(e.PropertyName);
         if (prop == null)
@@ -272,6 +294,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
 
         var change = new PropertyChange(propertyName, oldValue, newValue);
         _history.AddItem(change);
+        UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
     }
 
     private void OnUndo(object sender, UndoRedoEventArgs e)
@@ -309,6 +332,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
         {
             // Reset in finally so a failing setter cannot leave history recording switched off.
             _suppressHistory = false;
+            UndoCommand.NotifyCanExecuteChanged(); RedoCommand.NotifyCanExecuteChanged();
         }
     }
     
@@ -472,6 +496,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
             int retryCount = 0;
             do
             {
+                selectedPath = string.Empty;
                 var pickedFolders = await storageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions
                 {
                     AllowMultiple = false,
@@ -818,17 +843,26 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
     [RelayCommand]
     private async Task UpdateProjectSettings()
     {
-        // IsBusy is cleared on both exit paths by hand, because this method has no finally block.
+        // IsBusy is cleared in finally, however the update ends; a failure is reported.
         _appState.IsBusy = true;
-        if (string.IsNullOrEmpty(_projectCreator.CurrentProject.FullPath))
+        try
         {
-            await DialogHelper.ShowMessage("Please create project first.", "Project not created");
-            _appState.IsBusy = false;
-            return;
-        }
+            if (string.IsNullOrEmpty(_projectCreator.CurrentProject.FullPath))
+            {
+                await DialogHelper.ShowMessage("Please create project first.", "Project not created");
+                return;
+            }
 
-        await _projectUpdate.UpdateProjectSettings();
-        RefreshPreview();
-        _appState.IsBusy = false;
+            await _projectUpdate.UpdateProjectSettings();
+            RefreshPreview();
+        }
+        catch (Exception ex)
+        {
+            await DialogHelper.ShowMessage("Failed to update project settings: " + ex.Message, "Update failed");
+        }
+        finally
+        {
+            _appState.IsBusy = false;
+        }
     }
 }

@@ -356,4 +356,51 @@ public class ProjectTests
         }
         finally { await Close(window); }
     }
+
+    [AvaloniaFact]
+    public async Task UndoSteps_TwoSettingsChangedTogether_PastARefusedCdnSwitch_NodeOffPreviewsTheTypedAddress()
+    {
+        var (window, tab) = await OpenTab();
+        var config = Get<ProjectSetupViewModel>().CurrentProjConfig;
+        try
+        {
+            var main = Get<MainWindowViewModel>();
+            var (grid, size) = (tab.FindControl<CheckBox>("addGrid")!, tab.FindControl<NumericUpDown>("gridSize")!);
+            NoProject(tab, node: false);
+            await Task.Delay(1000);
+            double wasSize = config.GridSize;
+            size.Value = (decimal)wasSize + 1;
+            await Task.Delay(1000);
+            var other = tab.FindControl<RadioButton>(tab.FindControl<RadioButton>("rbFromNpm")!.IsChecked == true ? "rbFromCdn" : "rbFromNpm")!;
+            await Answering(async () => { other.IsChecked = true; await Task.Delay(1000); }, "Ok");
+            // Two settings within the 400 ms of one history entry: each is undone to its own value.
+            bool was = config.AddGrid;
+            grid.IsChecked = !was;
+            size.Value = (decimal)wasSize + 2;
+            await Task.Delay(1000);
+
+            main.UndoCommand.Execute(null);
+            Assert.Equal(wasSize + 1, config.GridSize);
+            Assert.Equal(!was, config.AddGrid);
+            main.UndoCommand.Execute(null);
+            Assert.Equal(was, config.AddGrid);
+            // The refused switch left no entry: the next undo is the size set before it.
+            Assert.Empty(await Answering(async () => { main.UndoCommand.Execute(null); await Task.Delay(500); }));
+            Assert.Equal(wasSize, config.GridSize);
+
+            // Node switched off for a project: the preview goes to the address typed for it, which stays.
+            NoProject(tab, node: true);
+            tab.FindControl<TextBox>("serverAddress")!.Text = "http://localhost:3999/";
+            await Create(tab, "OwnServer", TempDir());
+            Assert.Equal("http://localhost:3000/", MainWindowViewModel.ServerAddress);
+            config.UseNodeServer = false;
+            await Until(() => MainWindowViewModel.ServerAddress == "http://localhost:3999/");
+            Assert.Equal("http://localhost:3999/", config.ServerAddress);
+        }
+        finally
+        {
+            config.ServerAddress = "http://localhost:3000/";
+            await Close(window);
+        }
+    }
 }
