@@ -263,7 +263,12 @@ public class ProjectTests
             await Click(tab, "refreshPreview");
             await Until(async () => await web.InvokeScript("String(window.mark)") == "undefined");
         }
-        finally { await Close(window); }
+        finally
+        {
+            // The typed address is the project's own, which a later Node switch-off previews.
+            tab.FindControl<TextBox>("serverAddress")!.Text = "http://localhost:3000/";
+            await Close(window);
+        }
     }
 
     [AvaloniaFact]

@@ -299,7 +299,7 @@ public class SceneTests
         var vm = Get<SceneSetupViewModel>();
         var tab = SceneTab();
         var (aa, turbidity, background) = (tab.FindControl<CheckBox>("webglAA")!, tab.FindControl<NumericUpDown>("turbidity")!, tab.FindControl<ComboBox>("sceneUseBckg")!);
-        var (aaWas, turbidityWas, backgroundWas) = (aa.IsChecked, turbidity.Value, background.SelectedIndex);
+        var (aaWas, turbidityWas, backgroundWas, imageWas) = (aa.IsChecked, turbidity.Value, background.SelectedIndex, vm.CurrentSceneConfig.EnvMap.SceneImgBckgPath);
         try
         {
             await Task.Delay(1000);
@@ -334,8 +334,8 @@ public class SceneTests
         }
         finally
         {
-            await Click(tab.FindControl<Button>("removeEnvMap")!);
             (aa.IsChecked, turbidity.Value, background.SelectedIndex) = (aaWas, turbidityWas, backgroundWas);
+            vm.CurrentSceneConfig.EnvMap.SceneImgBckgPath = imageWas;
             ((Window)tab.Parent!).Close();
         }
     }
