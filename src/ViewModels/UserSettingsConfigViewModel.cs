@@ -215,11 +215,11 @@ public partial class UserSettingsConfigViewModel : ViewModelBase
         if (file is null || string.IsNullOrEmpty(file.Path.ToString()))
             return;
 
-        // The two getters may hand back the stored objects themselves, so clearing the iframe
-        // fields below could also touch the live config.
+        // The FTP getter hands back the stored object, which may be the FTP tab's live config, so a
+        // copy is exported and clearing its iframe fields below leaves the live config alone.
         var data = new
         {
-            FtpConfig = SettingsManager.Instance.GetFtpConfig(),
+            FtpConfig = DeepCopyHelper.Clone(SettingsManager.Instance.GetFtpConfig())!,
             RestData = SettingsManager.Instance.GetRestData()
         };
         // The iframe CSS and HTML are left out of the exported file.

@@ -143,10 +143,24 @@ public class MainWindowTests
     }
 
     [AvaloniaFact]
-    public async Task SettingsWindow_ImportOfAFileThatIsNoConfig_IsToldAndChangesNothing()
+    public async Task SettingsWindow_ExportLeavesTheProjectsIframe_ImportOfAFileThatIsNoConfigIsTold()
     {
         var window = OpenMain();
         var vm = new UserSettingsConfigViewModel(Get<AppState>());
+        // FTP info saved in the FTP tab, then exported: the export leaves out the iframe, the project keeps it.
+        var ftp = Get<FTPSetupViewModel>().CurrentFtpConfig;
+        var (savedWas, ftpWas) = (SettingsManager.Instance.GetFtpConfig(), (ftp.FtpHost, ftp.FtpUserName, ftp.FtpUserPassword, ftp.FtpRemoteFolder, ftp.IFrameHtml));
+        (ftp.FtpHost, ftp.FtpUserName, ftp.FtpUserPassword, ftp.FtpRemoteFolder, ftp.IFrameHtml) = ("127.0.0.1", "user", "pass", "/site", "<iframe src=\"x\"></iframe>");
+        await Answering(() => Get<FTPSetupViewModel>().SaveFtpInfoCommand.ExecuteAsync(null), "Ok");
+        var exported = Path.Combine(TempDir(), "config.json");
+        Picker.Next.Enqueue([exported]);
+        await vm.ExportRestFtpCommand.ExecuteAsync(null);
+        Assert.Contains("\"FtpHost\": \"127.0.0.1\"", File.ReadAllText(exported));
+        Assert.DoesNotContain("<iframe", File.ReadAllText(exported));
+        Assert.Equal("<iframe src=\"x\"></iframe>", ftp.IFrameHtml);
+        (ftp.FtpHost, ftp.FtpUserName, ftp.FtpUserPassword, ftp.FtpRemoteFolder, ftp.IFrameHtml) = ftpWas;
+        SettingsManager.Instance.SaveFtpConfig(savedWas);
+
         var file = Path.Combine(TempDir(), "notes.json");
         File.WriteAllText(file, "Shop notes, not a config");
         var url = SettingsManager.Instance.GetRestData().WPUrl;
