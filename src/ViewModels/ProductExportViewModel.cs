@@ -257,7 +257,8 @@ namespace AldeZa.ViewModels
                 return;
             }
 
-            SettingsManager.Instance.SaveRestData(CurrentRestData);
+            // A copy is kept, so later form edits do not change the saved credentials.
+            SettingsManager.Instance.SaveRestData(DeepCopyHelper.Clone(CurrentRestData));
             await DialogHelper.ShowMessage($"All credentials saved.", "Data Saved");
         }
         [RelayCommand]

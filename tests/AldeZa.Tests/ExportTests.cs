@@ -285,6 +285,7 @@ public class ExportTests
         var opening = Get<WooExportTabViewModel>().OpenWooExportCommand.ExecuteAsync(null);
         var window = await Opened<ProductExport>(host);
         var vm = (ProductExportViewModel)window.DataContext!;
+        var settingsWas = SettingsManager.Instance.GetRestData();
         try
         {
             // A profile saved, then the form filled for another one: the first keeps its own credentials.
@@ -303,6 +304,10 @@ public class ExportTests
             Assert.Equal(("http://shop-a", "ck_a"), (saved["Shop A"].WPUrl, saved["Shop A"].WCSecretKey));
             Assert.Equal(("http://shop-b", "ck_a"), (saved["Shop B"].WPUrl, saved["Shop B"].WCSecretKey));
             Assert.Equal(("http://shop-a", "ck_c"), (saved["Shop C"].WPUrl, saved["Shop C"].WCSecretKey));
+            // So do the credentials kept in the settings.
+            await Answering(() => vm.SaveMainRestDataCommand.ExecuteAsync(null), "Ok");
+            window.FindControl<TextBox>("WPUrl")!.Text = "http://shop-d";
+            Assert.Equal("http://shop-a", SettingsManager.Instance.GetRestData().WPUrl);
 
             vm.AllTextures.Clear();
             vm.AllTextures.Add(new AssignedTexture { Name = "Color", Features = { NiceName = "Color" },
@@ -344,6 +349,7 @@ public class ExportTests
         {
             foreach (var name in new[] { "Shop A", "Shop B", "Shop C" })
                 vm.DeleteProfileCommand.Execute(name);
+            SettingsManager.Instance.SaveRestData(settingsWas);
             textures.Clear();
             vm.CloseWindowCommand.Execute(null);
             await opening;
