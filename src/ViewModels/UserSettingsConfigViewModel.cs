@@ -215,11 +215,11 @@ public partial class UserSettingsConfigViewModel : ViewModelBase
         if (file is null || string.IsNullOrEmpty(file.Path.ToString()))
             return;
 
-        // The two getters may hand back the stored objects themselves, so clearing the iframe
-        // fields below could also touch the live config.
+        // The FTP getter hands back the stored object, which may be the FTP tab's live config, so a
+        // copy is exported and clearing its iframe fields below leaves the live config alone.
         var data = new
         {
-            FtpConfig = SettingsManager.Instance.GetFtpConfig(),
+            FtpConfig = DeepCopyHelper.Clone(SettingsManager.Instance.GetFtpConfig())!,
             RestData = SettingsManager.Instance.GetRestData()
         };
         // The iframe CSS and HTML are left out of the exported file.
@@ -263,9 +263,20 @@ public partial class UserSettingsConfigViewModel : ViewModelBase
         using var reader = new System.IO.StreamReader(stream);
         string data = await reader.ReadToEndAsync();
 
-        // A file whose JSON does not match throws JsonException, which is not caught here; the
-        // JSON literal null gives null and leaves the settings untouched.
-        var loadedData = JsonSerializer.Deserialize<RestFtpDto>(data);
+        // A file whose JSON does not match is reported and changes nothing; the JSON literal null
+        // gives null and leaves the settings untouched too.
+        RestFtpDto? loadedData;
+        try
+        {
+            loadedData = JsonSerializer.Deserialize<RestFtpDto>(data);
+        }
+        catch (JsonException ex)
+        {
+            await DialogHelper.ShowMessage(
+                $"Cannot read config data. Original error: {ex.Message}",
+                "Error Loading Config Data");
+            return;
+        }
         if (loadedData == null)
             return;
 
