@@ -25,7 +25,7 @@ namespace AldeZa.Services
         /// Numbers written into JavaScript must use '.' as the decimal separator, whatever the
         /// user's locale.
         /// </summary>
-        private readonly CultureInfo cii = CultureInfo.InvariantCulture;
+        private readonly CultureInfo invariantCulture = CultureInfo.InvariantCulture;
         private string sceneWrite = string.Empty;
         private readonly List<string> moduleImport = [];
         private readonly List<string> jsm = [];
@@ -149,12 +149,12 @@ namespace AldeZa.Services
 
             // Called before WriteMainImports runs further down, because it adds or removes the
             // DragControls entry that that call reads.
-            string resultCamTarget = SetDragableControls();
+            string dragControls = SetDragableControls();
             string mainWrite = SetDragControlsMainImport();
 
             var controlsReplacements = new List<(string Start, string End, string content)>
             {
-                new("/*! START_DRAG_CONTROLS */", "/*! END_DRAG_CONTROLS */", resultCamTarget)
+                new("/*! START_DRAG_CONTROLS */", "/*! END_DRAG_CONTROLS */", dragControls)
             };
             await _htmlCreator.EditHTMLBatch(controlsReplacements, ["js", "App", "controls.js"]);
 
@@ -259,7 +259,7 @@ controls.dampingFactor = {Nav.Arcball.DampingFactor.DtoJs()};
 controls.enableAnimations = {Nav.Arcball.EnableAnimations.ToString().ToLowerInvariant()};
 controls.enableFocus = {Nav.Arcball.EnableFocus.ToString().ToLowerInvariant()};
 controls.cursorZoom = {Nav.Arcball.CursorZoom.ToString().ToLowerInvariant()};
-controls.focusAnimationTime = {Nav.Arcball.FocusAnimationTime.ToString(cii)};
+controls.focusAnimationTime = {Nav.Arcball.FocusAnimationTime.ToString(invariantCulture)};
 controls.enableGrid = {Nav.Arcball.EnableGrid.ToString().ToLowerInvariant()};
 controls.radiusFactor = {Nav.Arcball.RadiusFactor.DtoJs()};
 controls.minZoom = {Nav.Arcball.MinDistance.DtoJs()};
