@@ -126,10 +126,10 @@ public class PostProcessingCreator : IPostProcessingCreator
 
     public static string SetOutputPass()
     {
-        var outlineStrength = new StringBuilder();
-        outlineStrength.AppendLine("    const outputPass = new OutputPass();");
-        outlineStrength.AppendLine("    composer.addPass( outputPass );");
-        return outlineStrength.ToString();
+        var outputPassSb = new StringBuilder();
+        outputPassSb.AppendLine("    const outputPass = new OutputPass();");
+        outputPassSb.AppendLine("    composer.addPass( outputPass );");
+        return outputPassSb.ToString();
     }
 
     private string SetBloomPass(List<string> effImports)
