@@ -42,7 +42,7 @@ public interface ISceneCreator
 public interface ILightsCreator
 {
     Task UpdateSceneLightsAsync();
-    Task AddGizmoControl(string TmpselLight);
+    Task AddGizmoControl(string selectedLightName);
     Task ClearEditor();
 }
 

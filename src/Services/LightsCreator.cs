@@ -14,7 +14,7 @@ public class LightsCreator : ILightsCreator
     public ProjectConfig CurrentProjectConfig => _appState.CurrentProjectConfig;
 
     public bool AddHelper => _appState.CurrentProjectConfig?.AddLightHelper ?? true;
-    public string HelperSize => _appState.CurrentProjectConfig?.LightHelperSize.DtoJs().ToString() ?? "1";
+    public string HelperSize => _appState.CurrentProjectConfig?.LightHelperSize.DtoJs() ?? "1";
     public bool IncLightSlider => _appState.CurrentProjectConfig?.IncLightSliders ?? true;
     public ObservableCollection<ILight> AllLights => _appState.CurrentLightsConfig.AllLights;
 
@@ -400,7 +400,7 @@ public class LightsCreator : ILightsCreator
     public void SetLightSliders()
     {
 
-        StringBuilder undoSb = new();
+        StringBuilder slidersSb = new();
 
         var allLights = _appState.CurrentLightsConfig.AllLights;
 
@@ -454,12 +454,12 @@ public class LightsCreator : ILightsCreator
 
                 // The style rule is keyed by the same id as the input below, so it colors that
                 // slider's track.
-                undoSb.AppendLine($"<style> #{cleanLightName} {{ background: linear-gradient(to right, var(--accentColor) 0% {percChange.DtoJs()}%, var(--accentFontColor) {percChange.DtoJs()}% 100%); }}</style>");
-                undoSb.AppendLine($"<h4 data-valuetext=\"{lightName}\">{lightName}: {intens.DtoJs()}</h4>");
-                undoSb.AppendLine($"<input type=\"range\" min=\"0\" max=\"{maxValue}\" step=\"0.1\" class=\"slider\" oninput=\"rangeChange(this)\" onchange=\"setLight(this, app.scene)\" id=\"{cleanLightName}\" value=\"{intens.DtoJs()}\" title=\"{lightName}\"/>");
+                slidersSb.AppendLine($"<style> #{cleanLightName} {{ background: linear-gradient(to right, var(--accentColor) 0% {percChange.DtoJs()}%, var(--accentFontColor) {percChange.DtoJs()}% 100%); }}</style>");
+                slidersSb.AppendLine($"<h4 data-valuetext=\"{lightName}\">{lightName}: {intens.DtoJs()}</h4>");
+                slidersSb.AppendLine($"<input type=\"range\" min=\"0\" max=\"{maxValue}\" step=\"0.1\" class=\"slider\" oninput=\"rangeChange(this)\" onchange=\"setLight(this, app.scene)\" id=\"{cleanLightName}\" value=\"{intens.DtoJs()}\" title=\"{lightName}\"/>");
             }
         }
-        CurrentProjectConfig.MenuItems.AddOrUpdate("Lights", true, "", "", undoSb.ToString(), "Default");
+        CurrentProjectConfig.MenuItems.AddOrUpdate("Lights", true, "", "", slidersSb.ToString(), "Default");
     }
 
     /// <summary>
@@ -516,17 +516,14 @@ public class LightsCreator : ILightsCreator
 
         if (main?.Count > 0)
         {
-            var tmpMain = main.Distinct().ToList();
             // Color is always listed first. Distinct removes repeats, because each light of the
             // same type adds its class name again.
-            sb.AppendLine($"import {{ Color, {string.Join(", ", tmpMain)} }} from 'three';");
+            sb.AppendLine($"import {{ Color, {string.Join(", ", main.Distinct())} }} from 'three';");
         }
 
         if (jsm?.Count > 0)
         {
-            var tmpJsm = jsm.Distinct().ToList();
-
-            foreach (var jsmi in tmpJsm)
+            foreach (var jsmi in jsm.Distinct())
             {
                 // The module path is chosen from the name: names with "Helper" go to helpers,
                 // names with "Loader" go to loaders, and everything else, such as
@@ -708,12 +705,12 @@ allLights.forEach((light) => {
     #endregion
 
     /// <summary>
-    /// TmpselLight must match a light's name property in the scene, because getObjectByName looks
+    /// selectedLightName must match a light's name property in the scene, because getObjectByName looks
     /// the light up by that name.
     /// </summary>
-    public async Task AddGizmoControl(string TmpselLight)
+    public async Task AddGizmoControl(string selectedLightName)
     {
-        if (TmpselLight == null) { return; }
+        if (selectedLightName == null) { return; }
 
 
         _appState.AllMainAppImports.TryAdd("MathUtils", "import { MathUtils } from 'three';");
@@ -723,7 +720,7 @@ allLights.forEach((light) => {
         sb.AppendLine("/*! START_ALL_IODATA_HANDLER */");
         sb.AppendLine($@"
 let control = new TransformControls( this.camera, this.renderer.domElement );
-var trObj = this.scene.getObjectByName('{TmpselLight}');
+var trObj = this.scene.getObjectByName('{selectedLightName}');
 var trObjTarget = trObj.target;
 control.attach( trObj );
 
@@ -850,12 +847,12 @@ this.scene.add( gizmo );
             sb.AppendLine("/*! START_ALL_IODATA_HANDLER */");
             sb.AppendLine("/*! END_ALL_IODATA_HANDLER */");
 
-            StringBuilder tmp = new();
-            tmp.AppendLine("<!--START_TRANSFORM_EDIT-->");
-            tmp.AppendLine("<!--END_TRANSFORM_EDIT-->");
+            StringBuilder transformEditSb = new();
+            transformEditSb.AppendLine("<!--START_TRANSFORM_EDIT-->");
+            transformEditSb.AppendLine("<!--END_TRANSFORM_EDIT-->");
 
             await _htmlCreator.EditHTML("/*! START_ALL_IODATA_HANDLER */", "/*! END_ALL_IODATA_HANDLER */", sb.ToString(), ["js", "MainApp.js"]);
-            await _htmlCreator.EditHTML("<!--START_TRANSFORM_EDIT-->", "<!--END_TRANSFORM_EDIT-->", tmp.ToString(), ["index.html"]);
+            await _htmlCreator.EditHTML("<!--START_TRANSFORM_EDIT-->", "<!--END_TRANSFORM_EDIT-->", transformEditSb.ToString(), ["index.html"]);
             await _htmlCreator.EditHTML("/*! START_ALL_MAIN_IMPORTS */", "/*! END_ALL_MAIN_IMPORTS */", _htmlCreator.WriteMainImports(), ["js", "MainApp.js"]);
             tranformControlInFile = false;
         }
