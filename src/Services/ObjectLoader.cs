@@ -338,8 +338,7 @@ namespace AldeZa.Services
                     ? _meshMaterialNames[(int)materialIndex]
                     : "NoMaterial";
 
-                string concatenatedString = $"P: {nodeName}~~M: {matName}";
-                _tmpAllObjects.Add(concatenatedString);
+                _tmpAllObjects.Add($"P: {nodeName}~~M: {matName}");
 
                 return _tmpAllObjects;
             }
@@ -435,13 +434,13 @@ namespace AldeZa.Services
                             // The returned list is the shared _tmpAllObjects buffer, which the
                             // next call clears. It has to be joined into a string right away,
                             // before the loop moves on.
-                            var meshes2 = GetNodeMeshesGltf(meshes, meshIndex, childName);
-                            if (meshes2 is not null)
+                            var primitiveEntries = GetNodeMeshesGltf(meshes, meshIndex, childName);
+                            if (primitiveEntries is not null)
                             {
                                 // All primitives of one mesh node are packed into a single entry
                                 // separated by "@@". BuildSceneRootFromUniqueList splits them
                                 // apart again, so neither "@@" nor "~~" may appear inside names.
-                                var joined = string.Join("@@", meshes2);
+                                var joined = string.Join("@@", primitiveEntries);
                                 aggregatedMeshesPerParentNode.Add(joined);
                             }
                         }
@@ -782,12 +781,11 @@ namespace AldeZa.Services
 
                 foreach (Vector3 v in mesh.Vertices)
                 {
-                    Vector3 vInvariant = v;
                     // "G" is the shortest round-trippable form, so only bit-identical coordinates
                     // produce the same key.
-                    string key = $"{vInvariant.X.ToString("G", CultureInfo.InvariantCulture)}," +
-                                 $"{vInvariant.Y.ToString("G", CultureInfo.InvariantCulture)}," +
-                                 $"{vInvariant.Z.ToString("G", CultureInfo.InvariantCulture)}";
+                    string key = $"{v.X.ToString("G", CultureInfo.InvariantCulture)}," +
+                                 $"{v.Y.ToString("G", CultureInfo.InvariantCulture)}," +
+                                 $"{v.Z.ToString("G", CultureInfo.InvariantCulture)}";
                     uniquePositions.Add(key);
                 }
             }
