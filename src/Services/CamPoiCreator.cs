@@ -67,7 +67,7 @@ namespace AldeZa.Services {
                     ("/*! START_SPRITE_LOGIC */", "/*! END_SPRITE_LOGIC */", SetSpriteObjects())
                 };
 
-            var logicLogic = new List<(string Start, string End, string Content)>
+            var mainAppTags = new List<(string Start, string End, string Content)>
                 {
                     ("/*! START_TWEENS_LOGIC */", "/*! END_TWEENS_LOGIC */", SetTweensLogic()),
                     ("/*! START_ALL_MAIN_IMPORTS */", "/*! END_ALL_MAIN_IMPORTS */", _htmlCreator.WriteMainImports()),
@@ -82,7 +82,7 @@ namespace AldeZa.Services {
                 (Paths: new[] { "index.html" }, Actions: htmlIndex),
                 (Paths: new[] { "js", "App", "TweenClass.js" }, Actions: tweenTags),
                 (Paths: new[] { "js", "App", "sprites.js" }, Actions: spriteTags),
-                (Paths: new[] { "js", "MainApp.js" }, Actions: logicLogic),
+                (Paths: new[] { "js", "MainApp.js" }, Actions: mainAppTags),
             };
 
             // Run the batch edit for each configuration
@@ -96,9 +96,9 @@ namespace AldeZa.Services {
 
             // ReplaceLine finds the line by this prefix and swaps in the whole new declaration, so
             // the declaration name in Raycaster.js must keep this exact start.
-            var oldLines2 = "const emissiveIntensity";
-            var newLine2 = $"const emissiveIntensity = {CamPoints.TweenMeta.OverlayColorMultiply.DtoJs()};";
-            await _htmlCreator.ReplaceLine(oldLines2, newLine2, ["js", "App", "Raycaster.js"]);
+            var targetLine = "const emissiveIntensity";
+            var newLine = $"const emissiveIntensity = {CamPoints.TweenMeta.OverlayColorMultiply.DtoJs()};";
+            await _htmlCreator.ReplaceLine(targetLine, newLine, ["js", "App", "Raycaster.js"]);
 
             await _htmlCreator.SetMainMenu();
         }
@@ -108,14 +108,14 @@ namespace AldeZa.Services {
             // Check if the string is not null or empty
             if (!string.IsNullOrEmpty(_projectCreator.CurrentProject.FullPath))
             {
-                var oldLines = "const useObjOverlay";
+                var targetLine = "const useObjOverlay";
                 var newLineBuilder = new System.Text.StringBuilder();
 
                 // AppendLine adds a trailing newline to this replacement line, unlike the other
                 // Raycaster.js replacements.
                 newLineBuilder.AppendLine(CamPoints.TweenMeta.ObjOverlayRaycast ? "     const useObjOverlay = true;" : "     const useObjOverlay = false;");
 
-                await _htmlCreator.ReplaceLine(oldLines, newLineBuilder.ToString(), ["js", "App", "Raycaster.js"]);
+                await _htmlCreator.ReplaceLine(targetLine, newLineBuilder.ToString(), ["js", "App", "Raycaster.js"]);
             }
 
             return true;
@@ -123,17 +123,17 @@ namespace AldeZa.Services {
 
         private async Task<bool> AddRemoveSpriteOverlayColor()
         {
-            var oldLines = "const objHoverColor";
-            var newLineBuilder = $"const objHoverColor = new Color('{ToHex(CamPoints.TweenMeta.SpriteMatHoverColor)}');";
-            await _htmlCreator.ReplaceLine(oldLines, newLineBuilder, ["js", "App", "Raycaster.js"]);
+            var hoverColorLine = "const objHoverColor";
+            var newHoverColorLine = $"const objHoverColor = new Color('{ToHex(CamPoints.TweenMeta.SpriteMatHoverColor)}');";
+            await _htmlCreator.ReplaceLine(hoverColorLine, newHoverColorLine, ["js", "App", "Raycaster.js"]);
 
-            var oldLines1 = "const useSpriteOverlay";
-            var newLineBuilder1 = CamPoints.TweenMeta.UseSpriteOverlay ? "const useSpriteOverlay = true;" : "const useSpriteOverlay = false;";
-            await _htmlCreator.ReplaceLine(oldLines1, newLineBuilder1, ["js", "App", "Raycaster.js"]);
+            var spriteOverlayLine = "const useSpriteOverlay";
+            var newSpriteOverlayLine = CamPoints.TweenMeta.UseSpriteOverlay ? "const useSpriteOverlay = true;" : "const useSpriteOverlay = false;";
+            await _htmlCreator.ReplaceLine(spriteOverlayLine, newSpriteOverlayLine, ["js", "App", "Raycaster.js"]);
 
-            var oldLines2 = "const useAdvConnOnObjects";
-            var newLineBuilder2 = CamPoints.AdvConnectionData.UseConnOnObj ? "const useAdvConnOnObjects = true;" : "const useAdvConnOnObjects = false;";
-            await _htmlCreator.ReplaceLine(oldLines2, newLineBuilder2, ["js", "App", "Raycaster.js"]);
+            var advConnLine = "const useAdvConnOnObjects";
+            var newAdvConnLine = CamPoints.AdvConnectionData.UseConnOnObj ? "const useAdvConnOnObjects = true;" : "const useAdvConnOnObjects = false;";
+            await _htmlCreator.ReplaceLine(advConnLine, newAdvConnLine, ["js", "App", "Raycaster.js"]);
 
             return true;
         }
@@ -301,8 +301,7 @@ namespace AldeZa.Services {
             };
 
             // Measure text size for centering
-            var textBounds = new SKRect();
-            font.MeasureText(label.ToCharArray().AsSpan(), out textBounds, textPaint);
+            font.MeasureText(label, out var textBounds, textPaint);
 
             // Subtracting the bounds' Left and Top moves the glyphs' ink box to the centre, not
             // the baseline origin. Because of that, letters with descenders or side bearings still
