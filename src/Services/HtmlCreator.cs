@@ -631,7 +631,7 @@ gltfButton.addEventListener('click', async () => {
     /// </summary>
     public async Task SetUserFlyOutandConstants()
     {
-        Dictionary<string, string> dictionary = new() {
+        Dictionary<string, string> flyMotions = new() {
             { "Select Flyout Start Position","from-left" },
             { "Left","from-left" },
             { "Right","from-right" } ,
@@ -645,7 +645,7 @@ gltfButton.addEventListener('click', async () => {
         // The selected label must be one of the keys below, or the lookup throws
         // KeyNotFoundException before the try block is reached. The placeholder label maps to the
         // left side.
-        string flyMotion = dictionary[CurrentHtml.SelectedFlyOutFrom];
+        string flyMotion = flyMotions[CurrentHtml.SelectedFlyOutFrom];
         // bool.ToString gives "True" or "False", which has to be lowered to be a valid JavaScript
         // literal.
         string showCloseBtn = CurrentHtml.FlyoutMenu.FlyoutCloseBtnEnabled.ToString().ToLowerInvariant();
@@ -1076,7 +1076,7 @@ gltfButton.addEventListener('click', async () => {
         // is loaded.
         if (ImportedModel.Stats.Animations.Count > 0 && CurrentProjectConfig.AddAnimations)
         {
-            string isOnce = SetAnimLoop();
+            string loopMode = SetAnimLoop();
             string crossFadeDur = SetAnimCrossfade();
             // The import is removed before being added again because TryAdd would keep a stale
             // loop constant from an earlier run.
@@ -1084,7 +1084,7 @@ gltfButton.addEventListener('click', async () => {
             // The loop setting is used both as the imported name and as the argument to setLoop,
             // so it must be an identifier exported by three. An empty setting produces an empty
             // import list.
-            _appState.AllMainAppImports.TryAdd("AnimPlay", $"import {{ {isOnce} }} from 'three';");
+            _appState.AllMainAppImports.TryAdd("AnimPlay", $"import {{ {loopMode} }} from 'three';");
             // The generated text starts inside an existing method body and closes it with a brace,
             // so it relies on the surrounding script to open that method before this block.
             sb.AppendLine(@$"
@@ -1126,7 +1126,7 @@ setAnimation = (animName, delay = 0, duration = {crossFadeDur}) => {{
                 .reset()
                 .setEffectiveTimeScale(1)
                 .setEffectiveWeight(1)
-                .setLoop({isOnce})
+                .setLoop({loopMode})
                 .fadeIn(duration)
                 .play();
 
@@ -1143,14 +1143,12 @@ setAnimation = (animName, delay = 0, duration = {crossFadeDur}) => {{
     }
     public string SetAnimLoop()
     {
-        string animLoop = ModelConfig.AnimationLoop ?? string.Empty;
-        return animLoop;
+        return ModelConfig.AnimationLoop ?? string.Empty;
     }
     public string SetAnimCrossfade()
     {
         // The fallback applies only when DtoJs returns null.
-        string animCrossfade = ModelConfig.Crossfade.DtoJs() ?? "0.8";
-        return animCrossfade;
+        return ModelConfig.Crossfade.DtoJs() ?? "0.8";
     }
     public void SetCameras()
     {
@@ -1238,17 +1236,17 @@ setAnimation = (animName, delay = 0, duration = {crossFadeDur}) => {{
     {
         // This text identifies the line to replace. Both replacement lines contain it as well, so
         // switching back and forth keeps working.
-        string endMarker = "dracoLoader.setDecoderPath";
+        string targetLine = "dracoLoader.setDecoderPath";
         string npmPath = "   dracoLoader.setDecoderPath( './node_modules/three/examples/jsm/libs/draco/' );";
         string cdnPath = "    dracoLoader.setDecoderPath( 'https://www.gstatic.com/draco/versioned/decoders/1.5.7/' );";
 
         if (CurrentProjectConfig.UseCdnOrNpm == "rbFromNpm")
         {
-            await ReplaceLine(endMarker, npmPath, ["js", "App", "model.js"]);
+            await ReplaceLine(targetLine, npmPath, ["js", "App", "model.js"]);
         }
         else
         {
-            await ReplaceLine(endMarker, cdnPath, ["js", "App", "model.js"]);
+            await ReplaceLine(targetLine, cdnPath, ["js", "App", "model.js"]);
         }
         return true;
     }
@@ -1299,8 +1297,7 @@ setAnimation = (animName, delay = 0, duration = {crossFadeDur}) => {{
 
         foreach (KeyValuePair<string, string> item in _appState.AllMainAppImports)
         {
-            string newLine = item.Value;
-            sb.AppendLine(newLine);
+            sb.AppendLine(item.Value);
         }
         sb.Append("/*! END_ALL_MAIN_IMPORTS */");
 
@@ -1387,11 +1384,10 @@ setAnimation = (animName, delay = 0, duration = {crossFadeDur}) => {{
         var projectRoot = _projectCreator.CurrentProject.FullPath;
         var tempBackupDir = Path.Combine(projectRoot, "_tempBackup");
 
-        var foldersToRestore = ProjectCreator.FilesToCopy;
         // Returns false only when no backup folder exists. Listed files that have no backup are
         // left as they are.
         if (!Directory.Exists(tempBackupDir)) return false;
-        foreach (var rel in foldersToRestore)
+        foreach (var rel in ProjectCreator.FilesToCopy)
         {
             var backupPath = Path.Combine(tempBackupDir, rel);
             var original = Path.Combine(projectRoot, rel);
