@@ -125,7 +125,7 @@ namespace AldeZa.Services
                     return;
                 }
 
-                Dictionary<string, object>? jsonOject = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, object>?>(json, (JsonSerializerOptions?)null);
+                Dictionary<string, object>? jsonOject = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, object>?>(json);
                 if (jsonOject == null || !jsonOject.TryGetValue("type", out object? typeAsObj))
                 {
                     response.StatusCode = 400;
