@@ -234,8 +234,7 @@ namespace AldeZa.Services
                         sceneFunction.AppendLine($"}});");
                         sceneFunction.AppendLine();
 
-                        string[] equiList = ["EquirectangularReflectionMapping", "LinearFilter", "LinearMipMapLinearFilter"];
-                        mainScene.AddRange(equiList);
+                        mainScene.AddRange(["EquirectangularReflectionMapping", "LinearFilter", "LinearMipMapLinearFilter"]);
                     }
                     break;
             }
@@ -258,8 +257,7 @@ namespace AldeZa.Services
                 sceneFunction.AppendLine("uniforms['sunPosition'].value.copy(sunPosition);");
 
                 // Add Sky and Vector3 object text to be imported
-                string[] sceneList = ["Vector3", "MathUtils"];
-                mainScene.AddRange(sceneList);
+                mainScene.AddRange(["Vector3", "MathUtils"]);
                 jsmScene.Add("Sky");
             }
             return sceneFunction.ToString();
@@ -446,16 +444,16 @@ namespace AldeZa.Services
             return rendererEncondingTypes[RendererEncoding];
         }
 
-        private string SetRendererShadowType(int tmType)
+        private string SetRendererShadowType(int shadowType)
         {
-            if (tmType < 1)
+            if (shadowType < 1)
             {
-                tmType = 1;
+                shadowType = 1;
                 SceneConfig.WebGl.WebglShadowType = 1;
             }
             string[] shadowTypes = { "PCFShadowMap", "BasicShadowMap", "PCFShadowMap", "VSMShadowMap" };
-            mainRender.Add(shadowTypes[tmType]);
-            return shadowTypes[tmType];
+            mainRender.Add(shadowTypes[shadowType]);
+            return shadowTypes[shadowType];
         }
 
         public void SetToneMappingExposure()
@@ -485,8 +483,7 @@ namespace AldeZa.Services
                 cubeBuilder.AppendLine($"const cubeRenderTarget = new WebGLCubeRenderTarget({SceneConfig.SunSky.SceneEnvMapSize});");
                 cubeBuilder.AppendLine($"//cubeRenderTarget.texture.type = HalfFloatType;");
                 cubeBuilder.AppendLine($"const cubeCamera = new CubeCamera(1, {_appState.CurrentCameraConfig.CamFar.DtoJs()}, cubeRenderTarget);");
-                string[] internalList = ["CubeCamera", "HalfFloatType", "WebGLCubeRenderTarget"];
-                mainScene.AddRange(internalList);
+                mainScene.AddRange(["CubeCamera", "HalfFloatType", "WebGLCubeRenderTarget"]);
             }
             cubeBuilder.Append("/*! END_CUBECAMERA */");
             return cubeBuilder.ToString();
@@ -514,11 +511,11 @@ namespace AldeZa.Services
 
         public string WriteSceneModuleImports()
         {
-            StringBuilder sceneIstBuilder = new StringBuilder();
-            sceneIstBuilder.AppendLine("/*! IMPORTS_START */");
+            StringBuilder sceneImportBuilder = new StringBuilder();
+            sceneImportBuilder.AppendLine("/*! IMPORTS_START */");
             if (mainScene.Count > 0)
             {
-                sceneIstBuilder.AppendLine($"import {{ {String.Join(", ", mainScene.Distinct())} }} from 'three';");
+                sceneImportBuilder.AppendLine($"import {{ {String.Join(", ", mainScene.Distinct())} }} from 'three';");
             }
 
             // Import other scene main js modules if needed
@@ -528,28 +525,28 @@ namespace AldeZa.Services
                 foreach (var module in jsmScene)
                 {
                     if (module.Contains("Sky"))
-                        sceneIstBuilder.AppendLine($"import {{ {module} }} from 'three/addons/objects/{module}.js';");
+                        sceneImportBuilder.AppendLine($"import {{ {module} }} from 'three/addons/objects/{module}.js';");
                     else
-                        sceneIstBuilder.AppendLine($"import {{ {module} }} from 'three/addons/loaders/{module}.js';");
+                        sceneImportBuilder.AppendLine($"import {{ {module} }} from 'three/addons/loaders/{module}.js';");
                 }
             }
 
-            sceneIstBuilder.Append("/*! IMPORTS_END */");
-            sceneWrite = sceneIstBuilder.ToString();
+            sceneImportBuilder.Append("/*! IMPORTS_END */");
+            sceneWrite = sceneImportBuilder.ToString();
             return sceneWrite;
         }
 
         public string WriteRenderModuleImports()
         {
             // Create imports string for renderer JS module
-            StringBuilder renderIstBuilder = new StringBuilder();
-            renderIstBuilder.AppendLine("/*! IMPORTS_START */");
+            StringBuilder renderImportBuilder = new StringBuilder();
+            renderImportBuilder.AppendLine("/*! IMPORTS_START */");
             if (mainRender.Count > 0)
             {
-                renderIstBuilder.AppendLine($"import {{ {String.Join(", ", mainRender.Distinct())} }} from 'three';");
+                renderImportBuilder.AppendLine($"import {{ {String.Join(", ", mainRender.Distinct())} }} from 'three';");
             }
-            renderIstBuilder.Append("/*! IMPORTS_END */");
-            sceneWrite = renderIstBuilder.ToString();
+            renderImportBuilder.Append("/*! IMPORTS_END */");
+            sceneWrite = renderImportBuilder.ToString();
             return sceneWrite;
         }
         #endregion
