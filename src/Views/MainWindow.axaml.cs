@@ -36,11 +36,11 @@ namespace AldeZa.Views
             WebViewControl.EnvironmentRequested += (sender, args) =>
             {
                 args.EnableDevTools = true;
-                if (args is WindowsWebView2EnvironmentRequestedEventArgs Win2111View)
+                if (args is WindowsWebView2EnvironmentRequestedEventArgs windowsArgs)
                 {
-                    Win2111View.ProfileName = "AldeZaUser";
-                    Win2111View.UserDataFolder = System.IO.Path.GetTempPath();
-                    Win2111View.IsInPrivateModeEnabled = false;
+                    windowsArgs.ProfileName = "AldeZaUser";
+                    windowsArgs.UserDataFolder = System.IO.Path.GetTempPath();
+                    windowsArgs.IsInPrivateModeEnabled = false;
                 }
                 else if (args is AppleWKWebViewEnvironmentRequestedEventArgs appleArgs)
                 {
@@ -316,10 +316,10 @@ namespace AldeZa.Views
                 // Relies on the macOS menu layout: the first top-level item's submenu, and the
                 // third entry in it, is the recent projects item. Reordering the menu in the
                 // markup breaks this cast.
-                var RecentProjectsMenu = (NativeMenuItem)((NativeMenuItem)NativeMenu.GetMenu(this)?.Items[0]).Menu?.Items[2];
+                var nativeRecentItem = (NativeMenuItem)((NativeMenuItem)NativeMenu.GetMenu(this)?.Items[0]).Menu?.Items[2];
                 foreach (var filePath in SettingsManager.Instance.GetSortedRecentFiles())
                 {
-                    RecentProjectsMenu?.Menu?.Items.Add(
+                    nativeRecentItem?.Menu?.Items.Add(
                         new NativeMenuItem
                         {
                             Header = Path.GetFileName(filePath),
