@@ -55,9 +55,8 @@ namespace AldeZa.Views
 
             };
 
-            // Attaches console forwarding to the web view; the local reference is never used
-            // afterwards.
-            var webViewHelper = new NativeWebViewConsoleHelper(WebViewControl);
+            // Attaches console forwarding to the web view.
+            new NativeWebViewConsoleHelper(WebViewControl);
 
             // Wire OnWindowClosing method to the Closing event
             this.Closing += OnWindowClosing;
