@@ -38,7 +38,7 @@ namespace AldeZa.Views
             AldeZa.Helpers.NumericUpDownPatcher.PatchNumericUpDownWheel(this);
         }
 
-        public void CloseWindowCommand(object e, Avalonia.Interactivity.RoutedEventArgs args)
+        public void OnCloseClick(object sender, Avalonia.Interactivity.RoutedEventArgs e)
         {
             // Any exception thrown while closing is swallowed, so the click never surfaces an
             // error.
