@@ -18,12 +18,10 @@ using AldeZa.Helpers;
 using Avalonia.Markup.Xaml.Converters;
 using AldeZa.ViewModels;
 using System.Security.Cryptography;
-using Avalonia.Threading;
 using WooCommerceNET.WooCommerce.v3.Base;
 using System.Linq.Expressions;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using Avalonia.Media.Imaging;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace AldeZa.Views
