@@ -58,7 +58,7 @@ public partial class HTMLSetup : UserControl
 
     public async void OnConvertToWebpClick(object? sender, RoutedEventArgs e)
     {
-        // 1. Show the message
+        // Show the message
         var dialog = new Window
         {
             Title = "Conversion Not Available",
