@@ -18,12 +18,10 @@ using AldeZa.Helpers;
 using Avalonia.Markup.Xaml.Converters;
 using AldeZa.ViewModels;
 using System.Security.Cryptography;
-using Avalonia.Threading;
 using WooCommerceNET.WooCommerce.v3.Base;
 using System.Linq.Expressions;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using Avalonia.Media.Imaging;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace AldeZa.Views
@@ -38,7 +36,7 @@ namespace AldeZa.Views
             AldeZa.Helpers.NumericUpDownPatcher.PatchNumericUpDownWheel(this);
         }
 
-        public void CloseWindowCommand(object e, Avalonia.Interactivity.RoutedEventArgs args)
+        public void OnCloseClick(object sender, Avalonia.Interactivity.RoutedEventArgs e)
         {
             // Any exception thrown while closing is swallowed, so the click never surfaces an
             // error.
