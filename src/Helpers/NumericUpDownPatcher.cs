@@ -68,8 +68,8 @@ public static class NumericUpDownPatcher
                     var increment = nud.Increment;
                     // Wheel up lowers the value and wheel down raises it, two increments per
                     // notch, e.g. 10 with increment 1 goes to 8.
-                    decimal increasedValue = value - (decimal)2 * increment;
-                    decimal decreasedValue = value + (decimal)2 * increment;
+                    decimal increasedValue = value - 2 * increment;
+                    decimal decreasedValue = value + 2 * increment;
 
                     // The step is skipped entirely when it would cross the limit, so a value 1
                     // above the minimum does not move by wheel-up.
