@@ -68,18 +68,18 @@ public static class NumericUpDownPatcher
                     var increment = nud.Increment;
                     // Wheel up lowers the value and wheel down raises it, two increments per
                     // notch, e.g. 10 with increment 1 goes to 8.
-                    decimal increasedValue = value - 2 * increment;
-                    decimal decreasedValue = value + 2 * increment;
+                    decimal loweredValue = value - 2 * increment;
+                    decimal raisedValue = value + 2 * increment;
 
                     // The step is skipped entirely when it would cross the limit, so a value 1
                     // above the minimum does not move by wheel-up.
-                    if (e.Delta.Y > 0 && increasedValue >= nud.Minimum)
+                    if (e.Delta.Y > 0 && loweredValue >= nud.Minimum)
                     {
-                        nud.Value = increasedValue > nud.Maximum ? nud.Maximum : increasedValue;
+                        nud.Value = loweredValue > nud.Maximum ? nud.Maximum : loweredValue;
                     }
-                    else if (e.Delta.Y < 0 && decreasedValue <= nud.Maximum)
+                    else if (e.Delta.Y < 0 && raisedValue <= nud.Maximum)
                     {
-                        nud.Value = decreasedValue < nud.Minimum ? nud.Minimum : decreasedValue;
+                        nud.Value = raisedValue < nud.Minimum ? nud.Minimum : raisedValue;
                     }
                     // Handled in the tunnel phase so the control's own wheel handling does not add
                     // a second step.
