@@ -18,7 +18,7 @@ public static class PreviewImageHelper
     {
         try
         {
-            int padding = 36;
+            int fontSize = 36;
 
             Grid rootGrid = new()
             {
@@ -38,7 +38,7 @@ public static class PreviewImageHelper
             TextBlock extension = new()
             {
                 Text = $".{imgExt}",
-                FontSize = padding,
+                FontSize = fontSize,
                 FontWeight = FontWeight.Regular,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center

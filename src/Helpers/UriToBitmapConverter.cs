@@ -11,11 +11,11 @@ namespace AldeZa.Helpers
     {
         public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
         {
-            if (value is string argb)
+            if (value is string uri)
             {
                 // The string must be an absolute URI that AssetLoader can open; otherwise the Uri
                 // constructor or Open throws.
-                using (var stream = AssetLoader.Open(new Uri(argb)))
+                using (var stream = AssetLoader.Open(new Uri(uri)))
                 {
                     // Bitmap reads the stream in its constructor, so disposing the stream
                     // afterwards leaves the image usable.
