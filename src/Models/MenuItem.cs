@@ -34,11 +34,11 @@ namespace AldeZa.Models
             string display = Visible ? "" : "style=\"display: none;\"";
             // Only panels tied to a connector get the flyoutCheck class.
             string flyoutCheck = string.IsNullOrEmpty(ConnectorKey) ? "" : "flyoutCheck";
-            string isDefault = "";
+            string connectionAttributes = "";
 
             if (!string.IsNullOrEmpty(ConnectorKey))
             {
-                isDefault = ConnectionHelper.ResolveAccordion(ConnectorKey, config);
+                connectionAttributes = ConnectionHelper.ResolveAccordion(ConnectorKey, config);
             }
 
             // The START and END markers wrap each item so the block can be found and replaced
@@ -48,7 +48,7 @@ namespace AldeZa.Models
             // the four sides writes no opening tags but still writes the closing ones.
             if (menuPos == "Right" || menuPos == "Left"  || string.IsNullOrEmpty(menuPos))
             {
-                sb.AppendLine($"<h3 class=\"accordion\" {display} {isDefault}>{Label}</h3>");
+                sb.AppendLine($"<h3 class=\"accordion\" {display} {connectionAttributes}>{Label}</h3>");
                 sb.AppendLine($"<div {display} class=\"accPanel\" id=\"{Key}\">");
                 sb.AppendLine($"    <div {display} class=\"accPanelInner {flyoutCheck}\" id=\"{Key}Panel\" data-valueText=\"{FlyoutName}\">");
             } else if (menuPos == "Top" || menuPos == "Bottom")
