@@ -14,12 +14,12 @@ public enum BckgType
 public enum OverrideMtlType
 {
     None = 0,
-    Physical = 1,
-    PhysicalLiquid = 2,
-    Pong = 3,
+    Standard = 1,
+    Physical = 2,
+    Phong = 3,
     Lambert = 4,
     Normal = 5,
-    Shapefile = 6,
+    Toon = 6,
     Depth = 7
 }
 

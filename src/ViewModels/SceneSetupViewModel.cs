@@ -160,9 +160,9 @@ namespace AldeZa.ViewModels
             // Keep material-type flags in sync
             int materialType =
                 CurrentSceneConfig.OverrideMaterial.SceneUseOverrideMtlType;
-            IsPhisical = (materialType == (int)OverrideMtlType.Physical
-                          || materialType == (int)OverrideMtlType.PhysicalLiquid);
-            IsPong = (materialType == (int)OverrideMtlType.Pong);
+            IsPhisical = (materialType == (int)OverrideMtlType.Standard
+                          || materialType == (int)OverrideMtlType.Physical);
+            IsPong = (materialType == (int)OverrideMtlType.Phong);
             // Normal and Depth materials take no colour.
             IsDepthOrNormal = (materialType == (int)OverrideMtlType.Normal
                                || materialType == (int)OverrideMtlType.Depth);
@@ -352,8 +352,8 @@ namespace AldeZa.ViewModels
             if (e.PropertyName == "SceneUseOverrideMtlType")
             {
                 int materialType = CurrentSceneConfig.OverrideMaterial.SceneUseOverrideMtlType;
-                IsPhisical = (materialType == (int)OverrideMtlType.Physical || materialType == (int)OverrideMtlType.PhysicalLiquid);
-                IsPong = (materialType == (int)OverrideMtlType.Pong);
+                IsPhisical = (materialType == (int)OverrideMtlType.Standard || materialType == (int)OverrideMtlType.Physical);
+                IsPong = (materialType == (int)OverrideMtlType.Phong);
                 IsDepthOrNormal = (materialType == (int)OverrideMtlType.Normal || materialType == (int)OverrideMtlType.Depth);
             }
             _appState.CurrentSceneConfig = CurrentSceneConfig;

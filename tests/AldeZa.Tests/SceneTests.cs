@@ -267,7 +267,7 @@ public class SceneTests
         var config = scene.CurrentSceneConfig;
         (config.EnvMap.SceneUseBckg, config.Fog.FogMode, config.WebGl.WebglToneMappingType) = ((int)BckgType.ScreenSphereMap, "Exp2", 5);
         (config.SunSky.SceneUseSunSky, config.SunSky.SceneCubeCamera, config.ArVr.EnableAR, config.ArVr.EnableArButtons) = (true, true, true, true);
-        (config.OverrideMaterial.SceneUseOverrideMtl, config.OverrideMaterial.SceneUseOverrideMtlType) = (true, (int)OverrideMtlType.PhysicalLiquid);
+        (config.OverrideMaterial.SceneUseOverrideMtl, config.OverrideMaterial.SceneUseOverrideMtlType) = (true, (int)OverrideMtlType.Physical);
         var pp = Get<PostProcessingViewModel>();
         (pp.CurrentPP.EnablePostProcessing, pp.CurrentPP.Outline.UseOutlineEffect, pp.CurrentPP.Bloom.UseBloomEffect) = (true, true, true);
         (pp.CurrentPP.AO.UseAO, pp.CurrentPP.AO.AoCombo, pp.CurrentPP.AA.UseAA, pp.CurrentPP.AA.AaCombo) = (true, 3, true, 2);
