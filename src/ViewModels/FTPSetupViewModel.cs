@@ -269,10 +269,9 @@ namespace AldeZa.ViewModels
                 if (_appState.CurrentSceneConfig.ArVr.EnableAR)
                 {
                     var itemInputPath = _projectCreator.CleanInvalidPathChars(Path.GetFileName(_appState.CurrentModelState.Path)!);
-                    string assetsFolder = Path.Combine(_appState.ProjectInfo.FullPath, ProjectCreator.FoldersToCopy[1], itemInputPath);
 
-                    var usdzFileExists = !File.Exists(Path.Combine(_appState.ProjectInfo.FullPath, ProjectCreator.FoldersToCopy[1], Path.ChangeExtension(itemInputPath, "usdz")));
-                    if (usdzFileExists)
+                    var usdzFileMissing = !File.Exists(Path.Combine(_appState.ProjectInfo.FullPath, ProjectCreator.FoldersToCopy[1], Path.ChangeExtension(itemInputPath, "usdz")));
+                    if (usdzFileMissing)
                         await DialogHelper.ShowMessage("Usdz 3D model file not found. If you want to enable iOS compatibility please generate usdz file and upload to assets/model folder.", "File Not Found");
                 }
 
@@ -493,15 +492,15 @@ namespace AldeZa.ViewModels
             if (!string.IsNullOrEmpty(CurrentFtpConfig.FtpHost) && !string.IsNullOrEmpty(CurrentFtpConfig.FtpRemoteFolder))
             {
                 // The scheme and an "ftp." subdomain in front are dropped; the rest of the host stays.
-                var aux1 = CurrentFtpConfig.FtpHost.ToLowerInvariant()
+                var webHost = CurrentFtpConfig.FtpHost.ToLowerInvariant()
                     .Replace("ftp://", "");
-                if (aux1.StartsWith("ftp."))
-                    aux1 = aux1["ftp.".Length..];
-                var aux2 = CurrentFtpConfig.FtpRemoteFolder.Replace("public_html/", "");
+                if (webHost.StartsWith("ftp."))
+                    webHost = webHost["ftp.".Length..];
+                var webFolder = CurrentFtpConfig.FtpRemoteFolder.Replace("public_html/", "");
 
                 var htmlCode = "" +
                     $"<div class=\"iframeContainer\">\r\n" +
-                    $"  <iframe class=\"responsive-iframe\" src=\"https://{aux1}/{aux2}\" \r\n" +
+                    $"  <iframe class=\"responsive-iframe\" src=\"https://{webHost}/{webFolder}\" \r\n" +
                     $"          title=\"{_appState.ProjectInfo.Name}\" \r\n" +
                     $"          allow=\"fullscreen; xr-spatial-tracking; touches\" \r\n" +
                     $"          allowvr=\"yes\"></iframe>\r\n" +
