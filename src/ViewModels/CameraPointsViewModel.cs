@@ -221,7 +221,7 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         if (sender is not CamPointConfig) return;
         if (string.IsNullOrEmpty(e.PropertyName)) return;
 
-        var (target, prop) = ResolvePropertyPath((CamPointConfig)sender, e.PropertyName);
+        var (target, prop) = ResolvePropertyPath(sender, e.PropertyName);
         if (prop == null) return;
         var newValue = prop.GetValue(target);
 

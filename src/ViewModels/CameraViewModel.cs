@@ -208,8 +208,7 @@ namespace AldeZa.ViewModels
                     PushPropertyChange(_pendingProperty, _pendingOldValue, cfg.GetType().GetProperty(_pendingProperty)!.GetValue(cfg));
                 }
 
-                object oldValue = prop.GetValue(cfg);
-                _pendingOldValue = oldValue;
+                _pendingOldValue = prop.GetValue(cfg);
                 _pendingProperty = e.PropertyName;
                 _isDragging = true;
             }
