@@ -190,11 +190,11 @@ namespace AldeZa.ViewModels
 			if (_suppressHistory)
 				return;
 
-			var vm = sender as HtmlConfig;
-			if (vm == null || string.IsNullOrEmpty(e.PropertyName))
+			var config = sender as HtmlConfig;
+			if (config == null || string.IsNullOrEmpty(e.PropertyName))
 				return;
 
-			var (target, prop) = ResolvePropertyPath(vm, e.PropertyName);
+			var (target, prop) = ResolvePropertyPath(config, e.PropertyName);
 			if (prop == null)
 				return;
 
@@ -244,16 +244,16 @@ namespace AldeZa.ViewModels
 			if (_isDragging && e.PropertyName == _pendingProperty)
 				return; // already in a drag, skip
 
-			if (sender is HtmlConfig vm)
+			if (sender is HtmlConfig config)
 			{
-				var (target, prop) = ResolvePropertyPath(vm, e.PropertyName);
+				var (target, prop) = ResolvePropertyPath(config, e.PropertyName);
 				if (prop == null)
 					return;
 
 				if (_isDragging)
 				{
 					_debounceTimer?.Stop();
-					var (pendingTarget, pendingProp) = ResolvePropertyPath(vm, _pendingProperty!);
+					var (pendingTarget, pendingProp) = ResolvePropertyPath(config, _pendingProperty!);
 					PushPropertyChange(_pendingProperty!, _pendingOldValue, pendingProp?.GetValue(pendingTarget));
 				}
 
@@ -719,7 +719,7 @@ namespace AldeZa.ViewModels
 		            return;
 		        }
 
-		        // Dans MVP, juste montrer le message - pas de conversion
+		        // Only the message is shown; no conversion runs
 		        await ShowMessageBox("Conversion not available",
 		                           "WebP conversion is disabled in MVP version.\nUse the batch file manually.");
 		    }
