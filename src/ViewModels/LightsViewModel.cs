@@ -118,12 +118,12 @@ namespace AldeZa.ViewModels
             AttachLightHandlers(CurrentLightsConfig);
         }
 
-        private void AttachLightHandlers(LightConfig light)
+        private void AttachLightHandlers(LightConfig config)
         {
             // Removing before adding keeps the handler from being attached twice when the same
             // config is synced again.
-            light.PropertyChanged -= CurrentLightsConfig_PropertyChanged;
-            light.PropertyChanged += CurrentLightsConfig_PropertyChanged;
+            config.PropertyChanged -= CurrentLightsConfig_PropertyChanged;
+            config.PropertyChanged += CurrentLightsConfig_PropertyChanged;
         }
         
         private void CurrentLightsConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -297,8 +297,7 @@ namespace AldeZa.ViewModels
             };
 
             string json = JsonConvert.SerializeObject(src, settings);
-            var clone = (ILight)JsonConvert.DeserializeObject(json, src.GetType(), settings);
-            return clone;
+            return (ILight)JsonConvert.DeserializeObject(json, src.GetType(), settings);
         }
 
         [RelayCommand]
@@ -341,12 +340,12 @@ namespace AldeZa.ViewModels
 
             // Only these four types are ever looked up in the file. Every other type returns
             // false.
-            bool lightTypeToSearch = lightType switch
+            bool isSearchedType = lightType switch
             {
                 "Spot Light" or "Point Light" or "Directional Light" or "Rectangular Light" => true,
                 _ => false
             };
-            if(!lightTypeToSearch)
+            if(!isSearchedType)
                 return false;
 
             // With no loaded project path there is no file to read, so the light is treated as
