@@ -354,19 +354,19 @@ public partial class CameraPointsViewModel: ViewModelBase, IUndoable
         if (RequestCamIOData == null)
             return;
 
-        var list = await RequestCamIOData.Invoke();
+        var camData = await RequestCamIOData.Invoke();
         // The camera data must contain "Pos:" and three parts. Otherwise it is treated as no camera
         // position having been set.
-        if (string.IsNullOrEmpty(list) || !list.Contains("Pos:") || list.Split("@@", StringSplitOptions.RemoveEmptyEntries).Length < 3)
+        if (string.IsNullOrEmpty(camData) || !camData.Contains("Pos:") || camData.Split("@@", StringSplitOptions.RemoveEmptyEntries).Length < 3)
         {
             await DialogHelper.ShowMessage("Data list is empty! Make sure you set your camera position.",
                                            "No Data");
             return;
         }
 
-        list = list.Replace("\"", "");
+        camData = camData.Replace("\"", "");
         // The data is expected as position@@rotation@@target, with quotes already stripped.
-        var parts = list.Split(new[] { "@@" }, StringSplitOptions.RemoveEmptyEntries);
+        var parts = camData.Split(new[] { "@@" }, StringSplitOptions.RemoveEmptyEntries);
         var config = _appState.CurrentCamPoiConfig;
         if (config == null)
             return;
