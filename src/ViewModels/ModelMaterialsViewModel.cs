@@ -476,7 +476,7 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
     {
         var provider = App.TopLevel?.StorageProvider;
 
-        if (provider is not { } topLevel)
+        if (provider is null)
             return;
 
         var options = new FilePickerOpenOptions
@@ -860,34 +860,34 @@ public partial class ModelMaterialsViewModel : ViewModelBase, IUndoable
         }
 
         var vm = new ObjectReplacemensViewModel(layer, _appState.CurrentModelState.AllObjectSwaps, _appState.CurrentModelState.Path!);
-        var textures = new ObjectReplacemens
+        var window = new ObjectReplacemens
         {
             DataContext = vm
         };
-        vm.HostWindow = textures;
+        vm.HostWindow = window;
 
         // Show as dialog instead of plain window
         if (App.TopLevelWindow is { } owner)
-            await textures.ShowDialog(owner);
+            await window.ShowDialog(owner);
         else
-            textures.Show(); // fallback
+            window.Show(); // fallback
     }
 
     [RelayCommand]
     private async Task EditObjectSwap(SwapObject item)
     {
         var vm = new ObjectReplacemensViewModel(item, _appState.CurrentModelState!.AllObjectSwaps, _appState.CurrentModelState!.Path!);
-        var textures = new ObjectReplacemens
+        var window = new ObjectReplacemens
         {
             DataContext = vm
         };
-        vm.HostWindow = textures;
+        vm.HostWindow = window;
 
         // Show as dialog instead of plain window
         if (App.TopLevelWindow is { } owner)
-            await textures.ShowDialog(owner);
+            await window.ShowDialog(owner);
         else
-            textures.Show(); // fallback
+            window.Show(); // fallback
     }
 
     [RelayCommand]
