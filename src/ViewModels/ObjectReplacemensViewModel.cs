@@ -79,7 +79,7 @@ public partial class ObjectReplacemensViewModel : ObservableObject
         if (files == null || files.Count == 0)
             return;
 
-        var _loader = new ObjectLoader();
+        var loader = new ObjectLoader();
         // Every replacement must share the source model's extension, compared without the dot and
         // in lower case, so "Car.GLB" matches "glb".
         var mainExt = Path.GetExtension(SourceModelPath)?.TrimStart('.').ToLowerInvariant() ?? "";
@@ -114,7 +114,7 @@ public partial class ObjectReplacemensViewModel : ObservableObject
             var swapItem = new SwapItem(path);
             // A load failure stops the whole batch: files after this one are not processed, while
             // ones already added stay in the list.
-            var sceneModel = await _loader.LoadAsync(ext, path, true);
+            var sceneModel = await loader.LoadAsync(ext, path, true);
 
                 if (sceneModel == null)
             {
@@ -162,7 +162,7 @@ public partial class ObjectReplacemensViewModel : ObservableObject
     {
         string cleanName = string.Empty;
 
-        // 1. Determine target SwapObject and Name
+        // Determine target SwapObject and Name
         if (editingTarget != null)
         {
             // Single-object mode — clear existing replacements
