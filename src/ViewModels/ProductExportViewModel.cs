@@ -302,15 +302,15 @@ namespace AldeZa.ViewModels
         }
 
         [RelayCommand]
-        private async Task RemoveSelectedTerm(ProductAttributeTerm termId)
+        private async Task RemoveSelectedTerm(ProductAttributeTerm term)
         {
-            if (termId?.id == null || SelectedAttribute?.id == null)
+            if (term?.id == null || SelectedAttribute?.id == null)
             {
                 await DialogHelper.ShowMessage("You don`t have any selected attribute or attribute term. Please select one.", "No selected attribute!");
                 return;
             }
 
-            var result = await _productExportService.RemoveSelectedTerm(termId.id, SelectedAttribute.id);
+            var result = await _productExportService.RemoveSelectedTerm(term.id, SelectedAttribute.id);
             AllAttributeTerms.Clear();
             if (result != null)
                 foreach (var t in result) AllAttributeTerms.Add(t);
@@ -591,10 +591,10 @@ namespace AldeZa.ViewModels
 
             // Reloads the preview from the config's image path. A missing file leaves the previous
             // bitmap in place.
-            OnProductImageChanged();
+            ReloadProductImage();
         }
 
-        private void OnProductImageChanged()
+        private void ReloadProductImage()
         {
             var path = CurrentWooConfig.Product.ImageLink;
 
