@@ -386,7 +386,7 @@ namespace AldeZa.ViewModels
             var file = dialogResult.First();
             // This is the path of the image loaded before, whose copy in the project is deleted
             // below. It is read before the new path is assigned.
-            string cachePath = CurrentSceneConfig.EnvMap.SceneImgBckgPath;
+            string oldPath = CurrentSceneConfig.EnvMap.SceneImgBckgPath;
             string dialogFilePath = file.TryGetLocalPath();
             string ext = Path.GetExtension(dialogFilePath)?.TrimStart('.').ToLowerInvariant() ?? "";
             // TryGetLocalPath returns null for items that are not local files. Path.GetExtension
@@ -397,9 +397,9 @@ namespace AldeZa.ViewModels
             {
                 // The previous image's copy is deleted only when another image is picked and no
                 // other "sceneEnv" reference still uses it.
-                if (!string.IsNullOrEmpty(cachePath) && cachePath != dialogFilePath && File.Exists(cachePath) &&
-                    !EnvMapHelper.IsFileInUse(cachePath, "sceneEnv"))
-                    _projectCreator.FileDelete(cachePath, ProjectCreator.FoldersToCopy[4]);
+                if (!string.IsNullOrEmpty(oldPath) && oldPath != dialogFilePath && File.Exists(oldPath) &&
+                    !EnvMapHelper.IsFileInUse(oldPath, "sceneEnv"))
+                    _projectCreator.FileDelete(oldPath, ProjectCreator.FoldersToCopy[4]);
 
                 // Assigning the path raises EnvMap PropertyChanged, and that handler already
                 // redraws the preview. The preview code below therefore runs a second time.
