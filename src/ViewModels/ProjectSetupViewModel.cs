@@ -278,8 +278,7 @@ public partial class ProjectSetupViewModel : ViewModelBase, IUndoable
         if (prop == null)
             return;
 
-        var currentValue = prop.GetValue(proj);
-        _pendingOldValue = currentValue;
+        _pendingOldValue = prop.GetValue(proj);
         _pendingProperty = e.PropertyName;
         _isDragging = true;
     }
