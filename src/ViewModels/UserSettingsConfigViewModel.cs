@@ -142,10 +142,9 @@ public partial class UserSettingsConfigViewModel : ViewModelBase
         var storageProvider = App.TopLevel?.StorageProvider;
         if (storageProvider is null) return;
 
-        var dialogTitle = "Open File";
         var options = new FilePickerOpenOptions
         {
-            Title = dialogTitle,
+            Title = "Open File",
             AllowMultiple = false,
             SuggestedStartLocation = await storageProvider.TryGetWellKnownFolderAsync(WellKnownFolder.Documents),
             FileTypeFilter =
