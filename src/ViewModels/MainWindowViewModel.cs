@@ -105,7 +105,7 @@ public partial class MainWindowViewModel : ViewModelBase
     }
 
     /// <summary>Keeps the window size the resize handler stored.</summary>
-    public void CallResizeChanges() => SettingsManager.Instance.Save();
+    public void SaveWindowSize() => SettingsManager.Instance.Save();
 
     [RelayCommand]
     private async Task OpenSettings()

@@ -265,7 +265,7 @@ namespace AldeZa.Views
 
             // Only the width is recorded in the user settings; the height is not stored.
             SettingsManager.CurrentSettings.UserSettings.WindowWidth = (int)e.ClientSize.Width;
-            mainViewModel.CallResizeChanges();
+            mainViewModel.SaveWindowSize();
         }
 
         private async void OnStatusClicked(object sender, PointerPressedEventArgs e) 
