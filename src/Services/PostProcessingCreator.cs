@@ -211,7 +211,7 @@ public class PostProcessingCreator : IPostProcessingCreator
         var aaSb = new StringBuilder();
         // A SceneUseBckg of 0 or 1 clears to alpha 0, so the frame is transparent. Higher values
         // clear opaque with alpha 1.
-        var alphaValue = _appState.CurrentSceneConfig.EnvMap.SceneUseBckg <= 1 ? "0" : "1";
+        var alphaValue = _appState.CurrentSceneConfig.EnvMap.SceneUseBckg <= (int)BckgType.Transparent ? "0" : "1";
         // Falls back to black when the colour's string form is blank.
         var clearAlphaColor = string.IsNullOrWhiteSpace(CurrentPP.AA.ClearColor.ToString()) ? "#000000" : ToHex(CurrentPP.AA.ClearColor);
         switch (CurrentPP.AA.AaCombo)

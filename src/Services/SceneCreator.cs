@@ -23,7 +23,7 @@ namespace AldeZa.Services
         private readonly List<string> mainRender = [];
         private List<string> jsmScene = [];
         private bool isRadiance;
-        private string isHdrOrExr = "RegularImage";
+        private string imageType = "RegularImage";
 
         public ModelConfig ModelConfig => _appState.CurrentModelState;
         public ProjectConfig CurrentProjectConfig => _appState.CurrentProjectConfig;
@@ -130,30 +130,30 @@ namespace AldeZa.Services
             StringBuilder sceneFunction = new StringBuilder();
             string copiedFile = string.Empty;
             // copy background to assets/other folder
-            if (!string.IsNullOrEmpty(SceneConfig.EnvMap.SceneImgBckgPath) && SceneConfig.EnvMap.SceneUseBckg != 0 && SceneConfig.EnvMap.SceneUseBckg != 1 && SceneConfig.EnvMap.SceneUseBckg != 2)
+            if (!string.IsNullOrEmpty(SceneConfig.EnvMap.SceneImgBckgPath) && SceneConfig.EnvMap.SceneUseBckg != (int)BckgType.None && SceneConfig.EnvMap.SceneUseBckg != (int)BckgType.Transparent && SceneConfig.EnvMap.SceneUseBckg != (int)BckgType.Color)
             {
                 // First delete what is already in target folder
                 _projectCreator.FileDelete(SceneConfig.EnvMap.SceneImgBckgPath, ProjectCreator.FoldersToCopy[4]);
                 copiedFile = _projectCreator.FileCopy(SceneConfig.EnvMap.SceneImgBckgPath, ProjectCreator.FoldersToCopy[4]);
                 isRadiance = CheckisRadiance(copiedFile);
-                isHdrOrExr = CheckFileType(copiedFile);
+                imageType = CheckFileType(copiedFile);
             }
 
             switch (SceneConfig.EnvMap.SceneUseBckg)
             {
-                case 0:
+                case (int)BckgType.None:
                     //No Background
                     break;
-                case 1:
+                case (int)BckgType.Transparent:
                     // Transparent Background
                     break;
-                case 2:
+                case (int)BckgType.Color:
                     // Solid color background
                     mainScene.Add("Color");
                     sceneFunction.AppendLine($"let backgroundColor = new Color('{ToHex(SceneConfig.EnvMap.SceneLoadBckgColor)}');");
                     sceneFunction.AppendLine($"scene.background = backgroundColor;");
                     break;
-                case 3:
+                case (int)BckgType.ScreenMap:
                     if (string.IsNullOrEmpty(SceneConfig.EnvMap.SceneImgBckgPath))
                     {
                         DialogHelper.ShowMessage($"Please load image for your background. Background setup will be ignored.", "Image path is empty");
@@ -167,12 +167,12 @@ namespace AldeZa.Services
                         }
                         else
                         {
-                            if (isHdrOrExr == "hdri")
+                            if (imageType == "hdri")
                             {
                                 sceneFunction.AppendLine("let textureLoader = new HDRLoader();");
                                 jsmScene.Add("HDRLoader");
                             }
-                            else if (isHdrOrExr == "exr")
+                            else if (imageType == "exr")
                             {
                                 sceneFunction.AppendLine("let textureLoader = new EXRLoader();");
                                 jsmScene.Add("EXRLoader");
@@ -189,7 +189,7 @@ namespace AldeZa.Services
                     }
 
                     break;
-                case 4:
+                case (int)BckgType.ScreenSphereMap:
                     if (string.IsNullOrEmpty(SceneConfig.EnvMap.SceneImgBckgPath))
                     {
                         DialogHelper.ShowMessage($"Please load image for your background. Background setup will be ignored.", "Image path is empty");
@@ -203,12 +203,12 @@ namespace AldeZa.Services
                         }
                         else
                         {
-                            if (isHdrOrExr == "hdri")
+                            if (imageType == "hdri")
                             {
                                 sceneFunction.AppendLine("let textureLoader = new HDRLoader();");
                                 jsmScene.Add("HDRLoader");
                             }
-                            else if (isHdrOrExr == "exr")
+                            else if (imageType == "exr")
                             {
                                 sceneFunction.AppendLine("let textureLoader = new EXRLoader();");
                                 jsmScene.Add("EXRLoader");
@@ -265,17 +265,17 @@ namespace AldeZa.Services
 
         private static string CheckFileType(string CleanFileToCheck)
         {
-            string isHdrOrExr = "RegularImage";
+            string imageType = "RegularImage";
             if (CleanFileToCheck.EndsWith("hdr", StringComparison.OrdinalIgnoreCase) || CleanFileToCheck.EndsWith("hdri", StringComparison.OrdinalIgnoreCase))
             {
-                isHdrOrExr = "hdri";
+                imageType = "hdri";
             }
             else if (CleanFileToCheck.EndsWith("exr", StringComparison.OrdinalIgnoreCase))
             {
-                isHdrOrExr = "exr";
+                imageType = "exr";
             }
 
-            return isHdrOrExr;
+            return imageType;
         }
 
         private static bool CheckisRadiance(string CleanFileToCheck)
@@ -321,35 +321,35 @@ namespace AldeZa.Services
             {
                 switch (createOverrideMat.SceneUseOverrideMtlType)
                 {
-                    case 1:
+                    case (int)OverrideMtlType.Standard:
                         tempString = $"let mtlOverride = new MeshStandardMaterial({{ color: '{ToHex(createOverrideMat.SceneOverrideMtlColor)}', metalness: {createOverrideMat.SceneOverrideMtlMetalness.DtoJs()}, roughness: {createOverrideMat.SceneOverrideMtlRoughness.DtoJs()} }});{Environment.NewLine}";
                         mainScene.Add("MeshStandardMaterial");
                         break;
-                    case 2:
+                    case (int)OverrideMtlType.Physical:
                         tempString = $"let mtlOverride = new MeshPhysicalMaterial({{ color: '{ToHex(createOverrideMat.SceneOverrideMtlColor)}', metalness: {createOverrideMat.SceneOverrideMtlMetalness.DtoJs()}, roughness: {createOverrideMat.SceneOverrideMtlRoughness.DtoJs()} }});{Environment.NewLine}";
                         mainScene.Add("MeshPhysicalMaterial");
                         break;
-                    case 3:
+                    case (int)OverrideMtlType.Phong:
                         tempString = $"let mtlOverride = new MeshPhongMaterial({{ color: '{ToHex(createOverrideMat.SceneOverrideMtlColor)}', shininess: {createOverrideMat.SceneOverrideMtlShininess.DtoJs()}, specular: '{ToHex(createOverrideMat.SceneOverrideMtlSpecular)}' }});{Environment.NewLine}";
                         mainScene.Add("MeshPhongMaterial");
                         break;
-                    case 4:
+                    case (int)OverrideMtlType.Lambert:
                         tempString = $"let mtlOverride = new MeshLambertMaterial({{ color: '" + ToHex(createOverrideMat.SceneOverrideMtlColor) + $"' }});{Environment.NewLine}";
                         mainScene.Add("MeshLambertMaterial");
                         break;
-                    case 5:
+                    case (int)OverrideMtlType.Normal:
                         tempString = $"let mtlOverride = new MeshNormalMaterial();{Environment.NewLine}";
                         mainScene.Add("MeshNormalMaterial");
                         break;
-                    case 6:
+                    case (int)OverrideMtlType.Toon:
                         tempString = $"let mtlOverride = new MeshToonMaterial({{ color: '" + ToHex(createOverrideMat.SceneOverrideMtlColor) + $"' }});{Environment.NewLine}";
                         mainScene.Add("MeshToonMaterial");
                         break;
-                    case 7:
+                    case (int)OverrideMtlType.Depth:
                         tempString = $"let mtlOverride = new MeshDepthMaterial();{Environment.NewLine}";
                         mainScene.Add("MeshDepthMaterial");
                         break;
-                    case 0:
+                    case (int)OverrideMtlType.None:
                         return tempString;
                     default:
                         tempString = $"let mtlOverride = new MeshStandardMaterial({{ color: '{ToHex(createOverrideMat.SceneOverrideMtlColor)}', metalness: {createOverrideMat.SceneOverrideMtlMetalness.DtoJs()}, roughness: {createOverrideMat.SceneOverrideMtlRoughness.DtoJs()} }});{Environment.NewLine}";
@@ -379,11 +379,11 @@ namespace AldeZa.Services
             sceneBuilderFunction.AppendLine($"let containerWidth = container.offsetWidth;");
             sceneBuilderFunction.AppendLine($"let containerHeight = container.offsetHeight;");
 
-            if (webGl.WebglAA && SceneConfig.EnvMap.SceneUseBckg == 1)
+            if (webGl.WebglAA && SceneConfig.EnvMap.SceneUseBckg == (int)BckgType.Transparent)
             {
                 tempString = "{ antialias: true, alpha: true, premultipliedAlpha: false }";
             }
-            else if (!webGl.WebglAA && SceneConfig.EnvMap.SceneUseBckg == 1)
+            else if (!webGl.WebglAA && SceneConfig.EnvMap.SceneUseBckg == (int)BckgType.Transparent)
             {
                 tempString = "{ alpha: true, premultipliedAlpha: false }";
             }
