@@ -41,9 +41,7 @@ public partial class UserSettingsConfigViewModel : ViewModelBase
         SelectedTheme = themeIndex;
     }
 
-    #pragma warning disable WGT008
     public static bool AreTooltipsEnabled { get => SettingsManager.CurrentSettings.UserSettings.AreTooltipsEnabled; }
-    #pragma warning restore WGT008
 
 	[ObservableProperty]
 	private int selectedTheme;
