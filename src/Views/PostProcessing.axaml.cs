@@ -24,7 +24,7 @@ public partial class PostProcessing : Window
         }
         // The group rows are built from their templates only once the window shows.
         Opened += (_, _) => NumericUpDownPatcher.PatchNumericUpDownWheel(this);
-        MyListBox.AddHandler(DragDrop.DropEvent, OnGroupDrop);
+        GroupsList.AddHandler(DragDrop.DropEvent, OnGroupDrop);
     }
 
     private void OnToolTipOpening(object? sender, CancelRoutedEventArgs e)
