@@ -539,14 +539,14 @@ namespace AldeZa.ViewModels
 
         public void InitializeDefaults()
         {
-            var TempRest = SettingsManager.CurrentSettings.RestData;
+            var savedRest = SettingsManager.CurrentSettings.RestData;
             CurrentWooConfig.RestData = new RestData
             {
-                WPUrl = TempRest.WPUrl,
-                WPUserName = TempRest.WPUserName,
-                WPPassword = TempRest.WPPassword,
-                WCSecret = TempRest.WCSecret,
-                WCSecretKey = TempRest.WCSecretKey
+                WPUrl = savedRest.WPUrl,
+                WPUserName = savedRest.WPUserName,
+                WPPassword = savedRest.WPPassword,
+                WCSecret = savedRest.WCSecret,
+                WCSecretKey = savedRest.WCSecretKey
             };
 
             // LoadFromTextures builds the attributes before the handlers are wired below, so
